@@ -1,0 +1,15 @@
+namespace SafetyInspection {
+    /// <summary>
+    /// DevicesStyleGeneral
+    /// </summary>
+    [global::Microsoft.Maui.Controls.Xaml.XamlCompilationAttribute(global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
+    [global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("DevicesStyleGeneral.xaml")]
+    public partial class DevicesStyleGeneral : global::Microsoft.Maui.Controls.ResourceDictionary {
+        
+        public DevicesStyleGeneral() {
+            // Loads the styles from DevicesStyleGeneral.xaml; without this call the dictionary
+            // stays empty.
+            this.InitializeComponent();
+        }
+    }
+}

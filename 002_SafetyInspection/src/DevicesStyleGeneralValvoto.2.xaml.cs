@@ -1,0 +1,10 @@
+namespace SafetyInspection;
+
+[XamlCompilation(XamlCompilationOptions.Compile)]
+public partial class DevicesStyleGeneralValvoto : ResourceDictionary
+{
+    /// <summary>
+    /// One shared instance built once on first type access, reused app-wide.
+    /// </summary>
+    public static DevicesStyleGeneralValvoto SharedInstance { get; } = new DevicesStyleGeneralValvoto();
+}

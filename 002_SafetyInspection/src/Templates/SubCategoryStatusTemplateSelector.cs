@@ -1,0 +1,60 @@
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Devices;
+using Microsoft.Maui.Graphics;
+using SafetyInspection.ViewModels;
+
+namespace SafetyInspection.Templates
+{
+    public class SubCategoryStatusTemplateSelector : DataTemplateSelector
+    {
+        const int _SmallWidthResolution = 480;
+        const int _SmallHeightResolution = 768;
+        const int _SmallAndroidWidthResolution = 540;
+        public DataTemplate PhoneTemplate { get; set; }
+        public DataTemplate TabletTemplate { get; set; }
+
+        /// <summary>
+        /// The item and container are ignored; the choice depends only on the main display width.
+        /// </summary>
+        protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
+        {
+            if (IsASmallDevice())
+            {
+                return PhoneTemplate;
+            }
+            else
+            {
+                return TabletTemplate;
+            }
+        }
+
+        /// <summary>
+        /// Converts the pixel width to device-independent units and compares it with a per-platform
+        /// limit. Example: 1080 px at density 2.625 truncates to density 2, which gives 540, so a
+        /// non-iOS device counts as small.
+        /// </summary>
+        public static bool IsASmallDevice()
+        {
+            DisplayInfo mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
+            int width = (int)mainDisplayInfo.Width;
+            int height = (int)mainDisplayInfo.Height;
+
+            var density = (int)mainDisplayInfo.Density;
+
+            // Density is truncated to an int before dividing. A density below 1 becomes 0 and the
+            // division throws.
+            width = width / density;
+            height = height / density;
+
+            if (DeviceInfo.Platform == DevicePlatform.iOS)
+            {
+                return width <= _SmallWidthResolution;
+            }
+            else
+            {
+                return width <= _SmallAndroidWidthResolution;
+            }
+
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System.Collections;
+
+namespace Quararel.Xamarin.Extensions
+{
+    public static class EnumerableExtensions
+    {
+        /// <summary>
+        /// Null for any sequence that is not an ICollection; nothing is enumerated.
+        /// </summary>
+        public static int? TryCount(this IEnumerable items)
+        {
+            return (items as ICollection)?.Count;
+        }
+
+        public static object FirstOrDefault(this IEnumerable items)
+        {
+            // Sequences that are not collections, such as lazy queries, give null here even when
+            // they hold items.
+            if (items == null || items.TryCount() == null)
+            {
+                return null;
+            }
+
+            foreach (var item in items)
+            {
+                return item;
+            }
+
+            return null;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Quararel.Xamarin.Models.Enums
+{
+    /// <summary>
+    /// Auto is 0 and therefore the value when unset.
+    /// </summary>
+    public enum HeaderDisplayOption
+    {
+        Auto,
+        Yes,
+        No
+    }
+}
