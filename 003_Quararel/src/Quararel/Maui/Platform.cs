@@ -45,7 +45,9 @@ namespace Quararel.Maui
                 Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
             }
 
+#if ANDROID
             DeviceService = new Services.Android.DeviceInfoService_Droid();
+#endif
 
             IsInitialized = true;
         }

@@ -7,12 +7,11 @@ namespace Quararel.Maui.Controls;
 public partial class DropDownList : PrimaryControlBase
 {
     /// <summary>
-    /// Builds the item template for CollectionView; each generated row is an ExtendedViewCell
+    /// Builds one row of the single-line item template; each generated row is an ExtendedViewCell
     /// holding a one-row grid with a single label.
     /// </summary>
-    private void LoadDataTemplate()
+    private object LoadSingleLineItemTemplate()
     {
-        this.CollectionView.ItemTemplate = new DataTemplate(() =>
         {
             var cell = new ExtendedViewCell()
             {
@@ -45,6 +44,6 @@ public partial class DropDownList : PrimaryControlBase
             grid.Children.Add(label);
             cell.View = grid;
             return cell;
-        });
+        }
     }
 }

@@ -13,13 +13,11 @@ namespace Quararel.Maui.Controls
 {
     public partial class DropDownList
     {
-        private sealed partial class dc
-        {
-            internal object LoadDataTemplate()
+            private object LoadTwoLineItemTemplate()
             {
-                // The row's font size, line count and wrapping bind to this named owner rather
+                // The row's font size, line count and wrapping bind to this owner rather
                 // than to the item, so every row follows the control's own settings.
-                var owner = ((INameScope)_scope0).FindByName("this");
+                var owner = this;
 
                 object FindResource(string key)
                 {
@@ -78,6 +76,5 @@ namespace Quararel.Maui.Controls
                     }
                 }
             }
-        }
     }
 }

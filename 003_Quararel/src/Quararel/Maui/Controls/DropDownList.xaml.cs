@@ -29,7 +29,7 @@ namespace Quararel.Maui.Controls
             // always get a non-null value that matches no list item.
             if (ItemsListView.SelectedItem == null) return new object();
 
-            return ((ListItem)ItemsListView.SelectedItem).Value;
+            return ((Models.DropDownListItem)ItemsListView.SelectedItem).Value;
         }
 
         private void InitializeComponent()

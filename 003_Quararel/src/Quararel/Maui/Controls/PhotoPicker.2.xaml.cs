@@ -3,11 +3,13 @@ using Microsoft.Maui.Graphics.Platform;
 using Microsoft.Maui.Layouts;
 using Quararel.Maui.Converters;
 using Quararel.Maui.Helpers;
-using Quararel.Maui.Media;
-using Quararel.Maui.Messaging;
 
 namespace Quararel.Maui.Controls;
 
+// The constructor, dirty tracking and media-connector calls below belong to another API
+// generation of this control (IsDirty, GetMediaConnector, CustomOptions, TriggerValueChanged exist
+// nowhere) and nothing calls them; they stay out of the build. PhotoPicker.xaml.cs holds the live ones.
+#if PHOTOPICKER_PREVIOUS_API
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class PhotoPicker : PrimaryControlBase
 {
@@ -140,6 +142,10 @@ public partial class PhotoPicker : PrimaryControlBase
     }
     #endregion
 
+#else
+public partial class PhotoPicker : PrimaryControlBase
+{
+#endif
     #region Layout
 
     /// <summary>
@@ -170,7 +176,7 @@ public partial class PhotoPicker : PrimaryControlBase
             {
                 new Setter { Property = VisualElement.HeightRequestProperty, Value = new OnIdiom<double> { Phone = 100, Tablet = 150 } },
                 new Setter { Property = VisualElement.WidthRequestProperty, Value = new OnIdiom<double> { Phone = 100, Tablet = 150 } },
-                new Setter { Property = Layout.PaddingProperty, Value = new OnIdiom<Thickness> { Phone = new Thickness(0, 10, 10, 0), Tablet = new Thickness(0, 10, 10, 0) } }
+                new Setter { Property = Microsoft.Maui.Controls.Layout.PaddingProperty, Value = new OnIdiom<Thickness> { Phone = new Thickness(0, 10, 10, 0), Tablet = new Thickness(0, 10, 10, 0) } }
             }
         };
 
@@ -249,7 +255,7 @@ public partial class PhotoPicker : PrimaryControlBase
         Grid.SetRow(imagesLayout, 1);
         imagesLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("ImageSources", source: this));
         imagesLayout.SetBinding(VisualElement.IsVisibleProperty, new Binding("ShowMultipleImages", source: this));
-        BindableLayout.SetItemTemplate(imagesLayout, new DataTemplate(LoadDataTemplate));
+        BindableLayout.SetItemTemplate(imagesLayout, new DataTemplate(LoadPhotoTemplate));
         mainGrid.Children.Add(imagesLayout);
 
         var busyIndicator = new ActivityIndicator { Color = Colors.Green };

@@ -358,6 +358,12 @@ namespace Quararel.Maui.Resources.LocalizationResources {
 			}
 		}
 		
+		internal static string LabelTempAlbumName {
+			get {
+				return ResourceManager.GetString("LabelTempAlbumName", resourceCulture);
+			}
+		}
+		
 		internal static string LabelTextCamera {
 			get {
 				return ResourceManager.GetString("LabelTextCamera", resourceCulture);
