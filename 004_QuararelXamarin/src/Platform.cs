@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Application = Android.App.Application;
 
 namespace Quararel.Xamarin
 {

@@ -1,14 +1,9 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Quararel.Xamarin.Arch.Utilities;
-using Quararel.Xamarin.Arch.Reflection;
-using Xamarin.CommunityToolkit.Behaviors;
-using Syncfusion.SfPicker.XForms;
 using Xamarin.Forms.Internals;
 
 namespace Quararel.Xamarin.Controls
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class DropDownList : PrimaryControlBase
     {
         /// <summary>

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Quararel.Xamarin.Controls
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DropDownList : PrimaryControlBase
     {
         /// <summary>

@@ -34,7 +34,7 @@ public partial class GeoLocation : PrimaryControlBase
 
     public static readonly BindableProperty MapUrlProperty =
         BindableProperty.Create("MapUrl", typeof(string),
-            typeof(Geolocation), null, BindingMode.TwoWay, null,
+            typeof(GeoLocation), null, BindingMode.TwoWay, null,
             MapUrlPropertyChanged);
 
     private static void MapUrlPropertyChanged(BindableObject bindable, object oldValue, object newValue)

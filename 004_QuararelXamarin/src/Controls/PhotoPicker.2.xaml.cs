@@ -15,77 +15,9 @@ namespace Quararel.Xamarin.Controls
     /// <summary>
     /// Provides ability to capture photos with the camera.
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PhotoPicker : PrimaryControlBase
     {
-        public ImageSource ImageSource { get; set; }
-        public ObservableCollection<ImageSource> ImageSources { get; set; }
-        public int LongEdgeSize { get; set; }
-        public int ShortEdgeSize { get; set; }
-        public byte[] ImageBytes { get; set; }
-        public Collection<byte[]> ImagesBytes { get; set; }
-        public bool UseMultiplePhotos { get; set; }
-        public bool DisplaySelectedPhotos { get; set; }
-        public int MaxImageCount { get; set; }
-        public string OriginalPhotoAlbumName { get; set; }
-        public FlexDirection ButtonLayoutDirection { get; set; }
-        public FlexJustify JustifyButtons { get; set; }
-        public Func<Task<bool>> ConfirmDeletePhotoFunc { get; set; }
-        public bool IsCameraButtonShown { get; set; }
-        public bool IsGalleryButtonShown { get; set; }
-        public bool ShowDescriptionInEditor { get; set; }
-        public string DescriptionFromEditor { get; set; }
-        public int DescriptionMaxLength { get; set; }
-        public int SelectedPhotoIndex { get; set; }
-        public bool AutoCropSinglePhoto { get; set; }
-        public bool SaveCameraImagesToGallery { get; set; }
-
-        public static readonly BindableProperty ImageSourceProperty = BindableProperty.Create(nameof(ImageSource), typeof(ImageSource), typeof(PhotoPicker), null, BindingMode.TwoWay);
-        public static readonly BindableProperty ImageSourcesProperty = BindableProperty.Create(nameof(ImageSources), typeof(ObservableCollection<ImageSource>), typeof(PhotoPicker), null, BindingMode.TwoWay);
-        /// <summary>
-        /// Default target edges are 600 for the long edge and 540 for the short edge, in the units
-        /// used by the resizing code.
-        /// </summary>
-        public static readonly BindableProperty LongEdgeSizeProperty = BindableProperty.Create(nameof(LongEdgeSize), typeof(int), typeof(PhotoPicker), 600, BindingMode.TwoWay);
-        public static readonly BindableProperty ShortEdgeSizeProperty = BindableProperty.Create(nameof(ShortEdgeSize), typeof(int), typeof(PhotoPicker), 540, BindingMode.TwoWay);
-        public static readonly BindableProperty ImageBytesProperty = BindableProperty.Create(nameof(ImageBytes), typeof(byte[]), typeof(PhotoPicker), null, BindingMode.TwoWay, propertyChanged: ImageBytesPropertyChanged);
-        public static readonly BindableProperty ImagesBytesProperty = BindableProperty.Create(nameof(ImagesBytes), typeof(Collection<byte[]>), typeof(PhotoPicker), null, BindingMode.TwoWay, propertyChanged: ImagesBytesPropertyChanged);
-        public static readonly BindableProperty UseMultiplePhotosProperty = BindableProperty.Create(nameof(UseMultiplePhotos), typeof(bool), typeof(PhotoPicker), false, BindingMode.OneWay, propertyChanged: UseMultiplePhotosPropertyChanged);
-        public static readonly BindableProperty DisplaySelectedPhotosProperty = BindableProperty.Create(nameof(DisplaySelectedPhotos), typeof(bool), typeof(PhotoPicker), true, BindingMode.OneWay, propertyChanged: DisplaySelectedPhotosPropertyChanged);
-        /// <summary>
-        /// The default of 6 applies to both the pre-check and the size of the pick request.
-        /// </summary>
-        public static readonly BindableProperty MaxImageCountProperty = BindableProperty.Create(nameof(MaxImageCount), typeof(int), typeof(PhotoPicker), 6, BindingMode.OneWay);
-        public static readonly BindableProperty OriginalPhotoAlbumNameProperty = BindableProperty.Create(nameof(OriginalPhotoAlbumName), typeof(string), typeof(PhotoPicker), null, BindingMode.OneWay);
-        public static readonly BindableProperty IsBusyProperty = BindableProperty.Create(nameof(IsBusy), typeof(bool), typeof(PhotoPicker), false, BindingMode.OneWay);
-        /// <summary>
-        /// The default here is null even though the property type is bool; the same pattern appears
-        /// on the other null-default value-type properties below.
-        /// </summary>
-        public static readonly BindableProperty ShowSingleImageProperty = BindableProperty.Create(nameof(ShowSingleImage), typeof(bool), typeof(PhotoPicker), null, BindingMode.OneWay);
-        public static readonly BindableProperty ShowMultipleImagesProperty = BindableProperty.Create(nameof(ShowMultipleImages), typeof(bool), typeof(PhotoPicker), null, BindingMode.OneWay);
-        public static readonly BindableProperty ButtonLayoutDirectionProperty = BindableProperty.Create(nameof(ButtonLayoutDirection), typeof(FlexDirection), typeof(PhotoPicker), FlexDirection.Column, BindingMode.OneWay);
-        public static readonly BindableProperty JustifyButtonsProperty = BindableProperty.Create(nameof(JustifyButtons), typeof(FlexJustify), typeof(PhotoPicker), FlexJustify.Start, BindingMode.OneWay);
-        public static readonly BindableProperty ConfirmDeletePhotoFuncProperty = BindableProperty.Create(nameof(ConfirmDeletePhotoFunc), typeof(Func<Task<bool>>), typeof(PhotoPicker), null, BindingMode.OneWay);
-        public static readonly BindableProperty IsCameraButtonShownProperty = BindableProperty.Create(nameof(IsCameraButtonShown), typeof(bool), typeof(PhotoPicker), true, BindingMode.OneWay);
-        public static readonly BindableProperty IsGalleryButtonShownProperty = BindableProperty.Create(nameof(IsGalleryButtonShown), typeof(bool), typeof(PhotoPicker), true, BindingMode.OneWay);
-        public static readonly BindableProperty ShowDescriptionInEditorProperty = BindableProperty.Create(nameof(ShowDescriptionInEditor), typeof(bool), typeof(PhotoPicker), false, BindingMode.OneWay, propertyChanged: ShowDescriptionInEditorPropertyChanged);
-        public static readonly BindableProperty DescriptionFromEditorProperty = BindableProperty.Create(nameof(DescriptionFromEditor), typeof(string), typeof(PhotoPicker), null, BindingMode.OneWay);
-        /// <summary>
-        /// int.MaxValue is the default, so description length is effectively unlimited unless the
-        /// host sets it.
-        /// </summary>
-        public static readonly BindableProperty DescriptionMaxLengthProperty = BindableProperty.Create(nameof(DescriptionMaxLength), typeof(int), typeof(PhotoPicker), int.MaxValue, BindingMode.OneWay);
-        public static readonly BindableProperty SelectedPhotoIndexProperty = BindableProperty.Create(nameof(SelectedPhotoIndex), typeof(int), typeof(PhotoPicker), null, BindingMode.OneWay);
-        public static readonly BindableProperty AutoCropSinglePhotoProperty = BindableProperty.Create(nameof(AutoCropSinglePhoto), typeof(bool), typeof(PhotoPicker), null, BindingMode.OneWay);
-        public static readonly BindableProperty SaveCameraImagesToGalleryProperty = BindableProperty.Create(nameof(SaveCameraImagesToGallery), typeof(bool), typeof(PhotoPicker), true, BindingMode.OneWay);
-
-        public PhotoPicker() : base()
-        {
-            InitializeComponent();
-        }
-
-        private async Task ExecuteTakePhotoCommand()
+        private async Task UseGallery()
         {
             // The limit is checked before the busy state is set, so a full collection gives an
             // error without flashing the busy indicator. It is only enforced in multiple mode, and

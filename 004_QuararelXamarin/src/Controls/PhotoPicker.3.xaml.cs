@@ -1,11 +1,8 @@
-using Quararel.Xamarin.ViewModels;
-using Xamarin.CommunityToolkit.Effects.Core;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Quararel.Xamarin.Controls {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     [global::Xamarin.Forms.Xaml.XamlFilePath("Controls/PhotoPicker.xaml")]
     public partial class PhotoPicker : PrimaryControlBase {
 
@@ -54,6 +51,9 @@ namespace Quararel.Xamarin.Controls {
                 return grid;
             });
         }
+
+        ///<summary>Builds one photo tile, as the DataTemplate of the photos layout asks for it.</summary>
+        private object LoadImageTemplate() => CreatePhotoItemTemplate().CreateContent();
 
         /// <summary>
         /// Looks in the control's own resources first, then the application's; returns null when

@@ -32,7 +32,7 @@ namespace Quararel.Xamarin.Controls
             var multiPhotoGridStyle = new Style(typeof(Grid));
             multiPhotoGridStyle.Setters.Add(new Setter { Property = VisualElement.HeightRequestProperty, Value = new OnIdiom<double> { Phone = 100d, Tablet = 150d } });
             multiPhotoGridStyle.Setters.Add(new Setter { Property = VisualElement.WidthRequestProperty, Value = new OnIdiom<double> { Phone = 100d, Tablet = 150d } });
-            multiPhotoGridStyle.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new OnIdiom<Thickness> { Phone = new Thickness(0d, 10d, 10d, 0d), Tablet = new Thickness(0d, 10d, 10d, 0d) } });
+            multiPhotoGridStyle.Setters.Add(new Setter { Property = global::Xamarin.Forms.Layout.PaddingProperty, Value = new OnIdiom<Thickness> { Phone = new Thickness(0d, 10d, 10d, 0d), Tablet = new Thickness(0d, 10d, 10d, 0d) } });
 
             var multiPhotoDeleteButtonStyle = new Style(typeof(Button));
             multiPhotoDeleteButtonStyle.Setters.Add(new Setter { Property = VisualElement.HeightRequestProperty, Value = new OnIdiom<double> { Phone = 30d, Tablet = 30d } });

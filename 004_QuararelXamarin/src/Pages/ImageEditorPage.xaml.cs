@@ -415,6 +415,9 @@ namespace Quararel.Xamarin.Pages
 
         private void LoadMultilingual()
         {
+            // Off a device Xamarin.Essentials is its portable assembly: the platform is Unknown and
+            // Preferences throws, so there is no stored language to apply.
+            if (DeviceInfo.Platform == DevicePlatform.Unknown) return;
             String UserSelectedCulture;
             if (Preferences.Get("UserPreferedLanguage", null) != null)
             {

@@ -136,7 +136,7 @@ namespace Quararel.Xamarin.Pages
             }
         }
 
-        private async void ItemTapped(object sender, ItemTappedEventArgs e)
+        private async void ItemTapped(object sender, Syncfusion.XForms.TreeView.ItemTappedEventArgs e)
         {
             var selectedItem = (SafetyDocItem) e.Node.Content;
 
