@@ -29,47 +29,47 @@ public partial class DatePickerMaui : PrimaryControlBase
     /// Identifies the Date bindable property.
     /// </summary>
     public static readonly BindableProperty DateProperty =
-        BindableProperty.Create(nameof(Date), typeof(DateTime?), typeof(DatePicker), DateTime.Now.Date, propertyChanged: DatePropertyChanged, defaultBindingMode: BindingMode.TwoWay);
+        BindableProperty.Create(nameof(Date), typeof(DateTime?), typeof(DatePickerMaui), DateTime.Now.Date, propertyChanged: DatePropertyChanged, defaultBindingMode: BindingMode.TwoWay);
 
     /// <summary>
     /// Identifies the IncludeTime bindable property.
     /// </summary>
     public static readonly BindableProperty IncludeTimeProperty =
-        BindableProperty.Create(nameof(IncludeTime), typeof(bool), typeof(DatePicker), false, propertyChanged: IncludeTimePropertyChanged, defaultBindingMode: BindingMode.TwoWay);
+        BindableProperty.Create(nameof(IncludeTime), typeof(bool), typeof(DatePickerMaui), false, propertyChanged: IncludeTimePropertyChanged, defaultBindingMode: BindingMode.TwoWay);
 
     /// <summary>
     /// Identifies the Time bindable property.
     /// </summary>
     public static readonly BindableProperty TimeProperty =
-        BindableProperty.Create(nameof(Time), typeof(TimeSpan?), typeof(DatePicker), default(TimeSpan), propertyChanged: TimePropertyChanged, defaultBindingMode: BindingMode.TwoWay);
+        BindableProperty.Create(nameof(Time), typeof(TimeSpan?), typeof(DatePickerMaui), default(TimeSpan), propertyChanged: TimePropertyChanged, defaultBindingMode: BindingMode.TwoWay);
 
     /// <summary>
     /// Identifies the DateAndTimeString bindable property.
     /// </summary>
     public static readonly BindableProperty DateAndTimeStringProperty =
-        BindableProperty.Create(nameof(DateAndTimeString), typeof(string), typeof(DatePicker), string.Empty, BindingMode.OneWayToSource);
+        BindableProperty.Create(nameof(DateAndTimeString), typeof(string), typeof(DatePickerMaui), string.Empty, BindingMode.OneWayToSource);
 
     // Identifies the ShowClearButton bindable property.
     public static readonly BindableProperty ShowClearButtonProperty =
-        BindableProperty.Create(nameof(ShowClearButton), typeof(bool), typeof(DatePicker), false, BindingMode.OneWay);
+        BindableProperty.Create(nameof(ShowClearButton), typeof(bool), typeof(DatePickerMaui), false, BindingMode.OneWay);
 
     /// <summary>
     /// Identifies the AllowValueToBeCleared bindable property.
     /// </summary>
     public static readonly BindableProperty AllowValueToBeClearedProperty =
-        BindableProperty.Create(nameof(AllowValueToBeCleared), typeof(bool), typeof(DatePicker), true, BindingMode.OneWay, propertyChanged: AllowValueToBeClearedPropertyChanged);
+        BindableProperty.Create(nameof(AllowValueToBeCleared), typeof(bool), typeof(DatePickerMaui), true, BindingMode.OneWay, propertyChanged: AllowValueToBeClearedPropertyChanged);
 
     /// <summary>
     /// Identifies the IsDisabled bindable property.
     /// </summary>
     public static readonly BindableProperty IsDisabledProperty =
-        BindableProperty.Create(nameof(IsDisabled), typeof(bool), typeof(DatePicker), false, defaultBindingMode: BindingMode.TwoWay);
+        BindableProperty.Create(nameof(IsDisabled), typeof(bool), typeof(DatePickerMaui), false, defaultBindingMode: BindingMode.TwoWay);
 
     /// <summary>
     /// Identifies the MaxDateValue bindable property.
     /// </summary>
     public static readonly BindableProperty MaxDateValueProperty =
-        BindableProperty.Create(nameof(MaxDateValue), typeof(DateTime), typeof(DatePicker), new DateTime(2050, 12, 31), defaultBindingMode: BindingMode.TwoWay);
+        BindableProperty.Create(nameof(MaxDateValue), typeof(DateTime), typeof(DatePickerMaui), new DateTime(2050, 12, 31), defaultBindingMode: BindingMode.TwoWay);
     #endregion
 
     #region Callbacks

@@ -35,7 +35,7 @@ namespace Quararel.Maui.Controls
         private void InitializeComponent()
         {
             var resources = new ResourceDictionary();
-            resources.SetAndLoadSource(
+            Microsoft.Maui.Controls.Xaml.ResourceDictionaryHelpers.LoadFromSource(resources,
                 new Uri("/Resources/Styles/Styles.xaml;assembly=Quararel.Maui", UriKind.RelativeOrAbsolute),
                 "Resources/Styles/Styles.xaml",
                 typeof(DropDownList).Assembly,

@@ -20,7 +20,7 @@ namespace Quararel.Maui.Controls
         public static readonly BindableProperty
             MapUrlProperty = BindableProperty.Create(propertyName: "MapUrl",
                 returnType: typeof(string),
-                declaringType: typeof(Geolocation),
+                declaringType: typeof(GeoLocation),
                 defaultBindingMode: BindingMode.TwoWay,
                 defaultValue: null,
                 propertyChanged: MapUrlPropertyChanged);

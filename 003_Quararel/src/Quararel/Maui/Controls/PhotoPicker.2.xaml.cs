@@ -155,7 +155,7 @@ public partial class PhotoPicker : PrimaryControlBase
     private void InitializeComponent()
     {
         Resources = new ResourceDictionary();
-        Resources.SetAndLoadSource(
+        Microsoft.Maui.Controls.Xaml.ResourceDictionaryHelpers.LoadFromSource(Resources,
             new Uri("/Resources/Styles/Styles.xaml;assembly=Quararel.Maui", UriKind.RelativeOrAbsolute),
             "Resources/Styles/Styles.xaml",
             typeof(PhotoPicker).Assembly,
