@@ -87,7 +87,11 @@ public partial class App : Application
         LoadStyles();
 
         MainPage = new AppShell();
+        OnMainPageCreated();
     }
+
+    partial void OnMainPageCreated();
+
     /// <summary>
     /// A new Command is created on each read; a null message falls back to the default
     /// session-expired text.

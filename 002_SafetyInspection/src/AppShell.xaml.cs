@@ -513,7 +513,7 @@ public partial class AppShell : Shell
         if (Preferences.Get("UserPreferedLanguage", null) != null)
         {
             var selectedLanguage = Preferences.Get("UserPreferedLanguage", null);
-            LocalizationResourceManager.Instance.SetCulture(CultureInfo.GetCultureInfo(selectedLanguage));
+            SafetyInspection.Helpers.LocalizationResourceManager.Instance.SetCulture(CultureInfo.GetCultureInfo(selectedLanguage));
         }
     }
 

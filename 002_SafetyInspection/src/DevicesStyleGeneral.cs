@@ -3,7 +3,6 @@ namespace SafetyInspection {
     /// DevicesStyleGeneral
     /// </summary>
     [global::Microsoft.Maui.Controls.Xaml.XamlCompilationAttribute(global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
-    [global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("DevicesStyleGeneral.xaml")]
     public partial class DevicesStyleGeneral : global::Microsoft.Maui.Controls.ResourceDictionary {
         
         public DevicesStyleGeneral() {

@@ -1,6 +1,5 @@
 namespace SafetyInspection;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class DevicesStyleGeneralValvoto : ResourceDictionary
 {
     /// <summary>

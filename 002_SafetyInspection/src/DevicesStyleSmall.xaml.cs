@@ -4,7 +4,6 @@ using Microsoft.Maui.Controls.Xaml;
 namespace SafetyInspection
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("DevicesStyleSmall.xaml")] // ohne subfolder
     public partial class DevicesStyleSmall : ResourceDictionary
     {
         /// <summary>
@@ -12,5 +11,10 @@ namespace SafetyInspection
         /// small-screen style objects.
         /// </summary>
         public static DevicesStyleSmall SharedInstance { get; } = new DevicesStyleSmall();
+
+        public DevicesStyleSmall()
+        {
+            InitializeComponent();
+        }
     }
 }

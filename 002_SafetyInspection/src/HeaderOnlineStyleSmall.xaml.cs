@@ -7,7 +7,6 @@ using Syncfusion.Maui.Picker;
 
 namespace SafetyInspection
 {
-    [XamlFilePath("HeaderOnlineStyleSmall.xaml")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HeaderOnlineStyleSmall : ResourceDictionary
     {

@@ -2,7 +2,7 @@ using Microsoft.Extensions.Logging;
 using Quararel.Maui.Extensions;
 using SafetyInspection.Services;
 using SafetyInspection.ViewModels;
-using SafetyInspection.Data;
+using SafetyInspection.Services.Routing;
 using SafetyInspection.Views;
 using RGPopup.Maui.Extensions;
 using CommunityToolkit.Maui;
@@ -18,8 +18,6 @@ public static class MauiProgram
     public static MauiApp CreateMauiApp()
     {
         var builder = MauiApp.CreateBuilder();
-
-        builder.Services.AddSingleton<ISerializationService, SerializationService>();
 
         builder.UseMauiApp<App>()
 			.UseSentry(options =>
@@ -67,21 +65,19 @@ public static class MauiProgram
 	});
 #endif
         // Register database as Singleton
-        builder.Services.AddSingleton<SafetyInspectionDatabase>();
+        builder.Services.AddSingleton(_ => App.Database);
 
-        // Register services and view models
-        builder.Services.AddTransient<IDateTime, SystemDateTime>();
-        builder.Services.AddTransient<ILocalStorageJobPhoto, LocalStorageJobPhoto>();
-        builder.Services.AddTransient<IAddJobsService, AddJobsService>();
-        builder.Services.AddTransient<IInspectionService, InspectionService>();
+        // Register services and view models (the services are the ones App registers with Splat)
+        builder.Services.AddTransient(_ => Splat.Locator.Current.GetService<IRestService>());
+        builder.Services.AddTransient(_ => Splat.Locator.Current.GetService<IRoutingService>());
 
-        builder.Services.AddTransient<AddJobsViewModel>();
-        builder.Services.AddTransient<InspectionViewModel>();
+        builder.Services.AddTransient<CreateInspectionViewModel>();
+        builder.Services.AddTransient<InspectViewModel>();
         builder.Services.AddTransient<HomeViewModel>();
 
         // Register pages
-        builder.Services.AddTransient<AddJobsPage>();
-        builder.Services.AddTransient<InspectionPage>();
+        builder.Services.AddTransient<CreateInspectionPage>();
+        builder.Services.AddTransient<InspectPage>();
         builder.Services.AddTransient<HomePage>();
 
 

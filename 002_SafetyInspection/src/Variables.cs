@@ -1,6 +1,7 @@
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls.Shapes;
+using Path = System.IO.Path;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics;
 using ObdaRix.Resources;

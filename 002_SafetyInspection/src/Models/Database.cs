@@ -1,7 +1,6 @@
 using CommunityToolkit.Maui.Converters;
 using Newtonsoft.Json;
 using Sentry;
-using SafetyInspection.Resources.Localization;
 using SafetyInspection.Services;
 using SQLite;
 using SQLitePCL;

@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.Input;
 using Newtonsoft.Json;
-using SafetyInspection.Messages;
 using SafetyInspection.Models;
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -280,7 +279,7 @@ namespace SafetyInspection.ViewModels
             AddNewRPList = new ObservableCollection<Quararel.Maui.Models.CheckboxListItem>();
             AddNewRPSearchCommand = new Command(async () => await SearchNewRPs());
             AddNewRPsCommand = new Command(async () => await AddNewRPs());
-            CheckboxColor = (_Variables.IsValvoToEHS) ? Quararel.Maui.Models.Enums.CheckboxColor.AccentColor : Quararel.Maui.Models.Enums.CheckboxColor.PrimaryColor;
+            CheckboxColor = (_Variables.IsValvoToEHS) ? Quararel.Maui.Models.Enums.CheckboxColor.Blue : Quararel.Maui.Models.Enums.CheckboxColor.Green;
         }
         public InspectObservationViewModel() : this(null, null) { }
         #endregion
@@ -392,7 +391,7 @@ namespace SafetyInspection.ViewModels
                 else
                 {
                     InspectSubCatPhotoDetailViewModel.PassedSelectedItem = SelectedPhoto;
-                    _Routing.NavigateTo(nameof(SafetyInspection.Pages.InspectSubCatPhotoDetail));
+                    _Routing.NavigateTo("InspectSubCatPhotoDetail");
                 }
             }
             if (propertyName == "PhotoPickerErrorMessage" && PhotoPickerErrorMessage != "")
@@ -417,14 +416,14 @@ namespace SafetyInspection.ViewModels
             ObservationType.Add(new Quararel.Maui.Models.RadioButtonListItem()
             {
                 Value = "F",
-                Color = Quararel.Maui.Models.Enums.RadioButtonColor.AccentColor,
+                Color = Quararel.Maui.Models.Enums.RadioButtonColor.Blue,
                 Label = "Negative",
                 IsChecked = true
             });
             ObservationType.Add(new Quararel.Maui.Models.RadioButtonListItem()
             {
                 Value = "P",
-                Color = Quararel.Maui.Models.Enums.RadioButtonColor.PrimaryColor,
+                Color = Quararel.Maui.Models.Enums.RadioButtonColor.Green,
                 Label = "Positive"
             });
 
@@ -1004,7 +1003,7 @@ namespace SafetyInspection.ViewModels
                                 }
                                 RPList.Add(new Quararel.Maui.Models.CheckboxListItem()
                                 {
-                                    Color = Quararel.Maui.Models.Enums.CheckboxColor.PrimaryColor,
+                                    Color = Quararel.Maui.Models.Enums.CheckboxColor.Green,
                                     Value = sContractorItem[0],
                                     Label = sContractorItem[1],
                                     IsChecked = IsChecked
@@ -1014,7 +1013,7 @@ namespace SafetyInspection.ViewModels
                             {
                                 RPList.Add(new Quararel.Maui.Models.CheckboxListItem()
                                 {
-                                    Color = Quararel.Maui.Models.Enums.CheckboxColor.PrimaryColor,
+                                    Color = Quararel.Maui.Models.Enums.CheckboxColor.Green,
                                     Value = sContractorItem[0],
                                     Label = sContractorItem[1],
                                     IsChecked = false
@@ -1144,7 +1143,7 @@ namespace SafetyInspection.ViewModels
                 {
                     AddNewRPList.Add(new Quararel.Maui.Models.CheckboxListItem()
                     {
-                        Color = Quararel.Maui.Models.Enums.CheckboxColor.PrimaryColor,
+                        Color = Quararel.Maui.Models.Enums.CheckboxColor.Green,
                         Value = Items.i,
                         Label = Items.n,
                         IsChecked = false

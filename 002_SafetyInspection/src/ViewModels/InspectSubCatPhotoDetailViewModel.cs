@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Platform;
-using SafetyInspection.Controls;
 using SafetyInspection.Models;
 using SafetyInspection.Services;
 using SafetyInspection.Services.Dialogs;

@@ -8,7 +8,6 @@ using SafetyInspection.Services;
 using SafetyInspection.Services.Dialogs;
 using SafetyInspection.Services.Routing;
 using ObdaRix.Models;
-using ObdaRix.Repositories;
 using ObdaRix.Resources;
 using ObdaRix.Utilities;
 using Splat;
@@ -347,7 +346,7 @@ class RegistrationViewModel : BaseViewModel
             foreach (var sg in serviceGroups)
             {
                 CheckboxItems.Add(new CheckboxListItem {
-                    Color = CheckboxColor.Default,
+                    Color = CheckboxColor.Black,
                     Value=sg.i,
                     Label = sg.n.Replace("Industry","Ind")
                 });

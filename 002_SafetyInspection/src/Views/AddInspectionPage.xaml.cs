@@ -2,17 +2,13 @@ using RGPopup.Maui.Extensions;
 using RGPopup.Maui.Pages;
 using SafetyInspection.Helpers;
 using SafetyInspection.Services;
-using SafetyInspection.Services.ApiSync;
 using Microsoft.Maui.Layouts;
 using Path = System.IO.Path;
-using Core.Interfaces;
-using SafetyInspection.Services.GraphQL;
 using Microsoft.Maui.Storage;
 using Splat;
 
 namespace SafetyInspection.Views;
 
-[XamlFilePath("Views/EditInspectionPage.xaml")]
 public partial class EditInspectionPage : ContentPage
 {
     private readonly IVariables _Variables;

@@ -1,12 +1,10 @@
 using SafetyInspection.Views;
 using SafetyInspection.ViewModels;
 using SafetyInspection.Services;
-using Syncfusion.Maui.Popup;
 using Microsoft.Maui.Graphics;
 using SafetyInspection.Helpers;
 using static Microsoft.Maui.ApplicationModel.Permissions;
 using Microsoft.Maui.Layouts;
-using Syncfusion.Maui.ListView;
 using Quararel.Maui.Controls;
 
 namespace SafetyInspection.Views;

@@ -1,16 +1,10 @@
 using System.Collections.ObjectModel;
 using ObdaRix.Services;
-using ObdaRix.Shared.ViewModels;
-using ObdaRix.Models.Model;
-using ObdaRix.Models.ObjectModel;
 using RGPopup.Maui.Pages;
-using ObdaRix.Shared.Resources.Strings;
 using Point = Microsoft.Maui.Graphics.Point;
 using Rect = Microsoft.Maui.Graphics.Rect;
 using Color = Microsoft.Maui.Graphics.Color;
 using Microsoft.Maui.Graphics;
-using SafetyInspection.PopupPages;
-using ObdaRix.Shared.Views;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Layouts;
@@ -39,9 +33,9 @@ public partial class InspectPage : ContentPage, IHasListView
         NameScope.SetNameScope(this, nameScope);
         nameScope.RegisterName("this", this);
 
-        var phoneTemplate = new DataTemplate(LoadPhoneTemplate);
-        var tabletTemplate = new DataTemplate(LoadTabletTemplate);
-        var observationTemplate = new DataTemplate(LoadObservationTemplate);
+        var phoneTemplate = new DataTemplate(LoadDataTemplate);
+        var tabletTemplate = CreateOpenCellTemplate();
+        var observationTemplate = CreateObservationRowTemplate();
         var templateSelector = new CategoryStatusTemplateSelector
         {
             PhoneTemplate = phoneTemplate,

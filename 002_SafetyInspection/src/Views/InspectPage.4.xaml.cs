@@ -1,9 +1,6 @@
 using CommunityToolkit.Maui.Views;
-using Microsoft.Maui.Controls.PlatformConfiguration;
-using Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific;
 using SafetyInspection.Helpers;
 using SafetyInspection.Models;
-using SafetyInspection.SqLite;
 using SafetyInspection.ViewModels;
 using ObdaRix;
 using ObdaRix.Services;
@@ -14,21 +11,6 @@ namespace SafetyInspection.Views;
 
 public partial class InspectPage : ContentPage, IHasListView
 {
-    public InspectPage()
-    {
-        InitializeComponent();
-        On<iOS>().SetUseSafeArea(true);
-        if (DeviceInfo.Current.Platform == DevicePlatform.iOS || DeviceInfo.Current.Platform == DevicePlatform.Android)
-        {
-            MyOff();
-        }
-
-        // The same instance is kept in the field and used as the binding source, so later code on
-        // the field and the page's bindings act on one view model.
-        BindingContext = this.viewModel = ViewModelLocator.Instance.Resolve<ContentViewModel>();
-        HandleUpButtonRefresh();
-    }
-
     private DataTemplate CreateOpenCellTemplate()
     {
         // The factory runs once per realized cell, so each row gets its own grid, label and image.

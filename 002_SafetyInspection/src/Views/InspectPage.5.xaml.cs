@@ -11,11 +11,6 @@ namespace SafetyInspection.Views;
 
 public partial class InspectPage : ContentPage, IHasListView
 {
-	public InspectPage()
-	{
-		InitializeComponent();
-	}
-
 	private DataTemplate CreateObservationRowTemplate()
 	{
 		// The factory runs once per realised row, so each cell gets its own grid, label and
@@ -78,19 +73,5 @@ public partial class InspectPage : ContentPage, IHasListView
 				View = rowGrid
 			};
 		});
-	}
-
-	/// <summary>
-	/// Looks up a style or resource by key, page resources first, then application resources, so a
-	/// page-level entry overrides an app-wide one. Returns null when neither has the key; callers
-	/// cast with "as Style", so a missing key leaves the default style.
-	/// </summary>
-	private object FindResource(string key)
-	{
-		if (Resources != null && Resources.TryGetValue(key, out var value))
-			return value;
-		if (Application.Current?.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
-			return value;
-		return null;
 	}
 }

@@ -27,6 +27,7 @@ public partial class InspectSubCatDetailPage : ContentPage
         _Variables = Locator.Current.GetService<IVariables>();
 
         InitializeComponent();
+        PhotoList.ItemTemplate = LoadDataTemplate();
 
         // Must run after InitializeComponent, because BtnAddNewParties exists only once the XAML
         // has loaded.

@@ -12,21 +12,14 @@ namespace SafetyInspection.Views;
 public partial class InspectSubCatPage : ContentPage
 {
 	/// <summary>
-	/// Sub Category Page
-	/// </summary>
-	public InspectSubCatPage()
-	{
-		InitializeComponent();
-    }
-
-	/// <summary>
 	/// Builds the whole page in code; the view model is set before any binding is added.
 	/// </summary>
-	private void InitializeComponent()
+	private void InitializeContent()
 	{
 		var nameScope = NameScope.GetNameScope(this) ?? new NameScope();
 		NameScope.SetNameScope(this, nameScope);
-		nameScope.RegisterName("this", this);
+		if (nameScope.FindByName("this") == null)
+			nameScope.RegisterName("this", this);
 		if (StyleId == null)
 			StyleId = "this";
 
@@ -191,7 +184,7 @@ public partial class InspectSubCatPage : ContentPage
 		};
 		Grid.SetRow(subCategoryStack, 0);
 		subCategoryStack.SetBinding(BindableLayout.ItemsSourceProperty, "SubCategories");
-		var subCategoryTemplate = new DataTemplate(new el { root = this }.LoadDataTemplate);
+		var subCategoryTemplate = (DataTemplate)FindResource("LoadDataTemplate");
 		BindableLayout.SetItemTemplate(subCategoryStack, subCategoryTemplate);
 		contentGrid.Children.Add(subCategoryStack);
 

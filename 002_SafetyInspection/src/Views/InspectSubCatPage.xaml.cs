@@ -27,6 +27,7 @@ public partial class InspectSubCatPage : ContentPage
         // SetHeaderTitle would then throw.
         _Variables = Locator.Current.GetService<IVariables>();
         InitializeComponent();
+        InitializeContent();
     }
 
     protected async override void OnAppearing()

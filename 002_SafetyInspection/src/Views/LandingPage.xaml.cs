@@ -3,7 +3,7 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 using Splat;
 using Quararel.Maui.Logging;
-using Quararel.Maui.Platform;
+using static Quararel.Maui.Platform;
 
 namespace SafetyInspection.Views;
 

@@ -1,6 +1,5 @@
 using SafetyInspection.Services;
 using SafetyInspection.Services.Dialogs;
-using SafetyInspection.Services.Local;
 using SafetyInspection.Services.Routing;
 using ObdaRix.Resources;
 using Microsoft.Maui.ApplicationModel;
@@ -11,8 +10,6 @@ using System.Threading.Tasks;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.PlatformConfiguration;
-using Microsoft.Maui.Controls.PlatformConfiguration.AndroidSpecific;
-using Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific;
 using Newtonsoft.Json;
 
 namespace SafetyInspection.Views

@@ -1,6 +1,5 @@
 using Quararel.Maui;
 using Quararel.Maui.Extensions;
-using Quararel.Maui.Forms;
 using Quararel.Maui.Models;
 using ObdaRix.Resources;
 using SafetyInspection.Services;

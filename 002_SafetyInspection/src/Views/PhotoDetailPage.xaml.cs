@@ -1,12 +1,11 @@
 using Microsoft.Maui.Controls;
-using Quararel.Maui.Controls.PhotoEditor;
 using SafetyInspection.ViewModels;
 using Splat;
 using System.IO;
+using static Quararel.Maui.Controls.PhotoEditor;
 
 namespace SafetyInspection.Views;
 
-[Microsoft.Maui.Controls.Xaml.XamlFilePath("Views/PhotoDetailPage.xaml")]
 public partial class PhotoDetailPage : ContentPage
 {
 	private readonly IVariables _Variables;
@@ -16,6 +15,7 @@ public partial class PhotoDetailPage : ContentPage
 		// The service must be resolved before SetElementSize runs, because that method reads it.
 		_Variables = Splat.Locator.Current.GetService<IVariables>();
 		InitializeComponent();
+		ChecklistView.ItemTemplate = new DataTemplate(new ji().LoadDataTemplate);
         SetElementSize();
     }
 

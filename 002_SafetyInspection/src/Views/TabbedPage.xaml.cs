@@ -76,7 +76,7 @@ public partial class BottomTabsPage : TabbedPage
 
         // Blocks on the async check with .Result inside the constructor, so the UI thread waits
         // for the rest call.
-        if (_Variables.SelectedApp == Apps.ObdaRix && _Variables.Auth == 0 && _RestService.IsNewInspectionsAccountCreationFlow().Result)
+        if (_Variables.SelectedApp == (int)ObdaRix.Models.Apps.ObdaRix && _Variables.Auth == 0 && _RestService.IsNewInspectionsAccountCreationFlow().Result)
         {
             // Not awaited: the landing page push starts while the constructor returns.
             GoToLandingPage();

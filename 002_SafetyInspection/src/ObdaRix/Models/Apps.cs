@@ -9,6 +9,12 @@ namespace ObdaRix.Models
 
         EHS = 1,
 
-        Unified = 2
+        Unified = 2,
+
+        Inspection = 3,
+
+        PreQuest = 4,
+
+        ObdaRix = 5
     }
 }

@@ -1,7 +1,6 @@
 using Sentry;
 using SQLite;
 using Microsoft.Maui.Dispatching;
-using SafetyInspection.Interfaces;
 using SafetyInspection.Models;
 using SafetyInspection.Services;
 using SafetyInspection.Services.Dialogs;

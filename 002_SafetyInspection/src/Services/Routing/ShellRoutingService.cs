@@ -1,4 +1,3 @@
-using SafetyInspection.Constants;
 
 namespace SafetyInspection.Services.Routing {
     public class ShellRoutingService : IRoutingService {

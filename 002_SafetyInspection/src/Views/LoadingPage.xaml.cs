@@ -1,0 +1,9 @@
+namespace SafetyInspection.Views;
+
+public partial class LoadingPage : ContentPage
+{
+    public LoadingPage()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,9 @@
+namespace SafetyInspection.Views;
+
+public partial class PhotoPage : ContentPage
+{
+    public PhotoPage()
+    {
+        InitializeComponent();
+    }
+}
