@@ -11,9 +11,9 @@ namespace SafetyInspection
         public const string SystemKeyPassword = "SYSTEM_KEY_PASSWORD_PLACEHOLDER";
         /// <summary>
         /// The common endpoints accept sign-in from any Azure AD tenant rather than one fixed
-        /// tenant.
+        /// tenant. A host off a device points the token address at its sign-in stand-in.
         /// </summary>
-        public const string OAuthTokenURL = "https://login.microsoftonline.com/common/oauth2/token";
+        public static string OAuthTokenURL = "https://login.microsoftonline.com/common/oauth2/token";
         public const string OAuthLoginURL = "https://login.microsoftonline.com/common/oauth2/authorize";
         public const string OAuthClientId = "OAUTH_CLIENT_ID_PLACEHOLDER";
         public const string SentryDsn = "SENTRY_DSN_PLACEHOLDER";

@@ -84,6 +84,9 @@ namespace SafetyInspection
         const string _BackGroundColor = "#10a04c";
         const string _SessionToken = "SessionToken";
 
+        /// <summary>The app's own data folder on the device; a host off a device points it at its data folder.</summary>
+        public static string DataFolder = "/data/data/" + AppInfo.PackageName;
+
         public String ServerDomain = "http://login.fieldaudit.example";
         public String ServerSSLDomain = "https://login.fieldaudit.example";
 
@@ -975,7 +978,7 @@ namespace SafetyInspection
             }
             else
             {
-                dbPath = "/data/data/" + AppInfo.PackageName + "/app_appdata/";
+                dbPath = DataFolder + "/app_appdata/";
 
                 if (!Directory.Exists(dbPath))
                 {
@@ -1002,7 +1005,7 @@ namespace SafetyInspection
             }
             else
             {
-                databasePath = "/data/data/" + AppInfo.PackageName + "/databases/";
+                databasePath = DataFolder + "/databases/";
             }
             return databasePath;
         }

@@ -14,6 +14,10 @@ namespace Sentry.Maui
         {
             var options = new SentryMauiOptions();
             configureOptions?.Invoke(options);
+            // A DSN that is no address (the placeholder a release build fills in) leaves reporting
+            // off, as an empty one does, instead of failing the start.
+            if (!Uri.TryCreate(options.Dsn, UriKind.Absolute, out _))
+                options.Dsn = string.Empty;
             SentrySdk.Init(options);
             return builder;
         }

@@ -731,7 +731,7 @@ namespace SafetyInspection.Views
             parameters["code"] = code;
             parameters["redirect_uri"] = "obdarix://auth";
 
-            var microsoftResponse = await _RestService.PostWebServiceAsync("https://login.microsoftonline.com/common/oauth2/token", parameters);
+            var microsoftResponse = await _RestService.PostWebServiceAsync(Constants.OAuthTokenURL, parameters);
 
             // An empty or blank reply from the token endpoint ends the sign-in with the same
             // invalid-SSO message used for a state mismatch.

@@ -523,7 +523,7 @@ public partial class NewLoginPage : ContentPage
             ["redirect_uri"] = "obdarix://auth"
         };
 
-        var microsoftResponse = await _RestService.PostWebServiceAsync("https://login.microsoftonline.com/common/oauth2/token", queryDict);
+        var microsoftResponse = await _RestService.PostWebServiceAsync(Constants.OAuthTokenURL, queryDict);
 
         if (string.IsNullOrWhiteSpace(microsoftResponse))
         {

@@ -133,7 +133,7 @@ namespace SafetyInspection.Services.Identity {
             MicrosoftAuthResponse refreshTokenForm =
                 Newtonsoft.Json.JsonConvert.
                 DeserializeObject<MicrosoftAuthResponse>(
-                    await _RestService.PostWebServiceAsync("https://login.microsoftonline.com/common/oauth2/token", values)
+                    await _RestService.PostWebServiceAsync(Constants.OAuthTokenURL, values)
                 );
 
             // Both tokens are replaced together, so the old refresh token is no longer stored once
