@@ -16,6 +16,9 @@ namespace SafetyInspection.Host
         readonly List<(string Text, Action Act)> _Targets = new();
         readonly List<(string Name, object Field)> _Fields = new();
         Dialog _Dialog;
+        readonly HashSet<(WebView, string)> _Loaded = new();
+        readonly Dictionary<ImageSource, string> _Images = new();
+        static readonly HttpClient Web = new();
         string _LastLabel;
 
         class Dialog
@@ -156,6 +159,18 @@ namespace SafetyInspection.Host
                     text.AppendLine($"{pad}[imagebutton {name}]");
                     Target(name, () => ((IButtonController)imageButton).SendClicked());
                     return;
+                case Image image when image.GestureRecognizers.Count > 0 || image.Source is StreamImageSource:
+                    var icon = image.Source is FileImageSource iconFile ? Path.GetFileNameWithoutExtension(iconFile.File) : image.Source is StreamImageSource stream ? Read(stream) : "image";
+                    text.AppendLine($"{pad}[image {icon}]");
+                    AddTaps(image, icon);
+                    return;
+                case WebView web:
+                    // A phone's web view loads its address once it is shown.
+                    var address = (web.Source as UrlWebViewSource)?.Url;
+                    if (address != null && _Loaded.Add((web, address)))
+                        _ = Task.Run(() => Web.GetAsync(address));
+                    text.AppendLine($"{pad}[web {address}]");
+                    return;
                 case Entry entry:
                     Field(entry.Placeholder, entry);
                     text.AppendLine($"{pad}[entry {_Fields[^1].Name}: {(entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "****" : entry.Text)}]");
@@ -193,6 +208,18 @@ namespace SafetyInspection.Host
                 AddTaps(view, RowText(view));
             foreach (var child in ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>())
                 Walk(child, text, depth + (element is Layout ? 0 : 1));
+        }
+
+        /// <summary>A phone reads an image's stream when it shows the image: its size, or that it could not be read.</summary>
+        string Read(StreamImageSource source)
+        {
+            if (!_Images.TryGetValue(source, out var shown))
+            {
+                try { using var read = source.Stream(CancellationToken.None).Result; var bytes = new MemoryStream(); read.CopyTo(bytes); shown = $"{bytes.Length} bytes"; }
+                catch { shown = "unreadable"; }
+                _Images[source] = shown;
+            }
+            return shown;
         }
 
         static string Display(Picker picker, object item)
