@@ -58,6 +58,9 @@ namespace SafetyInspection.Host
             get
             {
                 var page = _Window.Page;
+                // A popup page on RGPopup's stack shows over everything else.
+                if (RGPopup.Maui.Services.PopupNavigation.Instance.PopupStack.Count > 0)
+                    return RGPopup.Maui.Services.PopupNavigation.Instance.PopupStack[^1];
                 if (page?.Navigation.ModalStack.Count > 0)
                     page = page.Navigation.ModalStack[^1];
                 if (page is Shell shell)
@@ -180,7 +183,12 @@ namespace SafetyInspection.Host
                     text.AppendLine($"{pad}[switch {(toggle.IsToggled ? "on" : "off")}]");
                     return;
                 case DatePicker date:
-                    text.AppendLine($"{pad}[date {date.Date:yyyy-MM-dd}]");
+                    Field(null, date);
+                    text.AppendLine($"{pad}[date {_Fields[^1].Name}: {date.Date:yyyy-MM-dd}]");
+                    return;
+                case TimePicker time:
+                    Field(null, time);
+                    text.AppendLine($"{pad}[time {_Fields[^1].Name}: {time.Time:hh\\:mm}]");
                     return;
                 case ListView list:
                     WalkListView(list, text, depth);
@@ -194,6 +202,13 @@ namespace SafetyInspection.Host
             foreach (var child in ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>())
                 Walk(child, text, depth + (element is Layout ? 0 : 1));
         }
+
+        static bool Takes(object field, string value) => field switch
+        {
+            TimePicker => TimeSpan.TryParse(value, System.Globalization.CultureInfo.InvariantCulture, out _),
+            DatePicker => DateTime.TryParse(value, System.Globalization.CultureInfo.InvariantCulture, out _) && !TimeSpan.TryParse(value, System.Globalization.CultureInfo.InvariantCulture, out _),
+            _ => field is not InputView,
+        };
 
         static string Display(Picker picker, object item)
         {
@@ -307,8 +322,10 @@ namespace SafetyInspection.Host
                     if (split < 0) return $"write: {verb} <field> = <value>";
                     var name = rest.Substring(0, split).Trim();
                     var value = rest.Substring(split + 1).Trim();
-                    var field = _Fields.FirstOrDefault(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase)).Field
-                        ?? _Fields.FirstOrDefault(f => f.Name.Contains(name, StringComparison.OrdinalIgnoreCase)).Field;
+                    // A pick goes to a field that takes its value (a date picker a date, a time picker a time) where one has that name.
+                    object Find(IEnumerable<(string Name, object Field)> fields) => fields.FirstOrDefault(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase)).Field
+                        ?? fields.FirstOrDefault(f => f.Name.Contains(name, StringComparison.OrdinalIgnoreCase)).Field;
+                    var field = Find(_Fields.Where(f => verb == "type" || Takes(f.Field, value))) ?? Find(_Fields);
                     switch (field)
                     {
                         case Entry entry:
@@ -324,6 +341,12 @@ namespace SafetyInspection.Host
                             var index = items.FindIndex(i => string.Equals(i, value, StringComparison.OrdinalIgnoreCase));
                             if (index < 0) return $"'{name}' has no item '{value}'";
                             picker.SelectedIndex = index;
+                            return null;
+                        case DatePicker date when Takes(date, value):
+                            date.Date = DateTime.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+                            return null;
+                        case TimePicker time when Takes(time, value):
+                            time.Time = TimeSpan.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
                             return null;
                     }
                     return $"no field is named '{name}'";

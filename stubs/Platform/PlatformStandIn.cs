@@ -53,6 +53,7 @@ namespace SafetyInspection.Platform
             Set(typeof(Contacts), "SetDefault", new StandInContacts(settings.Contacts));
             Set(typeof(WebAuthenticator), "SetDefault", new StandInWebAuthenticator(settings));
             Set(typeof(MediaPicker), "SetDefault", new StandInMediaPicker(settings));
+            Microsoft.Maui.Controls.DependencyService.RegisterSingleton<Microsoft.Maui.Controls.Internals.IFontNamedSizeService>(new NamedFontSizes());
             PatchPermissions();
         }
 
@@ -186,5 +187,16 @@ namespace SafetyInspection.Platform
             timer?.Dispose();
             timer = null;
         }
+    }
+
+    /// <summary>The sizes an Android phone gives named font sizes (FontSize="Large" and the like).</summary>
+    sealed class NamedFontSizes : Microsoft.Maui.Controls.Internals.IFontNamedSizeService
+    {
+        public double GetNamedSize(Microsoft.Maui.Controls.NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+        {
+            Microsoft.Maui.Controls.NamedSize.Micro => 10, Microsoft.Maui.Controls.NamedSize.Small => 14, Microsoft.Maui.Controls.NamedSize.Medium => 17,
+            Microsoft.Maui.Controls.NamedSize.Large => 22, Microsoft.Maui.Controls.NamedSize.Title => 24, Microsoft.Maui.Controls.NamedSize.Caption => 12,
+            Microsoft.Maui.Controls.NamedSize.Header => 96, _ => 16,
+        };
     }
 }
