@@ -855,10 +855,10 @@ public partial class PhotoPicker : PrimaryControlBase
             using SKBitmap oriented = originalBitmap.Orient(codec);
             using SKData encoded = oriented.Encode(SKEncodedImageFormat.Jpeg, 75);
 
-            // The encoded data is disposed when this method returns. The factory must not be
-            // called after that, so the editor has to open the stream while the await below is
-            // still pending.
-            ImageSource source = ImageSource.FromStream(() => encoded.AsStream());
+            // The editor may open the stream after this method has returned and disposed the
+            // encoded data, so the source reads a copy of its bytes.
+            byte[] bytes = encoded.ToArray();
+            ImageSource source = ImageSource.FromStream(() => new MemoryStream(bytes));
             await StartPhotoEditor(source);
         }
         catch (Exception ex)
