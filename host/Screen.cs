@@ -57,6 +57,9 @@ namespace SafetyInspection.Host
         {
             get
             {
+                // A popup (RGPopup) is drawn over the app's page.
+                if (RGPopup.Maui.Services.PopupNavigation.Instance.PopupStack is { Count: > 0 } popups)
+                    return popups[^1];
                 var page = _Window.Page;
                 if (page?.Navigation.ModalStack.Count > 0)
                     page = page.Navigation.ModalStack[^1];
@@ -155,6 +158,9 @@ namespace SafetyInspection.Host
                     var name = imageButton.Source is FileImageSource file ? Path.GetFileNameWithoutExtension(file.File) : "image";
                     text.AppendLine($"{pad}[imagebutton {name}]");
                     Target(name, () => ((IButtonController)imageButton).SendClicked());
+                    // Also named with the field it follows, e.g. "Company downbutton", where several share a name.
+                    if (_Fields.Count > 0)
+                        Target($"{_Fields[^1].Name} {name}", () => ((IButtonController)imageButton).SendClicked());
                     return;
                 case Entry entry:
                     Field(entry.Placeholder, entry);

@@ -54,6 +54,7 @@ namespace SafetyInspection.Platform
             Set(typeof(WebAuthenticator), "SetDefault", new StandInWebAuthenticator(settings));
             Set(typeof(MediaPicker), "SetDefault", new StandInMediaPicker(settings));
             PatchPermissions();
+            Microsoft.Maui.Controls.DependencyService.Register<Microsoft.Maui.Controls.Internals.IFontNamedSizeService, FontNamedSizes>();
         }
 
         /// <summary>The phone goes on or off line: ConnectivityChanged is raised on the UI thread.</summary>

@@ -249,7 +249,7 @@ static class Api
         if (!Free(aid)) return "Valid";
         return s switch
         {
-            "InspectionsPerMonth" => Month() < InspLimit ? "Valid" : "Limited",
+            "InspectionsPerMonth" => Month() < InspLimit ? "Valid" : "Upgrade",
             "PreviewsPerMonth" => Reports(true) < PreviewLimit ? "Valid" : "Limited",
             "SubmissionsPerMonth" => Reports(false) < SubmitLimit ? "Valid" : "Limited",
             "OfflineMode" => "Upgrade",

@@ -373,7 +373,7 @@ public partial class HomeViewModel : BaseViewModel
             }
             else
             {
-                await Application.Current.MainPage.Navigation.PushAsync(new CreateInspectionPage());
+                await Application.Current.MainPage.Navigation.PushModalAsync(new CreateInspectionPage());
             }
         }
         else
@@ -425,7 +425,7 @@ public partial class HomeViewModel : BaseViewModel
             //result can be Valid, Limited, or Invalid
             if (result == "Valid")
             {
-                await Application.Current.MainPage.Navigation.PushAsync(new CreateInspectionPage());
+                await Application.Current.MainPage.Navigation.PushModalAsync(new CreateInspectionPage());
             }
             else if (result == "Limited")
             {

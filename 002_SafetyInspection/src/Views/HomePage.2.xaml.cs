@@ -14,6 +14,10 @@ public partial class HomePage : ContentPage
     public HomePage()
     {
         InitializeComponent();
+        // The selector's XAML templates have a Grid root, which a ListView can't show; its rows are these cells.
+        var selector = (SafetyInspection.Templates.JobStatusDataTemplateSelector)Resources["JobStatusTemplateSelector"];
+        selector.PhoneTemplate = new DataTemplate(CreateReportCell);
+        selector.TabletTemplate = new DataTemplate(LoadOpenCellTemplate);
     }
 
     // Row template for the list of open jobs.
