@@ -60,6 +60,9 @@ namespace SafetyInspection.Host
         {
             get
             {
+                // A popup (RGPopup) is drawn over the app's page.
+                if (RGPopup.Maui.Services.PopupNavigation.Instance.PopupStack is { Count: > 0 } popups)
+                    return popups[^1];
                 var page = _Window.Page;
                 // A popup page on RGPopup's stack shows over everything else.
                 if (RGPopup.Maui.Services.PopupNavigation.Instance.PopupStack.Count > 0)
@@ -161,6 +164,9 @@ namespace SafetyInspection.Host
                     var name = imageButton.Source is FileImageSource file ? Path.GetFileNameWithoutExtension(file.File) : "image";
                     text.AppendLine($"{pad}[imagebutton {name}]");
                     Target(name, () => ((IButtonController)imageButton).SendClicked());
+                    // Also named with the field it follows, e.g. "Company downbutton", where several share a name.
+                    if (_Fields.Count > 0)
+                        Target($"{_Fields[^1].Name} {name}", () => ((IButtonController)imageButton).SendClicked());
                     return;
                 case Image image when image.GestureRecognizers.Count > 0 || image.Source is StreamImageSource:
                     var icon = image.Source is FileImageSource iconFile ? Path.GetFileNameWithoutExtension(iconFile.File) : image.Source is StreamImageSource stream ? Read(stream) : "image";
