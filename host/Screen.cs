@@ -64,9 +64,6 @@ namespace SafetyInspection.Host
                 if (RGPopup.Maui.Services.PopupNavigation.Instance.PopupStack is { Count: > 0 } popups)
                     return popups[^1];
                 var page = _Window.Page;
-                // A popup page on RGPopup's stack shows over everything else.
-                if (RGPopup.Maui.Services.PopupNavigation.Instance.PopupStack.Count > 0)
-                    return RGPopup.Maui.Services.PopupNavigation.Instance.PopupStack[^1];
                 if (page?.Navigation.ModalStack.Count > 0)
                     page = page.Navigation.ModalStack[^1];
                 if (page is Shell shell)

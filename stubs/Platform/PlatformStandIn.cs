@@ -55,7 +55,6 @@ namespace SafetyInspection.Platform
             Set(typeof(MediaPicker), "SetDefault", new StandInMediaPicker(settings));
             Microsoft.Maui.Controls.DependencyService.RegisterSingleton<Microsoft.Maui.Controls.Internals.IFontNamedSizeService>(new AndroidFontSizes());
             PatchPermissions();
-            Microsoft.Maui.Controls.DependencyService.Register<Microsoft.Maui.Controls.Internals.IFontNamedSizeService, FontNamedSizes>();
         }
 
         /// <summary>The phone goes on or off line: ConnectivityChanged is raised on the UI thread.</summary>

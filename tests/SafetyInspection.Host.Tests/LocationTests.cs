@@ -5,8 +5,8 @@ public class LocationTests : IClassFixture<BackEnd>
     readonly BackEnd _BackEnd;
     public LocationTests(BackEnd backEnd) => _BackEnd = backEnd;
 
-    // Home's row of the seed job 1001 shows its name once home's rows render; until then the row shows its item.
-    static readonly string[] OpenJob = { "tap Bayview Tower", "tap SafetyInspection.Models.job" };
+    // The notice shown after login is acknowledged, then home's row of the seed job 1001 is opened.
+    static readonly string[] OpenJob = { "tap OK", "tap Bayview Tower" };
 
     string GetJob() => _BackEnd.Post("/loginserv.asmx/getjob", ("userid", "101"), ("jobid", "1001"), ("uuid", ""));
 
