@@ -17,6 +17,8 @@ namespace SafetyInspection.Host
         readonly List<(string Name, object Field)> _Fields = new();
         Dialog _Dialog;
         string _LastLabel;
+        string _Row;
+        readonly Dictionary<(string, string), int> _RowImages = new();
 
         class Dialog
         {
@@ -82,6 +84,7 @@ namespace SafetyInspection.Host
         {
             _Targets.Clear();
             _Fields.Clear();
+            _RowImages.Clear();
             _LastLabel = null;
             var text = new StringBuilder();
             var page = CurrentPage;
@@ -152,9 +155,15 @@ namespace SafetyInspection.Host
                     Target(button.Text, () => button.SendClicked());
                     return;
                 case ImageButton imageButton:
-                    var name = imageButton.Source is FileImageSource file ? Path.GetFileNameWithoutExtension(file.File) : "image";
+                    var name = Numbered(imageButton.Source is FileImageSource file ? Path.GetFileNameWithoutExtension(file.File) : "image");
                     text.AppendLine($"{pad}[imagebutton {name}]");
                     Target(name, () => ((IButtonController)imageButton).SendClicked());
+                    return;
+                case Image image when image.Source is FileImageSource source:
+                    // An image is named by its file; a tappable one in a list row also by the row: "name (row text)".
+                    var imageName = Numbered(Path.GetFileNameWithoutExtension(source.File));
+                    text.AppendLine($"{pad}[image {imageName}]");
+                    AddTaps(image, _Row == null ? imageName : $"{imageName} ({_Row})");
                     return;
                 case Entry entry:
                     Field(entry.Placeholder, entry);
@@ -191,8 +200,20 @@ namespace SafetyInspection.Host
             }
             if (element is View view)
                 AddTaps(view, RowText(view));
+            var rows = element is Layout && BindableLayout.GetItemsSource(element) != null;
             foreach (var child in ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>())
+            {
+                if (rows) _Row = RowText(child);
                 Walk(child, text, depth + (element is Layout ? 0 : 1));
+            }
+            if (rows) _Row = null;
+        }
+
+        /// <summary>Images and image buttons of the same file in one row (or outside rows) are told apart: "name", "name#2", ...</summary>
+        string Numbered(string name)
+        {
+            var seen = _RowImages[(_Row, name)] = _RowImages.GetValueOrDefault((_Row, name)) + 1;
+            return seen > 1 ? name + "#" + seen : name;
         }
 
         static string Display(Picker picker, object item)
@@ -231,6 +252,17 @@ namespace SafetyInspection.Host
             return string.Join(" ", parts);
         }
 
+        /// <summary>A list row's views give its taps; of their texts only the images show, under the row's line.</summary>
+        void WalkRow(View view, string row, StringBuilder text, int depth)
+        {
+            var inner = new StringBuilder();
+            _Row = row;
+            Walk(view, inner, depth);
+            _Row = null;
+            foreach (var line in inner.ToString().Split(Environment.NewLine).Where(l => l.TrimStart().StartsWith("[image ")))
+                text.AppendLine(line);
+        }
+
         void WalkListView(ListView list, StringBuilder text, int depth)
         {
             var templated = list.TemplatedItems;
@@ -242,7 +274,7 @@ namespace SafetyInspection.Host
                 text.AppendLine($"{new string(' ', depth)}- {row}");
                 Target(row, () => list.NotifyRowTapped(index, cell));
                 if (cell is ViewCell viewCell && viewCell.View != null)
-                    Walk(viewCell.View, new StringBuilder(), depth + 2);
+                    WalkRow(viewCell.View, row, text, depth + 2);
             }
         }
 
@@ -265,7 +297,7 @@ namespace SafetyInspection.Host
                 text.AppendLine($"{new string(' ', depth)}- {row}");
                 if (items is SelectableItemsView selectable && selectable.SelectionMode != SelectionMode.None)
                     Target(row, () => selectable.SelectedItem = item);
-                Walk(view, new StringBuilder(), depth + 2);
+                WalkRow(view, row, text, depth + 2);
             }
         }
 

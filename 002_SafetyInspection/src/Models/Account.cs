@@ -496,6 +496,9 @@ namespace SafetyInspection.Models
     [Table("jobs")]
     public class job
     {
+        // The job's name stands for the row on the home list until its row templates show it.
+        public override string ToString() => jobname;
+
         [Column("j"), JsonProperty(PropertyName = "j")]
         public string jobid { get; set; }
 

@@ -31,7 +31,7 @@ public partial class DropDownList : PrimaryControlBase
 
             var label = new Label
             {
-                Style = (Style)Application.Current.Resources["DropDownListViewItemLabelStyle"],
+                Style = (Style)global::Quararel.Maui.Resources.DefaultStyles.SharedInstance["DropDownListViewItemLabelStyle"],
             };
             label.SetBinding(Label.TextProperty, new Binding("Text"));
             Grid.SetRow(label, 0);
