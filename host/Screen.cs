@@ -219,7 +219,8 @@ namespace SafetyInspection.Host
         static string Display(Picker picker, object item)
         {
             var probe = new Label { BindingContext = item };
-            probe.SetBinding(Label.TextProperty, picker.ItemDisplayBinding);
+            // A binding instance can be applied once only, so each probe gets its own copy.
+            probe.SetBinding(Label.TextProperty, picker.ItemDisplayBinding is Binding b ? new Binding(b.Path, b.Mode, b.Converter, b.ConverterParameter, b.StringFormat) : picker.ItemDisplayBinding);
             return probe.Text;
         }
 
