@@ -1,0 +1,110 @@
+namespace SafetyInspection.Host.Tests;
+
+// The inspect tab and its checklist, on the seed job "Bayview Tower - Weekly Walk" (1001): Housekeeping has one
+// safe item, Fall Protection one unsafe item, Electrical nothing answered. Each test has its own server, as each
+// changes the job's answers.
+public class ChecklistTests
+{
+    const string Job = "Bayview Tower - Weekly Walk";
+
+    static string Post(BackEnd server, string op, params (string, string)[] fields) =>
+        server.Post("/loginserv.asmx/" + op, new[] { ("userid", "101"), ("uuid", "x") }.Concat(fields).ToArray());
+
+    [Fact]
+    public void YesAllOnACategoryIsSavedAndRaisesItsGradeAndTheJobsScore()
+    {
+        using var server = new BackEnd();
+        var phone = new Phone(server);
+
+        var run = phone.LogIn("inspector@harbor.example", "Harbor#2024", $"tap {Job}", "tap Electrical", "tap Yes", "tap Update");
+
+        var inspect = run.All[^4];
+        Assert.Contains("Safety score: 50%", inspect);
+        Assert.Contains("- Fall Protection\n   [image catchkbox_p]", inspect);
+        Assert.Contains("- Electrical\n   [image catchkbox_n]", inspect);
+        Assert.Contains("[image greencheckbox]\n  GFCI protection", run.All[^2]);
+        Assert.Contains("Safety score: 75%", run.Last);
+        Assert.Contains("- Electrical\n   [image catchkbox_e]", run.Last);
+        Assert.Contains("\"n\":\"Electrical\",\"r\":\"GEN\",\"j\":\"1001\",\"c\":\"3\",\"m\":\"\",\"i\":\"E\"", Post(server, "getjobcategory", ("jobid", "1001"), ("catid", "0")));
+        Assert.Contains("\"s\":\"75\"", Post(server, "getJobSummary", ("jobid", "1001")));
+    }
+
+    [Fact]
+    public void NoOnAnItemAndTheCategoryCommentAreSavedAndTheGradeFalls()
+    {
+        using var server = new BackEnd();
+        var phone = new Phone(server);
+
+        var run = phone.LogIn("inspector@harbor.example", "Harbor#2024", $"tap {Job}", "tap Housekeeping",
+            "tap emptycheckbox#2 (Materials", "tap OK", "type Category comments = Aisles need sweeping", "tap Update");
+
+        Assert.Contains("[image redcheckbox]\n  [image emptycheckbox]\n  Waste", run.All[^4]);
+        Assert.Contains("Safety score: 33%", run.Last);
+        Assert.Contains("- Housekeeping\n   [image catchkbox_p]", run.Last);
+        var rows = Post(server, "getjobsubcategory", ("jobid", "1001"), ("catid", "1"));
+        Assert.Contains("\"s\":\"12\",\"c\":\"1\",\"n\":\"Materials stacked and stored safely\",\"i\":\"F\"", rows);
+        Assert.Contains("\"m\":\"Aisles need sweeping\"", Post(server, "getjobcategory", ("jobid", "1001"), ("catid", "0")));
+    }
+
+    [Fact]
+    public void TheDetailOfAnItemShowsItsStandardAndRecommendationAndItsValuesAndANewInstanceAreSaved()
+    {
+        using var server = new BackEnd();
+        var phone = new Phone(server);
+
+        var run = phone.LogIn("inspector@harbor.example", "Harbor#2024", $"tap {Job}", "tap Fall Protection", "tap Guardrails",
+            "tap Recommendation", "back", "tap OSHA standard",
+            "type Comments = Rail down on level 3", "tap downbutton", "tap Immediate danger", "tap downbutton#2", "tap Defective equipment",
+            "tap 0 RPs selected", "tap Add responsible parties", "tap Keystone Concrete", "tap OK", "tap Apex Electric", "tap OK",
+            "tap Start new", "tap Update");
+
+        Assert.Contains("Install guardrails before work resumes.", run.All[10]);
+        Assert.Contains("[platform] open https://www.osha.gov/laws-regs/regulations/standardnumber/1926/1926.502", run.Output);
+        Assert.Contains("[button 1 RPs selected]", run.All[^3]);
+        var rows = Post(server, "getjobsubcategory", ("jobid", "1001"), ("catid", "2"));
+        Assert.Contains("\"s\":\"21\",\"c\":\"2\",\"n\":\"Guardrails on open sides and edges?1926.502(b)\",\"i\":\"F\"", rows);
+        Assert.Contains("\"ic\":\"Rail down on level 3\",\"iv\":\"N\",\"ip\":\"5\",\"scl\":\"1\",\"udfOne\":\"2\"", rows);
+        Assert.Contains("\"s\":\"21\",\"c\":\"2\",\"n\":\"Guardrails on open sides and edges?1926.502(b)\",\"i\":\"\"", rows);
+        Assert.Contains("\"ii\":\"1\"", rows);
+        Assert.Contains("\"scl\":\"1~Apex Electric^3~Keystone Concrete\"", Post(server, "getjob", ("jobid", "1001")));
+    }
+
+    [Fact]
+    public void SearchAsksForATextAndOpensTheSubCategoriesOfAHit()
+    {
+        using var server = new BackEnd();
+        var phone = new Phone(server);
+
+        var run = phone.LogIn("inspector@harbor.example", "Harbor#2024", $"tap {Job}", "tap search", "tap Search", "tap OK",
+            "type Search text = guardrail", "tap Search", "tap Guardrails");
+
+        Assert.Contains("--- dialog ---", run.All[^5]);
+        Assert.Contains("- Fall Protection Guardrails on open sides and edges?1926.502(b)", run.All[^2]);
+        Assert.DoesNotContain("Housekeeping", run.All[^2]);
+        Assert.Contains("Fall Protection\n", run.Last);
+        Assert.Contains("Harnesses and lanyards inspected", run.Last);
+    }
+
+    [Fact]
+    public void AnObservationIsAddedEditedAndDeletedOnAnObservationsInspection()
+    {
+        using var server = new BackEnd();
+        Post(server, "updatejob", ("jobid", "0"), ("jsonObj", "[{\"n\":\"Lobby Observations\",\"jt\":\"6\",\"r\":\"Adhoc\",\"cu\":\"2\",\"dd\":\"06-10-2025\",\"i\":\"0\"}]"));
+        var phone = new Phone(server);
+
+        var added = phone.LogIn("inspector@harbor.example", "Harbor#2024", "tap Lobby Observations", "tap Start new observation",
+            "tap Update", "tap OK", "pick Observation type = Negative", "type Observation = Wet floor at entrance",
+            "type Recommendation = Place warning signs", "tap downbutton", "tap High", "tap Update");
+        var changed = phone.Run("tap Lobby Observations", "tap Wet floor at entrance", "type Observation = Wet floor at side door", "tap Update");
+        var obs = Post(server, "getjobobs", ("jobid", "1004"), ("iteminstance", "-1"));
+        var deleted = phone.Run("tap Lobby Observations", "tap Wet floor at side door", "tap Delete", "tap Delete");
+
+        Assert.Contains("Please select the Observation Type.", added.All[^8]);
+        Assert.Contains("Observations: 1", added.Last);
+        Assert.Contains("- Wet floor at entrance", added.Last);
+        Assert.Contains("- Wet floor at side door", changed.Last);
+        Assert.Contains("\"obs\":\"Wet floor at side door\",\"rec\":\"Place warning signs\",\"pf\":\"F\",\"ic\":\"N\",\"sr\":\"3\"", obs);
+        Assert.Contains("Observations: 0", deleted.Last);
+        Assert.Contains("[]", Post(server, "getjobobs", ("jobid", "1004"), ("iteminstance", "-1")));
+    }
+}
