@@ -168,10 +168,12 @@ namespace SafetyInspection.Host
                     if (_Fields.Count > 0)
                         Target($"{_Fields[^1].Name} {name}", () => ((IButtonController)imageButton).SendClicked());
                     return;
-                case Image image when image.GestureRecognizers.Count > 0 || image.Source is StreamImageSource:
-                    var icon = image.Source is FileImageSource iconFile ? Path.GetFileNameWithoutExtension(iconFile.File) : image.Source is StreamImageSource stream ? Read(stream) : "image";
+                case Image image when image.GestureRecognizers.Count > 0 || image.Source is StreamImageSource || image.Source is FileImageSource:
+                    // An image is named by its file (a tappable one in a list row also by the row: "name (row text)"),
+                    // or, when its picture comes from a stream, by the size the phone read.
+                    var icon = image.Source is FileImageSource iconFile ? Numbered(Path.GetFileNameWithoutExtension(iconFile.File)) : image.Source is StreamImageSource stream ? Read(stream) : "image";
                     text.AppendLine($"{pad}[image {icon}]");
-                    AddTaps(image, icon);
+                    AddTaps(image, _Row == null ? icon : $"{icon} ({_Row})");
                     return;
                 case WebView web:
                     // A phone's web view loads its address once it is shown.
@@ -179,12 +181,6 @@ namespace SafetyInspection.Host
                     if (address != null && _Loaded.Add((web, address)))
                         _ = Task.Run(() => Web.GetAsync(address));
                     text.AppendLine($"{pad}[web {address}]");
-                    return;
-                case Image image when image.Source is FileImageSource source:
-                    // An image is named by its file; a tappable one in a list row also by the row: "name (row text)".
-                    var imageName = Numbered(Path.GetFileNameWithoutExtension(source.File));
-                    text.AppendLine($"{pad}[image {imageName}]");
-                    AddTaps(image, _Row == null ? imageName : $"{imageName} ({_Row})");
                     return;
                 case Entry entry:
                     Field(entry.Placeholder, entry);
