@@ -276,11 +276,11 @@ public partial class LoginPage : ContentPage
                 // below run while it is still open.
                 _DialogService.DisplayAlert(ObdaRix.Resources.AppResources.NotificationAlertTitle, ObdaRix.Resources.AppResources.LogoutSuccessMsg, ObdaRix.Resources.AppResources.BtnOkay);
 
-                if (_Variables.SelectedApp == 0)
+                // The language list is filled only for PreQuest (OnAppearing), so app 0 finds it
+                // empty here; Single throws if the list holds no item, or more than one, whose
+                // Value equals the current culture's two-letter code.
+                if (_Variables.SelectedApp == 0 && Languages.Count > 0)
                 {
-                    // Single throws if Languages holds no item, or more than one, whose Value
-                    // equals the current culture's two-letter code, so the list must carry exactly
-                    // one entry per supported language.
                     SelectedLanguage = Languages.Single(p => p.Value == System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName);
                 }
 

@@ -29,10 +29,9 @@ public partial class DropDownList : PrimaryControlBase
             // the selected background turns orange.
             grid.SetBinding(VisualElement.BackgroundColorProperty, new Binding("Color"));
 
-            var label = new Label
-            {
-                Style = (Style)Application.Current.Resources["DropDownListViewItemLabelStyle"],
-            };
+            // The style is the control's own (its Styles.xaml, on the root grid), found up the row's parents.
+            var label = new Label();
+            label.SetDynamicResource(VisualElement.StyleProperty, "DropDownListViewItemLabelStyle");
             label.SetBinding(Label.TextProperty, new Binding("Text"));
             Grid.SetRow(label, 0);
             // These bindings use this control as source, not the item, so every row follows the
