@@ -179,25 +179,6 @@ namespace SafetyInspection.Platform
         public event EventHandler<DisplayInfoChangedEventArgs> MainDisplayInfoChanged { add { } remove { } }
     }
 
-    /// <summary>Android's sizes for XAML's named font sizes (FontSize="Large"), which MAUI asks the platform for.</summary>
-    class AndroidFontNamedSizes : Microsoft.Maui.Controls.Internals.IFontNamedSizeService
-    {
-#pragma warning disable CS0612, CS0618
-        public double GetNamedSize(Microsoft.Maui.Controls.NamedSize size, Type targetElementType, bool useOldSizes) => size switch
-        {
-            Microsoft.Maui.Controls.NamedSize.Micro => 10,
-            Microsoft.Maui.Controls.NamedSize.Medium => 17,
-            Microsoft.Maui.Controls.NamedSize.Large => 22,
-            Microsoft.Maui.Controls.NamedSize.Body => 16,
-            Microsoft.Maui.Controls.NamedSize.Header => 96,
-            Microsoft.Maui.Controls.NamedSize.Title => 24,
-            Microsoft.Maui.Controls.NamedSize.Subtitle => 16,
-            Microsoft.Maui.Controls.NamedSize.Caption => 12,
-            _ => 14,
-        };
-#pragma warning restore CS0612, CS0618
-    }
-
     class StandInConnectivity : IConnectivity
     {
         public StandInConnectivity(NetworkAccess access) => NetworkAccess = access;
@@ -226,6 +207,17 @@ namespace SafetyInspection.Platform
         public void StopListeningForeground() { }
         public event EventHandler<GeolocationLocationChangedEventArgs> LocationChanged { add { } remove { } }
         public event EventHandler<GeolocationListeningFailedEventArgs> ListeningFailed { add { } remove { } }
+    }
+
+    // Named font sizes (FontSize="Small" in XAML, Device.GetNamedSize), in an Android phone's sizes.
+    class AndroidFontSizes : Microsoft.Maui.Controls.Internals.IFontNamedSizeService
+    {
+        public double GetNamedSize(Microsoft.Maui.Controls.NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+        {
+            Microsoft.Maui.Controls.NamedSize.Micro => 10, Microsoft.Maui.Controls.NamedSize.Medium => 17, Microsoft.Maui.Controls.NamedSize.Large => 22,
+            Microsoft.Maui.Controls.NamedSize.Body or Microsoft.Maui.Controls.NamedSize.Subtitle => 16, Microsoft.Maui.Controls.NamedSize.Caption => 12,
+            Microsoft.Maui.Controls.NamedSize.Header => 96, Microsoft.Maui.Controls.NamedSize.Title => 24, _ => 14,
+        };
     }
 
     class RecordingLauncher : ILauncher
