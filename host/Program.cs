@@ -49,6 +49,7 @@ namespace SafetyInspection.Host
             if (double.TryParse(Option("lat", "SAFETY_LAT"), System.Globalization.CultureInfo.InvariantCulture, out var lat)) settings.Platform.Latitude = lat;
             if (double.TryParse(Option("lon", "SAFETY_LON"), System.Globalization.CultureInfo.InvariantCulture, out var lon)) settings.Platform.Longitude = lon;
             settings.Platform.MediaFile = Option("media", "SAFETY_MEDIA");
+            if (settings.Platform.MediaFile != null) Environment.SetEnvironmentVariable("QUARAREL_MEDIA_FILE", settings.Platform.MediaFile); // the Plugin.Media/NativeMedia stand-ins' file
             settings.Platform.SignInCode = Option("signin-code", "SAFETY_SIGNIN_CODE");
             settings.Platform.Contacts = Option("contacts", "SAFETY_CONTACTS");
             return settings;

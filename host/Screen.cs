@@ -155,6 +155,18 @@ namespace SafetyInspection.Host
                     var name = imageButton.Source is FileImageSource file ? Path.GetFileNameWithoutExtension(file.File) : "image";
                     text.AppendLine($"{pad}[imagebutton {name}]");
                     Target(name, () => ((IButtonController)imageButton).SendClicked());
+                    // Also named with the label before it, for image buttons that look alike ("Category: downbutton").
+                    if (_LastLabel != null)
+                        Target($"{_LastLabel} {name}", () => ((IButtonController)imageButton).SendClicked());
+                    return;
+                case Image image when image.GestureRecognizers.Count > 0:
+                    var picture = image.Source is FileImageSource source ? Path.GetFileNameWithoutExtension(source.File) : "image";
+                    text.AppendLine($"{pad}[image {picture}]");
+                    AddTaps(image, picture);
+                    return;
+                case GraphicsView drawing:
+                    Field(null, drawing);
+                    text.AppendLine($"{pad}[drawing {_Fields[^1].Name}]");
                     return;
                 case Entry entry:
                     Field(entry.Placeholder, entry);
@@ -301,8 +313,13 @@ namespace SafetyInspection.Host
                     if (target.Act == null) return $"nothing to tap is named '{rest}'";
                     target.Act();
                     return null;
+                case "wait":
+                    // The user waits, as the app finishes what it does in the background.
+                    await Task.Delay(TimeSpan.FromSeconds(double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture)));
+                    return null;
                 case "type":
                 case "pick":
+                case "draw":
                     var split = rest.IndexOf('=');
                     if (split < 0) return $"write: {verb} <field> = <value>";
                     var name = rest.Substring(0, split).Trim();
@@ -318,6 +335,17 @@ namespace SafetyInspection.Host
                             return null;
                         case InputView input:
                             input.Text = value;
+                            return null;
+                        case GraphicsView drawing when verb == "draw":
+                            // One stroke, as a finger gives it: down at the first point, moved through the rest, up at the last.
+                            var points = value.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(','))
+                                .Select(p => new PointF(float.Parse(p[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(p[1], System.Globalization.CultureInfo.InvariantCulture))).ToArray();
+                            if (points.Length == 0) return $"write: draw <field> = x1,y1 x2,y2 ...";
+                            IGraphicsView touch = drawing;
+                            touch.StartInteraction(new[] { points[0] });
+                            foreach (var point in points.Skip(1))
+                                touch.DragInteraction(new[] { point });
+                            touch.EndInteraction(new[] { points[^1] }, true);
                             return null;
                         case Picker picker:
                             var items = picker.ItemsSource?.Cast<object>().Select(o => picker.ItemDisplayBinding == null ? o?.ToString() : Display(picker, o)).ToList() ?? picker.Items.ToList();
@@ -341,7 +369,7 @@ namespace SafetyInspection.Host
                         await page.Navigation.PopAsync();
                     return null;
             }
-            return $"unknown input '{verb}': tap <text>, type <field> = <text>, pick <field> = <item>, back";
+            return $"unknown input '{verb}': tap <text>, type <field> = <text>, pick <field> = <item>, draw <field> = x1,y1 x2,y2 ..., wait <seconds>, back";
         }
     }
 }

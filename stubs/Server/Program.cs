@@ -25,7 +25,7 @@ app.Use(async (c, next) =>
 app.MapPost("/loginserv.asmx/{op}", async (string op, HttpContext c) => { var f = await Read(c); lock (Root) return Api.Run(op.ToLowerInvariant(), f, c); });
 app.MapGet("/loginserv.asmx/GetDefaultFlags", () => { lock (Root) return J(Root["flags"]); });
 app.MapPost("/SafetyDocs.asmx/{op}", async (string op, HttpContext c) => { var f = await Read(c); lock (Root) return Api.Docs(f, op.Equals("GetActiveSafetyDocs", IC)); });
-app.MapGet("/files/{name}", (string name) => { lock (Root) return Files.TryGetValue(name, out var b) ? Results.File(b, name.EndsWith(".png") ? "image/png" : "image/jpeg") : Results.NotFound(); });
+app.MapMethods("/files/{name}", new[] { "GET", "HEAD" }, (string name) => { lock (Root) return Files.TryGetValue(name, out var b) ? Results.File(b, name.EndsWith(".png") ? "image/png" : "image/jpeg") : Results.NotFound(); });
 app.MapGet("/wx/{name}", () => Results.File(Pages.Icon, "image/png"));
 app.MapGet("/reports/{id}", (string id) => { lock (Root) return Pages.Report(id); });
 app.MapGet("/geoLocation.aspx", (HttpContext c) => { lock (Root) return Pages.Geo(c.Request.Query); });

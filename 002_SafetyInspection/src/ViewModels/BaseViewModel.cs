@@ -13,7 +13,7 @@ namespace SafetyInspection.ViewModels
     {
         public BaseViewModel(IRoutingService routing)
         {
-            Routing = routing;
+            Routing = routing ?? Splat.Locator.Current.GetService<IRoutingService>();
             PageAppearingCommand = new Command(async () => await OnPageAppearing());
             PageDisappearingCommand = new Command(async () => await OnPageDisappearing());
             BackButtonCommand = new Command<object>(async source => await OnBackButton(source ?? BackNavigationSource.Other));

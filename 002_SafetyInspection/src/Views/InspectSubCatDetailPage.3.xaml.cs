@@ -31,17 +31,17 @@ namespace SafetyInspection.Views
                 Grid.SetColumn(fileImage, 0);
                 fileImage.SetBinding(Image.SourceProperty, "file");
 
-                // Resources is looked up at template build time, so "ListViewRowLabelStyle" must
-                // already be in the page's resources or the lookup throws.
+                // "ListViewRowLabelStyle" comes from the device styles in the app's resources, found
+                // through the row's parents.
                 var descLabel = new Label
                 {
-                    Style = (Style)Resources["ListViewRowLabelStyle"],
                     FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                     VerticalTextAlignment = TextAlignment.Start,
                     VerticalOptions = LayoutOptions.Start
                 };
                 Grid.SetRow(descLabel, 0);
                 Grid.SetColumn(descLabel, 1);
+                descLabel.SetDynamicResource(VisualElement.StyleProperty, "ListViewRowLabelStyle");
                 descLabel.SetBinding(Label.TextProperty, "desc");
 
                 // Column 0 sizes to the 50-wide image and column 1 takes the remaining width, so

@@ -598,9 +598,9 @@ public partial class NewLoginPage : ContentPage
         }
         else
         {
-            bool photoControl = await TryGetPhotoControlFlagAsync();
-
-            _Variables.LoadVariablesAfterSuccessfulLogin(user, EmailEntry.Text, PasswordEntry.Text, photoControl, user?.SessionToken);
+            _Variables.LoadVariablesAfterSuccessfulLogin(user, EmailEntry.Text, PasswordEntry.Text, false, user?.SessionToken);
+            // The flag is asked for the account just logged in, once its id is stored.
+            _Variables.PhotoGalleryEnabled = await TryGetPhotoControlFlagAsync();
 
             SelectedDownloadType = DownloadType.FirstOrDefault(x => x.Value == "1");
             LoginAssistanceLabel.IsVisible = false;
@@ -742,9 +742,9 @@ public partial class NewLoginPage : ContentPage
         {
             IsErrorVisible = false;
 
-            bool photoControl = await TryGetPhotoControlFlagAsync();
-
-            _Variables.LoadVariablesAfterSuccessfulLogin(userObj[0], EmailEntry.Text, PasswordEntry.Text, photoControl, userObj[0].SessionToken);
+            _Variables.LoadVariablesAfterSuccessfulLogin(userObj[0], EmailEntry.Text, PasswordEntry.Text, false, userObj[0].SessionToken);
+            // The flag is asked for the account just logged in, once its id is stored.
+            _Variables.PhotoGalleryEnabled = await TryGetPhotoControlFlagAsync();
 
             SelectedDownloadType = DownloadType.FirstOrDefault(x => x.Value == "1");
             LoginAssistanceLabel.IsVisible = false;

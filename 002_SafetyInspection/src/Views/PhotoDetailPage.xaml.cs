@@ -15,7 +15,8 @@ public partial class PhotoDetailPage : ContentPage
 		// The service must be resolved before SetElementSize runs, because that method reads it.
 		_Variables = Splat.Locator.Current.GetService<IVariables>();
 		InitializeComponent();
-		ChecklistView.ItemTemplate = new DataTemplate(new ji().LoadDataTemplate);
+		// The row template builds the row's grid; a ListView row is a cell holding it.
+		ChecklistView.ItemTemplate = new DataTemplate(() => new ViewCell { View = (View)new ji().LoadDataTemplate() });
         SetElementSize();
     }
 

@@ -29,10 +29,10 @@ public partial class DropDownList : PrimaryControlBase
             // the selected background turns orange.
             grid.SetBinding(VisualElement.BackgroundColorProperty, new Binding("Color"));
 
-            var label = new Label
-            {
-                Style = (Style)Application.Current.Resources["DropDownListViewItemLabelStyle"],
-            };
+            // The style lives in the control's own resources (its root grid), which the row reaches
+            // through its parents once the list holds it.
+            var label = new Label();
+            label.SetDynamicResource(VisualElement.StyleProperty, "DropDownListViewItemLabelStyle");
             label.SetBinding(Label.TextProperty, new Binding("Text"));
             Grid.SetRow(label, 0);
             // These bindings use this control as source, not the item, so every row follows the

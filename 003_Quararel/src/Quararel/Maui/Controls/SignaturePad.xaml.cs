@@ -62,7 +62,10 @@ namespace Quararel.Maui.Controls {
             private set => SetValue(ShowImageProperty, value);
         }
 
-        /// <summary>Whether the signature box is shown (the buttons stay).</summary>
+        /// <summary>
+        /// Set by the app to whether it loaded a saved signature. Held only: the box shows a saved
+        /// signature through ImageBytes and is open for drawing otherwise, as in the Xamarin.Forms twin.
+        /// </summary>
         public static readonly BindableProperty IsShowSignaturePadProperty =
             BindableProperty.Create(nameof(IsShowSignaturePad), typeof(bool), typeof(SignaturePad), true);
 
