@@ -198,7 +198,8 @@ namespace SafetyInspection.Host
         static string Display(Picker picker, object item)
         {
             var probe = new Label { BindingContext = item };
-            probe.SetBinding(Label.TextProperty, picker.ItemDisplayBinding);
+            // A binding applies to one target only: the probe gets a copy of the picker's.
+            probe.SetBinding(Label.TextProperty, picker.ItemDisplayBinding is Binding b ? new Binding(b.Path, converter: b.Converter, converterParameter: b.ConverterParameter, stringFormat: b.StringFormat) : picker.ItemDisplayBinding);
             return probe.Text;
         }
 
@@ -295,6 +296,13 @@ namespace SafetyInspection.Host
             switch (verb)
             {
                 case "tap":
+                    // "<text>#<n>": the n-th of several things on the screen with that text.
+                    var nth = System.Text.RegularExpressions.Regex.Match(rest, @"^(.+)#(\d+)$");
+                    if (nth.Success && _Targets.Where(t => string.Equals(t.Text, nth.Groups[1].Value, StringComparison.OrdinalIgnoreCase)).ElementAtOrDefault(int.Parse(nth.Groups[2].Value) - 1) is { Act: not null } picked)
+                    {
+                        picked.Act();
+                        return null;
+                    }
                     var target = _Targets.FirstOrDefault(t => string.Equals(t.Text, rest, StringComparison.OrdinalIgnoreCase));
                     if (target.Act == null)
                         target = _Targets.FirstOrDefault(t => t.Text.Contains(rest, StringComparison.OrdinalIgnoreCase));

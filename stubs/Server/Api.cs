@@ -45,8 +45,9 @@ static class Api
         ["resetpassword"] = () => { if (UByEmail(f["username"]) is JsonObject r) Mail(r.S("email"), "Your password", "Your password is: " + r.S("pwd")); return X(""); },
         ["loginhelp"] = LoginHelp,
         ["deleteaccount"] = DeleteAccount,
-        ["getmasteruseraccounts"] = () => J(L("accounts").Where(a => u != null && a.S("id") == aid).Select(a => new { a = a.S("id"), n = a.S("name"), act = "Y" })),
-        ["updatemasteruseraccount"] = () => X(f["accountid"] == aid ? "OK" : "Error"),
+        // A user may work for several accounts (masters); the active one is the user's acct.
+        ["getmasteruseraccounts"] = () => J(L("accounts").Where(a => u != null && Masters().Contains(a.S("id"))).Select(a => new { a = a.S("id"), n = a.S("name"), act = a.S("id") == aid ? "Y" : "N" })),
+        ["updatemasteruseraccount"] = () => { if (u == null || !Masters().Contains(f["accountid"])) return X("Error"); u["acct"] = f["accountid"]; return X("OK"); },
         ["createuseraccount"] = CreateUserAccount,
         ["completeinspectionuserprofile"] = CompleteProfile,
         ["updatesafetychecklist"] = SafetyChecklist,
@@ -604,6 +605,7 @@ static class Api
     }
 
     // ---- small helpers
+    static string[] Masters() => u.A("masters").Any() ? u["masters"].AsArray().Select(x => x.ToString()).ToArray() : new[] { aid };
     static JsonObject Settings(string acct)
     {
         var o = Root["defaultSettings"]?.DeepClone().AsObject() ?? new();

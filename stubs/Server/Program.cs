@@ -29,6 +29,20 @@ app.MapGet("/files/{name}", (string name) => { lock (Root) return Files.TryGetVa
 app.MapGet("/wx/{name}", () => Results.File(Pages.Icon, "image/png"));
 app.MapGet("/reports/{id}", (string id) => { lock (Root) return Pages.Report(id); });
 app.MapGet("/geoLocation.aspx", (HttpContext c) => { lock (Root) return Pages.Geo(c.Request.Query); });
+// The back office, where an administrator edits the account's lists: adds or changes a customer, category or sub-category
+// (its fields as the list holds them; del=true archives it) at the next version, so the next incremental download fetches it.
+app.MapPost("/admin/{list}", async (string list, HttpContext c) =>
+{
+    var f = await Read(c); var key = list switch { "customers" => "i", "cats" => "c", "subcats" => "s", _ => null };
+    if (key == null || f[key] == "") return Results.NotFound();
+    lock (Root)
+    {
+        var o = L(list).FirstOrDefault(x => x.S(key) == f[key]) ?? Add(list, new JsonObject { ["nr"] = "" });
+        foreach (var kv in f) o[kv.Key] = kv.Value;
+        o["v"] = ++Ver;
+        return Results.Text(o.ToJsonString());
+    }
+});
 app.MapGet("/admin/AdminPopUpView.aspx", () => { lock (Root) return Pages.Html("Notice", "<p>" + E(Root.S("popup")) + "</p>"); });
 app.MapGet("/common/oauth2/authorize", (HttpContext c) => Pages.SignInForm(c.Request.Query["redirect_uri"], c.Request.Query["state"], ""));
 app.MapPost("/common/oauth2/authorize", async (HttpContext c) => { var f = await Read(c); lock (Root) return Pages.SignIn(f); });
