@@ -458,7 +458,8 @@ static class Api
             foreach (var k in new[] { "ic", "iv", "ip", "scl", "udfOne", "udfTwo", "im" }) if (x[k] != null) r[k] = x.S(k);
             Fix(r);
         }
-        if (Cat(f["catid"]) is JsonObject cat && f.ContainsKey("comments")) cat["m"] = f["comments"];
+        // The category comment comes as comments, or (an offline sync sends comments empty) in each row's cm.
+        if (Cat(f["catid"]) is JsonObject cat && f.ContainsKey("comments")) cat["m"] = f["comments"] != "" ? f["comments"] : Arr(f["jsonObj"]).FirstOrDefault()?.S("cm") ?? "";
         return X("OK");
     });
 
