@@ -133,7 +133,7 @@ public partial class AppShell : Shell
         else
         {
             await GoToAsync("///home");
-            ((Application.Current.MainPage as AppShell).CurrentPage as BottomTabsPage).SwitchToTab1();
+            ((Application.Current.MainPage as AppShell).CurrentPage as BottomTabsPage)?.SwitchToTab1();
             // This second navigation to home only happens for the first app when the new-account
             // creation flow reports true.
             if (_Variables.SelectedApp == 0 && _RestService.IsNewInspectionsAccountCreationFlow().Result)

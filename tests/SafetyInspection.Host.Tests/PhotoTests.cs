@@ -7,8 +7,7 @@ namespace SafetyInspection.Host.Tests;
 public class PhotoTests
 {
     const string Inspector = "inspector@harbor.example", InspectorPassword = "Harbor#2024";
-    // Home's job rows show as their item's name until their template renders; the first row is job 1001.
-    // Once home's rows render, this becomes the row's text (the job's name).
+    // Home's row of the seed job 1001.
     const string JobRow = "tap Bayview Tower";
 
     [Fact]
@@ -19,7 +18,7 @@ public class PhotoTests
 
         var screens = phone.LogIn(Inspector, InspectorPassword, "tap OK", "tap Photo", "tap OK", JobRow, "tap Photo", "tap Gallery", "tap Ok", "tap Save", "wait 5");
 
-        Assert.Contains("Insp select validate.", screens.All[7]);
+        Assert.Contains("Insp select validate.", screens.All[8]);
         Assert.Contains("- Photo #1", screens.Last);
         var photo = Assert.Single(Pictures(backEnd, "1001"));
         Assert.StartsWith("/files/", (string)photo["p"]);
@@ -102,7 +101,7 @@ public class PhotoTests
             Upload(backEnd, "1003", "0", "0", userId: "102");
         var phone = new Phone(backEnd) { MediaFile = Png() };
 
-        var screens = phone.LogIn("owner@sparrow.example", "Sparrow#2024", "tap OK", JobRow, "tap Photo", "tap Gallery", "wait 4");
+        var screens = phone.LogIn("owner@sparrow.example", "Sparrow#2024", "tap Kitchen Remodel", "tap Photo", "tap Gallery", "wait 4");
 
         Assert.Contains("Max photo validate.", screens.All[8]);
         Assert.Equal(5, Pictures(backEnd, "1003").Count);
