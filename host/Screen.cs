@@ -95,7 +95,7 @@ namespace SafetyInspection.Host
                     foreach (var tab in tabs)
                         Target(tab.Title, () => shell.CurrentItem.CurrentItem = tab);
                 }
-                var flyout = shell.Items.Where(i => i.FlyoutItemIsVisible && !string.IsNullOrEmpty(i.Title) && i.FlyoutDisplayOptions != FlyoutDisplayOptions.AsMultipleItems);
+                var flyout = shell.Items.Where(i => i.FlyoutItemIsVisible && !string.IsNullOrEmpty(i.Title) && i.FlyoutDisplayOptions != FlyoutDisplayOptions.AsMultipleItems && i.GetType().Name != "MenuShellItem");
                 var menu = flyout.Select(i => (i.Title, (Action)(() => shell.CurrentItem = i))).ToList();
                 foreach (var item in shell.Items.Where(i => i.GetType().Name == "MenuShellItem"))
                 {
@@ -198,7 +198,9 @@ namespace SafetyInspection.Host
         static string Display(Picker picker, object item)
         {
             var probe = new Label { BindingContext = item };
-            probe.SetBinding(Label.TextProperty, picker.ItemDisplayBinding);
+            // A binding applies to one target only, so the probe gets a copy of the picker's.
+            var b = picker.ItemDisplayBinding as Binding;
+            probe.SetBinding(Label.TextProperty, b == null ? picker.ItemDisplayBinding : new Binding(b.Path, BindingMode.OneWay, b.Converter, b.ConverterParameter, b.StringFormat));
             return probe.Text;
         }
 

@@ -41,7 +41,7 @@ static class Api
         ["getlogininspectionuserdetail"] = () => X(Acct(UByEmail(f["username"])).S("name")),
         ["getphotocontrolflag"] = () => X(AcctById(f["accountid"]).S("photoControl") == "true" ? "Valid" : "Invalid"),
         ["getsrflags"] = () => X(AcctById(f["accountid"])?["flags"].S(f["flagName"]) == "true" ? "true" : "false"),
-        ["getmenu"] = () => J(new[] { new { t = "Safety Docs", a = "", au = 0, o = 7, oo = 0 } }),
+        ["getmenu"] = () => J(new[] { new { t = "Safety Docs", a = "", au = 0, o = 7, oo = 0 }, new { t = "Inspection History", a = Base(c) + "/history/" + u?.S("i"), au = 0, o = 8, oo = 0 } }),
         ["resetpassword"] = () => { if (UByEmail(f["username"]) is JsonObject r) Mail(r.S("email"), "Your password", "Your password is: " + r.S("pwd")); return X(""); },
         ["loginhelp"] = LoginHelp,
         ["deleteaccount"] = DeleteAccount,
@@ -569,7 +569,8 @@ static class Api
         if (preview) return X("OK~" + url);
         job["f"] = Today;
         foreach (var to in new[] { x.S("e"), x.S("co") }.Concat(x.S("icc").Split('~').Select(t => t.Split(':').Last().Trim())).Where(t => t.Contains('@')).Distinct())
-            Mail(to, "Inspection report: " + job.S("n"), $"{Name(u)} submitted the inspection report for \"{job.S("n")}\" ({job.S("dd")}).\n{x.S("ec")}\n\nReport: {url}");
+            Mail(to, "Inspection report: " + job.S("n"), $"{Name(u)} submitted the inspection report for \"{job.S("n")}\" ({job.S("dd")}).\n{x.S("ec")}\n\nReport: {url}"
+                + (x.S("sd") != "" ? "\nAttached: " + x.S("sd").Replace("~", ", ") : ""));
         return X("OK");
     }
 
@@ -592,15 +593,17 @@ static class Api
     }
 
     // ---- SafetyDocs.asmx
-    public static IResult Docs(Form form, bool activeOnly) => J(Of("docs", form["accountId"]).Select(d => Doc(d, form["searchText"].Trim(), activeOnly)).Where(d => d != null));
+    public static IResult Docs(Form form, bool activeOnly, string root) => J(Of("docs", form["accountId"]).Select(d => Doc(d, form["searchText"].Trim(), activeOnly, root)).Where(d => d != null));
+    public static IEnumerable<JsonObject> Flat(IEnumerable<JsonObject> docs) => docs.SelectMany(d => Flat(d.A("children")).Prepend(d));
 
     // A document or folder, kept when it or something under it matches the search.
-    static JsonObject Doc(JsonObject d, string q, bool activeOnly)
+    // A document's fn is the address the app opens (and names in a report's sd); a folder's is its path.
+    static JsonObject Doc(JsonObject d, string q, bool activeOnly, string root)
     {
         if (activeOnly && d.S("active") == "false") return null;
         var hit = q == "" || d.S("n").Contains(q, IC);
-        var kids = d.A("children").Select(k => Doc(k, hit ? "" : q, activeOnly)).Where(k => k != null).ToArray();
-        return !hit && kids.Length == 0 ? null : new JsonObject { ["sdid"] = d.S("sdid"), ["dt"] = d.I("dt"), ["odid"] = d.S("odid"), ["n"] = d.S("n"), ["fn"] = d.S("fn"), ["children"] = new JsonArray(kids) };
+        var kids = d.A("children").Select(k => Doc(k, hit ? "" : q, activeOnly, root)).Where(k => k != null).ToArray();
+        return !hit && kids.Length == 0 ? null : new JsonObject { ["sdid"] = d.S("sdid"), ["dt"] = d.I("dt"), ["odid"] = d.S("odid"), ["n"] = d.S("n"), ["fn"] = d.I("dt") == 2 ? root + "/docs/" + d.S("sdid") : d.S("fn"), ["children"] = new JsonArray(kids) };
     }
 
     // ---- small helpers

@@ -24,10 +24,15 @@ app.Use(async (c, next) =>
 });
 app.MapPost("/loginserv.asmx/{op}", async (string op, HttpContext c) => { var f = await Read(c); lock (Root) return Api.Run(op.ToLowerInvariant(), f, c); });
 app.MapGet("/loginserv.asmx/GetDefaultFlags", () => { lock (Root) return J(Root["flags"]); });
-app.MapPost("/SafetyDocs.asmx/{op}", async (string op, HttpContext c) => { var f = await Read(c); lock (Root) return Api.Docs(f, op.Equals("GetActiveSafetyDocs", IC)); });
+app.MapPost("/SafetyDocs.asmx/{op}", async (string op, HttpContext c) => { var f = await Read(c); lock (Root) return Api.Docs(f, op.Equals("GetActiveSafetyDocs", IC), Base(c)); });
 app.MapGet("/files/{name}", (string name) => { lock (Root) return Files.TryGetValue(name, out var b) ? Results.File(b, name.EndsWith(".png") ? "image/png" : "image/jpeg") : Results.NotFound(); });
 app.MapGet("/wx/{name}", () => Results.File(Pages.Icon, "image/png"));
 app.MapGet("/reports/{id}", (string id) => { lock (Root) return Pages.Report(id); });
+// A safety document (the fn address of a document that SafetyDocs.asmx answers with).
+app.MapGet("/docs/{id}", (string id) => { lock (Root) return Api.Flat(L("docs")).FirstOrDefault(d => d.S("sdid") == id) is JsonObject d ? Pages.Html(d.S("n"), "<p>" + E(d.S("fn")) + "</p>") : Results.NotFound(); });
+// The user's history address (menu o=8): the reports the user sent.
+app.MapGet("/history/{id}", (string id) => { lock (Root) return Pages.Html("Inspection history", "<ul>" + string.Concat(L("reports").Where(r => r.S("u") == id && r.S("preview") != "true")
+    .Select(r => $"<li><a href=\"/reports/{r.S("id")}\">{E(Api.Job(r.S("j"))?.S("n"))}</a> {E(r.S("created"))}</li>")) + "</ul>"); });
 app.MapGet("/geoLocation.aspx", (HttpContext c) => { lock (Root) return Pages.Geo(c.Request.Query); });
 app.MapGet("/admin/AdminPopUpView.aspx", () => { lock (Root) return Pages.Html("Notice", "<p>" + E(Root.S("popup")) + "</p>"); });
 app.MapGet("/common/oauth2/authorize", (HttpContext c) => Pages.SignInForm(c.Request.Query["redirect_uri"], c.Request.Query["state"], ""));

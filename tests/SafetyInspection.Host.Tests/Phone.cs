@@ -81,6 +81,7 @@ public class Phone
     public string MediaFile { get; set; }
     public string SignInCode { get; set; }
     public string Location { get; set; }
+    public string Contacts { get; set; }
 
     public Phone(BackEnd backEnd) => _BackEnd = backEnd;
 
@@ -90,6 +91,7 @@ public class Phone
         var arguments = new StringBuilder($"--server {_BackEnd.Url} --data \"{DataFolder}\"");
         if (MediaFile != null) arguments.Append($" --media \"{MediaFile}\"");
         if (SignInCode != null) arguments.Append($" --signin-code {SignInCode}");
+        if (Contacts != null) arguments.Append($" --contacts \"{Contacts}\"");
         if (Location != null) arguments.Append($" --lat {Location.Split(',')[0]} --lon {Location.Split(',')[1]}");
         var process = Programs.Start(Programs.Path("host", "SafetyInspection.Host.dll"), arguments.ToString());
         var output = new StringBuilder();

@@ -31,7 +31,8 @@ public partial class DropDownList : PrimaryControlBase
 
             var label = new Label
             {
-                Style = (Style)Application.Current.Resources["DropDownListViewItemLabelStyle"],
+                // The control's own styles, which InitializeComponent loads onto its root grid.
+                Style = (Style)((Grid)Children[0]).Resources["DropDownListViewItemLabelStyle"],
             };
             label.SetBinding(Label.TextProperty, new Binding("Text"));
             Grid.SetRow(label, 0);
