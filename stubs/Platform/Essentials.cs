@@ -209,6 +209,17 @@ namespace SafetyInspection.Platform
         public event EventHandler<GeolocationListeningFailedEventArgs> ListeningFailed { add { } remove { } }
     }
 
+    // Named font sizes (FontSize="Small" in XAML, Device.GetNamedSize), in an Android phone's sizes.
+    class AndroidFontSizes : Microsoft.Maui.Controls.Internals.IFontNamedSizeService
+    {
+        public double GetNamedSize(Microsoft.Maui.Controls.NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+        {
+            Microsoft.Maui.Controls.NamedSize.Micro => 10, Microsoft.Maui.Controls.NamedSize.Medium => 17, Microsoft.Maui.Controls.NamedSize.Large => 22,
+            Microsoft.Maui.Controls.NamedSize.Body or Microsoft.Maui.Controls.NamedSize.Subtitle => 16, Microsoft.Maui.Controls.NamedSize.Caption => 12,
+            Microsoft.Maui.Controls.NamedSize.Header => 96, Microsoft.Maui.Controls.NamedSize.Title => 24, _ => 14,
+        };
+    }
+
     class RecordingLauncher : ILauncher
     {
         public Task<bool> CanOpenAsync(Uri uri) => Task.FromResult(true);

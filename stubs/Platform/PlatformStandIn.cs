@@ -53,7 +53,7 @@ namespace SafetyInspection.Platform
             Set(typeof(Contacts), "SetDefault", new StandInContacts(settings.Contacts));
             Set(typeof(WebAuthenticator), "SetDefault", new StandInWebAuthenticator(settings));
             Set(typeof(MediaPicker), "SetDefault", new StandInMediaPicker(settings));
-            Microsoft.Maui.Controls.DependencyService.RegisterSingleton<Microsoft.Maui.Controls.Internals.IFontNamedSizeService>(new FontNamedSizes());
+            Microsoft.Maui.Controls.DependencyService.RegisterSingleton<Microsoft.Maui.Controls.Internals.IFontNamedSizeService>(new AndroidFontSizes());
             PatchPermissions();
         }
 

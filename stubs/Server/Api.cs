@@ -249,9 +249,9 @@ static class Api
         if (!Free(aid)) return "Valid";
         return s switch
         {
-            "InspectionsPerMonth" => Month() < InspLimit ? "Valid" : "Limited",
-            "PreviewsPerMonth" => Reports(true) < PreviewLimit ? "Valid" : "Limited",
-            "SubmissionsPerMonth" => Reports(false) < SubmitLimit ? "Valid" : "Limited",
+            "InspectionsPerMonth" => Month() < InspLimit ? "Valid" : "Upgrade",
+            "PreviewsPerMonth" => Reports(true) < PreviewLimit ? "Valid" : "Upgrade",
+            "SubmissionsPerMonth" => Reports(false) < SubmitLimit ? "Valid" : "Upgrade",
             "OfflineMode" => "Upgrade",
             _ => "Invalid"
         };

@@ -75,18 +75,19 @@ public class ReportTests : IClassFixture<BackEnd>
     }
 
     [Fact]
-    public void AFreeAccountPastItsMonthsSubmissionsIsToldSoAndGetsNoHistoryAndItsReportSettingsOfferTheUpgrade()
+    public void AFreeAccountPastItsMonthsSubmissionsGetsTheUpgradePageAsItsReportSettingsDoAndNoHistory()
     {
         for (var i = 0; i < 3; i++)
             _BackEnd.Post("/loginserv.asmx/emailreport", ("userid", "102"), ("jobid", "1003"), ("jsonObj", "[{\"ec\":\"\"}]"));
         var phone = new Phone(_BackEnd);
 
         var run = phone.LogIn("owner@sparrow.example", "Sparrow#2024", Steps(new[] { "tap Inspection history", "tap OK" },
-            Steps(OpenReport("Kitchen Remodel - Elm St"), "tap Send report", "tap OK", "tap Account settings", "tap Upgrade")));
+            Steps(OpenReport("Kitchen Remodel - Elm St"), "tap Send report", "tap Close", "tap Account settings", "tap Upgrade")));
 
         Assert.Contains("Account free validate.", run.All.First(s => s.StartsWith("> tap Inspection history")));
         Assert.DoesNotContain("/history/", run.Output);
-        Assert.Contains("Report limited.", run.All.Last(s => s.StartsWith("> tap Send report")));
+        Assert.Contains("Upgrade full version.", run.All.First(s => s.StartsWith("> tap Send report")));
+        Assert.Contains("Submissions: 3 of 3 used", run.All.First(s => s.StartsWith("> tap Close")));
         Assert.Contains("Upgrade full version.", run.Last);
         Assert.Contains("[button Close]", run.Last);
         Assert.Contains("Submissions: 3 of 3 used", _BackEnd.Post("/loginserv.asmx/CheckAppModeStats", ("userid", "102"), ("setting", "ReportStats")));

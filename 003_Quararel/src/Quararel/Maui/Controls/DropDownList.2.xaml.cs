@@ -31,7 +31,7 @@ public partial class DropDownList : PrimaryControlBase
 
             var label = new Label
             {
-                // The control's own styles, which InitializeComponent loads onto its root grid.
+                // The control's styles (Styles.xaml) are loaded on its root grid, not into the app's resources.
                 Style = (Style)((Grid)Children[0]).Resources["DropDownListViewItemLabelStyle"],
             };
             label.SetBinding(Label.TextProperty, new Binding("Text"));
