@@ -198,9 +198,8 @@ namespace SafetyInspection.Host
         static string Display(Picker picker, object item)
         {
             var probe = new Label { BindingContext = item };
-            // A binding applies to one target only, so the probe gets a copy of the picker's.
-            var b = picker.ItemDisplayBinding as Binding;
-            probe.SetBinding(Label.TextProperty, b == null ? picker.ItemDisplayBinding : new Binding(b.Path, BindingMode.OneWay, b.Converter, b.ConverterParameter, b.StringFormat));
+            // A binding instance can be applied once only, so each probe gets its own copy.
+            probe.SetBinding(Label.TextProperty, picker.ItemDisplayBinding is Binding b ? new Binding(b.Path, b.Mode, b.Converter, b.ConverterParameter, b.StringFormat) : picker.ItemDisplayBinding);
             return probe.Text;
         }
 

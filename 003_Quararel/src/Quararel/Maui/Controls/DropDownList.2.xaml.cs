@@ -31,8 +31,7 @@ public partial class DropDownList : PrimaryControlBase
 
             var label = new Label
             {
-                // The control's styles (Styles.xaml) are loaded on its root grid, not into the app's resources.
-                Style = (Style)((Grid)Children[0]).Resources["DropDownListViewItemLabelStyle"],
+                Style = (Style)global::Quararel.Maui.Resources.DefaultStyles.SharedInstance["DropDownListViewItemLabelStyle"],
             };
             label.SetBinding(Label.TextProperty, new Binding("Text"));
             Grid.SetRow(label, 0);
