@@ -9,6 +9,9 @@ public class ReportTests : IClassFixture<BackEnd>
     // or by the job's name once they show it (the other line then finds nothing to tap); then the Submit tab.
     static string[] OpenReport(string job) => new[] { "tap SafetyInspection.Models.job", $"tap {job}", "tap Submit" };
 
+    // The full account's notice popup (GetSRFlags), where home shows it, is acknowledged first.
+    static Screens LogInFull(Phone phone, params string[] then) => phone.LogIn("inspector@harbor.example", "Harbor#2024", Steps(new[] { "tap OK" }, then));
+
     static string[] Steps(string[] first, params string[] then) => first.Concat(then).ToArray();
 
     string Mail(string to) => _BackEnd.Http.GetStringAsync("/outbox?to=" + to).Result;
@@ -18,7 +21,7 @@ public class ReportTests : IClassFixture<BackEnd>
     {
         var phone = new Phone(_BackEnd) { Contacts = "Kim Park <kim@example.com>; Lou Diaz <lou@example.com>" };
 
-        var run = phone.LogIn("inspector@harbor.example", "Harbor#2024", Steps(OpenReport("Bayview Tower - Weekly Walk"),
+        var run = LogInFull(phone, Steps(OpenReport("Bayview Tower - Weekly Walk"),
             "tap Account settings", "tap downbutton", "tap Deficiency Summary", "pick Format = Word",
             "tap Risk Office", "tap 0 of 0 Selected", "tap Kim Park", "type Email = crew@harbor.example", "type Comments = All clear",
             "tap imagedocspickeradd", "tap Safety Programs", "tap Fall Protection Plan",
@@ -51,7 +54,7 @@ public class ReportTests : IClassFixture<BackEnd>
     {
         var phone = new Phone(_BackEnd);
 
-        var run = phone.LogIn("inspector@harbor.example", "Harbor#2024", Steps(OpenReport("Bayview Tower - Weekly Walk"),
+        var run = LogInFull(phone, Steps(OpenReport("Bayview Tower - Weekly Walk"),
             "type Email = site office", "tap Send report", "tap Send report"));
 
         Assert.Contains("Client side validation error.", run.Last);
@@ -98,7 +101,7 @@ public class ReportTests : IClassFixture<BackEnd>
     {
         var phone = new Phone(_BackEnd);
 
-        var run = phone.LogIn("inspector@harbor.example", "Harbor#2024",
+        var run = LogInFull(phone,
             "tap Safety doc", "tap Safety Programs", "tap Fall Protection Plan", "back", "tap Inspection history", "tap Privacy Policy");
 
         Assert.Contains("menu: Safety doc | Inspection history | Privacy Policy\n", run.Last.Replace("\r", ""));
