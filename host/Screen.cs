@@ -104,7 +104,7 @@ namespace SafetyInspection.Host
                     foreach (var tab in tabs)
                         Target(tab.Title, () => shell.CurrentItem.CurrentItem = tab);
                 }
-                var flyout = shell.Items.Where(i => i.FlyoutItemIsVisible && !string.IsNullOrEmpty(i.Title) && i.FlyoutDisplayOptions != FlyoutDisplayOptions.AsMultipleItems);
+                var flyout = shell.Items.Where(i => i.FlyoutItemIsVisible && !string.IsNullOrEmpty(i.Title) && i.FlyoutDisplayOptions != FlyoutDisplayOptions.AsMultipleItems && i.GetType().Name != "MenuShellItem");
                 var menu = flyout.Select(i => (i.Title, (Action)(() => shell.CurrentItem = i))).ToList();
                 foreach (var item in shell.Items.Where(i => i.GetType().Name == "MenuShellItem"))
                 {
