@@ -67,7 +67,7 @@ public class AccountTests : IClassFixture<BackEnd>
     [Fact]
     public void TheLoginPagesSignUpLinkRegistersInTwoStepsAndMailsAPasswordThatLogsIn()
     {
-        var screens = new Phone(_BackEnd).LogIn("inspector@harbor.example", "Harbor#2024", LogOutToLoginPage.Concat(new[] { "tap Sign up free account",
+        var screens = new Phone(_BackEnd).LogIn("inspector@harbor.example", "Harbor#2024", new[] { "tap OK" }.Concat(LogOutToLoginPage).Concat(new[] { "tap Sign up free account",
             "type First name = Rae", "type Last name = Stone", "type Job title position = Foreman", "type Work email = rae@accounts.example",
             "type Email confirmation = rae@accounts.example", "tap downbutton", "tap Trade Show", "tap Continue",
             "tap Register", "tap OK", "type Company = Stone Builders", "tap Construction Ind", "tap Register" }).ToArray());
@@ -116,7 +116,7 @@ public class AccountTests : IClassFixture<BackEnd>
     {
         var phone = new Phone(_BackEnd);
 
-        var screens = phone.LogIn("inspector@harbor.example", "Harbor#2024", "tap Config", "tap Logout");
+        var screens = phone.LogIn("inspector@harbor.example", "Harbor#2024", "tap OK", "tap Config", "tap Logout");
 
         Assert.Contains("Logout success.", screens.Last);
         Assert.Contains("[button Login on home]", screens.Last);
