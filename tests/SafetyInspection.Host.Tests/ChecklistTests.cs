@@ -107,4 +107,32 @@ public class ChecklistTests
         Assert.Contains("Observations: 0", deleted.Last);
         Assert.Contains("[]", Post(server, "getjobobs", ("jobid", "1004"), ("iteminstance", "-1")));
     }
+
+    // The free account's seed job "Oak Ave Garage - Tally Walk" (1002) is in counting mode (its i is 1): each item shows
+    // -/+ counters for safe and unsafe instead of Yes/No. No-all marks every item unsafe, then the counters are set.
+    [Fact]
+    public void NoAllAndTheCountersOfACountingJobAreSavedAndGradeTheCategory()
+    {
+        using var server = new BackEnd();
+        var phone = new Phone(server);
+        string Read(string op, params (string, string)[] fields) =>
+            server.Post("/loginserv.asmx/" + op, new[] { ("userid", "102"), ("uuid", "x"), ("jobid", "1002") }.Concat(fields).ToArray());
+
+        var run = phone.LogIn("owner@sparrow.example", "Sparrow#2024", "tap Oak Ave Garage", "tap Electrical", "tap No",
+            "tap btnadd (0 GFCI", "tap OK", "tap btnadd (1 GFCI", "tap btnsub (2 GFCI",
+            "tap btnadd#2 (0 Extension", "tap btnadd#2 (0 Extension cords free of damage 1", "tap Update");
+
+        Assert.Contains("[image btnsubg]\n  0\n  [image btnadd]\n  GFCI protection on temporary power\n  [image moredetailsdisabled]", run.All[^9]);
+        Assert.Contains("GFCI protection on temporary power\n  [image moredetailsenabled]", run.All[^8]);
+        Assert.Contains("[image btnsub]\n  1\n  [image btnadd]\n  GFCI", run.All[^2]);
+        Assert.Contains("Extension cords free of damage\n  [image moredetailsenabled]\n  [image btnsub]\n  2", run.All[^2]);
+        Assert.Contains("Safety score: 33%", run.Last);
+        Assert.Contains("Observations: 2 of 10 used", run.Last);
+        Assert.Contains("- Electrical\n   [image catchkbox_p]", run.Last);
+        var rows = Read("getjobsubcategory", ("catid", "3"));
+        Assert.Contains("\"s\":\"31\",\"c\":\"3\",\"n\":\"GFCI protection on temporary power\",\"i\":\"F\",\"p\":\"1\",\"f\":\"0\"", rows);
+        Assert.Contains("\"s\":\"32\",\"c\":\"3\",\"n\":\"Extension cords free of damage\",\"i\":\"F\",\"p\":\"0\",\"f\":\"2\"", rows);
+        Assert.Contains("\"n\":\"Electrical\",\"r\":\"GEN\",\"j\":\"1002\",\"c\":\"3\",\"m\":\"\",\"i\":\"P\"", Read("getjobcategory", ("catid", "0")));
+        Assert.Contains("\"s\":\"33\"", Read("getJobSummary"));
+    }
 }
