@@ -799,7 +799,7 @@ public class EditInspectionViewModel : BaseViewModel
                     subElements = element.Split('~');
                     CurrentRPList.Add(new CheckboxListItem()
                     {
-                        Color = CheckboxColor.Black,
+                        Color = CheckboxColor.Default,
                         Value = subElements[0],
                         Label = subElements[1],
                         IsChecked = true
@@ -1166,7 +1166,7 @@ public class EditInspectionViewModel : BaseViewModel
                     string[] elements = line.Split('~');
                     CurrentRPList.Add(new CheckboxListItem()
                     {
-                        Color = CheckboxColor.Black,
+                        Color = CheckboxColor.Default,
                         Value = elements[0],
                         Label = elements[1],
                         IsChecked = true
@@ -1315,7 +1315,7 @@ public class EditInspectionViewModel : BaseViewModel
             {
                 AvailableRPList.Add(new CheckboxListItem()
                 {
-                    Color = CheckboxColor.Black,
+                    Color = CheckboxColor.Default,
                     Value = element.i,
                     Label = element.n,
                     IsChecked = selectAll

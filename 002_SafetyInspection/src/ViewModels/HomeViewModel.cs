@@ -172,7 +172,7 @@ public partial class HomeViewModel : BaseViewModel
         //it does it through these commands
         StartNewCommand = new Command(async () => await StartNew());
 
-        CheckboxColor = _Variables.IsValvoToEHS ? CheckboxColor.Blue : CheckboxColor.Green;
+        CheckboxColor = _Variables.IsValvoToEHS ? CheckboxColor.Tertiary : CheckboxColor.Primary;
         PopupItem = new ObservableCollection<ObdaRix.Models.PopupItem>();
     }
 

@@ -279,7 +279,7 @@ namespace SafetyInspection.ViewModels
             AddNewRPList = new ObservableCollection<Quararel.Maui.Models.CheckboxListItem>();
             AddNewRPSearchCommand = new Command(async () => await SearchNewRPs());
             AddNewRPsCommand = new Command(async () => await AddNewRPs());
-            CheckboxColor = (_Variables.IsValvoToEHS) ? Quararel.Maui.Models.Enums.CheckboxColor.Blue : Quararel.Maui.Models.Enums.CheckboxColor.Green;
+            CheckboxColor = (_Variables.IsValvoToEHS) ? Quararel.Maui.Models.Enums.CheckboxColor.AccentColor : Quararel.Maui.Models.Enums.CheckboxColor.PrimaryColor;
         }
         public InspectObservationViewModel() : this(null, null) { }
         #endregion
@@ -416,14 +416,14 @@ namespace SafetyInspection.ViewModels
             ObservationType.Add(new Quararel.Maui.Models.RadioButtonListItem()
             {
                 Value = "F",
-                Color = Quararel.Maui.Models.Enums.RadioButtonColor.Blue,
+                Color = Quararel.Maui.Models.Enums.RadioButtonColor.AccentColor,
                 Label = "Negative",
                 IsChecked = true
             });
             ObservationType.Add(new Quararel.Maui.Models.RadioButtonListItem()
             {
                 Value = "P",
-                Color = Quararel.Maui.Models.Enums.RadioButtonColor.Green,
+                Color = Quararel.Maui.Models.Enums.RadioButtonColor.PrimaryColor,
                 Label = "Positive"
             });
 
@@ -1003,7 +1003,7 @@ namespace SafetyInspection.ViewModels
                                 }
                                 RPList.Add(new Quararel.Maui.Models.CheckboxListItem()
                                 {
-                                    Color = Quararel.Maui.Models.Enums.CheckboxColor.Green,
+                                    Color = Quararel.Maui.Models.Enums.CheckboxColor.PrimaryColor,
                                     Value = sContractorItem[0],
                                     Label = sContractorItem[1],
                                     IsChecked = IsChecked
@@ -1013,7 +1013,7 @@ namespace SafetyInspection.ViewModels
                             {
                                 RPList.Add(new Quararel.Maui.Models.CheckboxListItem()
                                 {
-                                    Color = Quararel.Maui.Models.Enums.CheckboxColor.Green,
+                                    Color = Quararel.Maui.Models.Enums.CheckboxColor.PrimaryColor,
                                     Value = sContractorItem[0],
                                     Label = sContractorItem[1],
                                     IsChecked = false
@@ -1143,7 +1143,7 @@ namespace SafetyInspection.ViewModels
                 {
                     AddNewRPList.Add(new Quararel.Maui.Models.CheckboxListItem()
                     {
-                        Color = Quararel.Maui.Models.Enums.CheckboxColor.Green,
+                        Color = Quararel.Maui.Models.Enums.CheckboxColor.PrimaryColor,
                         Value = Items.i,
                         Label = Items.n,
                         IsChecked = false

@@ -374,7 +374,7 @@ public class InspectSubCatDetailViewModel : BaseViewModel
                         execute: async () => await AddNewRPs());
 
         // The checkbox colour depends on the IsValvoToEHS setting.
-        CheckboxColor = _Variables.IsValvoToEHS ? CheckboxColor.Green : CheckboxColor.Red;
+        CheckboxColor = _Variables.IsValvoToEHS ? CheckboxColor.Orange : CheckboxColor.Red;
     }
 
     public InspectSubCatDetailViewModel()
@@ -1028,11 +1028,11 @@ public class InspectSubCatDetailViewModel : BaseViewModel
                                 }
                             }
 
-                            RPList.Add(new CheckboxListItem { Color = CheckboxColor.Black, Value = sParts[0], Label = sParts[1], IsChecked = isChecked });
+                            RPList.Add(new CheckboxListItem { Color = CheckboxColor.None, Value = sParts[0], Label = sParts[1], IsChecked = isChecked });
                         }
                         else
                         {
-                            RPList.Add(new CheckboxListItem { Color = CheckboxColor.Black, Value = sParts[0], Label = sParts[1], IsChecked = false });
+                            RPList.Add(new CheckboxListItem { Color = CheckboxColor.None, Value = sParts[0], Label = sParts[1], IsChecked = false });
                         }
                     }
                 }
@@ -1150,7 +1150,7 @@ public class InspectSubCatDetailViewModel : BaseViewModel
             // Parties already in the available list are left out.
             if (AvailableSubContractorList.IndexOf("^" + c.i + "~" + c.n) < 0 && AvailableSubContractorList.IndexOf(c.i + "~" + c.n) < 0)
             {
-                AddNewRPList.Add(new CheckboxListItem { Color = CheckboxColor.Black, Value = c.i, Label = c.n, IsChecked = false });
+                AddNewRPList.Add(new CheckboxListItem { Color = CheckboxColor.None, Value = c.i, Label = c.n, IsChecked = false });
             }
         }
     }

@@ -346,7 +346,7 @@ class RegistrationViewModel : BaseViewModel
             foreach (var sg in serviceGroups)
             {
                 CheckboxItems.Add(new CheckboxListItem {
-                    Color = CheckboxColor.Black,
+                    Color = CheckboxColor.Default,
                     Value=sg.i,
                     Label = sg.n.Replace("Industry","Ind")
                 });

@@ -414,7 +414,7 @@ namespace SafetyInspection.ViewModels
                     // still covers every checked contact, including ones the filter hides.
                     if (SearchMyContactsText == "" || (contact.Label.ToLower().IndexOf(SearchMyContactsText.ToLower()) >= 0))
                     {
-                        contact.Color = _Variables.IsValvoToEHS ? CheckboxColor.Blue : CheckboxColor.Green;
+                        contact.Color = _Variables.IsValvoToEHS ? CheckboxColor.Blue : CheckboxColor.Orange;
                         ContactList.Add(contact);
                     }
 
@@ -888,7 +888,7 @@ namespace SafetyInspection.ViewModels
             PreviewCommand = new Command(async () => await CheckAppModeSetting("PreviewsPerMonth"));
             SubmitCommand = new Command(async () => await CheckAppModeSetting("SubmissionsPerMonth"));
 
-            CheckboxColor = _Variables.IsValvoToEHS ? CheckboxColor.Blue : CheckboxColor.Green;
+            CheckboxColor = _Variables.IsValvoToEHS ? CheckboxColor.Blue : CheckboxColor.Orange;
         }
 
         public ReportViewModel()
@@ -1202,8 +1202,8 @@ namespace SafetyInspection.ViewModels
             }
             else
             {
-                Formats.Add(new RadioButtonListItem() { Value = "1", Color = RadioButtonColor.Green, Label = "Word" });
-                Formats.Add(new RadioButtonListItem() { Value = "0", Color = RadioButtonColor.Green, Label = "PDF", IsChecked = true });
+                Formats.Add(new RadioButtonListItem() { Value = "1", Color = RadioButtonColor.Orange, Label = "Word" });
+                Formats.Add(new RadioButtonListItem() { Value = "0", Color = RadioButtonColor.Orange, Label = "PDF", IsChecked = true });
             }
 
             if (SelectedFormat == null)
@@ -1356,11 +1356,11 @@ namespace SafetyInspection.ViewModels
                 {
                     if (int.Parse(reportEmail.j) > 0)
                     {
-                        CCList.Add(new CheckboxListItem() { Color = CheckboxColor.Green, Value = reportEmail.id + "~" + reportEmail.cc, Label = WebUtility.HtmlDecode(reportEmail.ccn), IsChecked = true });
+                        CCList.Add(new CheckboxListItem() { Color = CheckboxColor.Orange, Value = reportEmail.id + "~" + reportEmail.cc, Label = WebUtility.HtmlDecode(reportEmail.ccn), IsChecked = true });
                     }
                     else
                     {
-                        CCList.Add(new CheckboxListItem() { Color = CheckboxColor.Green, Value = reportEmail.id + "~" + reportEmail.cc, Label = WebUtility.HtmlDecode(reportEmail.ccn), IsChecked = false });
+                        CCList.Add(new CheckboxListItem() { Color = CheckboxColor.Orange, Value = reportEmail.id + "~" + reportEmail.cc, Label = WebUtility.HtmlDecode(reportEmail.ccn), IsChecked = false });
                     }
                 }
             }

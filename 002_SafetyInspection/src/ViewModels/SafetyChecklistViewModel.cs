@@ -187,7 +187,7 @@ namespace SafetyInspection.ViewModels
             {
                 // Every item gets the Danger colour, and the label shortens "Industry" to "Ind"; a
                 // null n would throw here, outside the try in TryToGetServiceGroups.
-                CheckboxItems.Add(new CheckboxListItem { Color = CheckboxColor.Red, Value = item.i, Label = item.n.Replace("Industry", "Ind") });
+                CheckboxItems.Add(new CheckboxListItem { Color = CheckboxColor.Danger, Value = item.i, Label = item.n.Replace("Industry", "Ind") });
             }
         }
         public class Checklist

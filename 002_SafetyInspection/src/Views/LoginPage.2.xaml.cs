@@ -247,14 +247,14 @@ namespace SafetyInspection.Views
             {
                 // In both branches, Value "1" is Full and Value "2" is Incremental; only the
                 // colour and label text differ.
-                DownloadType.Add(new RadioButtonListItem { Value = "1", Color = Quararel.Maui.Models.Enums.RadioButtonColor.Green, Label = "Full", IsChecked = true });
-                DownloadType.Add(new RadioButtonListItem { Value = "2", Color = Quararel.Maui.Models.Enums.RadioButtonColor.Green, Label = "Incremental" });
+                DownloadType.Add(new RadioButtonListItem { Value = "1", Color = Quararel.Maui.Models.Enums.RadioButtonColor.Yellow, Label = "Full", IsChecked = true });
+                DownloadType.Add(new RadioButtonListItem { Value = "2", Color = Quararel.Maui.Models.Enums.RadioButtonColor.Yellow, Label = "Incremental" });
             }
             else
             {
                 //Bralavik usaes default options
-                DownloadType.Add(new RadioButtonListItem { Value = "1", Color = Quararel.Maui.Models.Enums.RadioButtonColor.Blue, Label = AppResources.RbtFull, IsChecked = true });
-                DownloadType.Add(new RadioButtonListItem { Value = "2", Color = Quararel.Maui.Models.Enums.RadioButtonColor.Blue, Label = AppResources.RbtIncremental });
+                DownloadType.Add(new RadioButtonListItem { Value = "1", Color = Quararel.Maui.Models.Enums.RadioButtonColor.DarkBlue, Label = AppResources.RbtFull, IsChecked = true });
+                DownloadType.Add(new RadioButtonListItem { Value = "2", Color = Quararel.Maui.Models.Enums.RadioButtonColor.DarkBlue, Label = AppResources.RbtIncremental });
             }
 
             //Default to the first of the list if one is not selected

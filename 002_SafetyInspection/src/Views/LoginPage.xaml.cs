@@ -243,7 +243,7 @@ public partial class LoginPage : ContentPage
 
         // The ValvoToEHS build uses the purple checkbox and the blue button background; every
         // other build uses the default checkbox and the green background.
-        CheckboxColor = _Variables.IsValvoToEHS ? CheckboxColor.Blue : CheckboxColor.Black;
+        CheckboxColor = _Variables.IsValvoToEHS ? CheckboxColor.Purple : CheckboxColor.Default;
         
         OnlineOfflineBtn.Background = _Variables.IsValvoToEHS ? Color.FromArgb("#4c84fc") : Color.FromArgb("#0A9C4A");
 

@@ -270,7 +270,7 @@ public partial class NewLoginPage : ContentPage
         _Routing = Splat.Locator.Current.GetService<Services.Routing.IRoutingService>();
         _CrashReporting = (ISentryLogger)Splat.Locator.Current.GetService<ISentryLogger>();
 
-        CheckboxColor = _Variables.IsValvoToEHS ? CheckboxColor.Blue : CheckboxColor.Green;
+        CheckboxColor = _Variables.IsValvoToEHS ? CheckboxColor.mBlueCheckbox : CheckboxColor.mGreenCheckbox;
 
         RevealPasswordImg.GestureRecognizers.Add(new TapGestureRecognizer() { Command = new Command(() => RevealPassword()) });
 

@@ -8,14 +8,32 @@ public enum CheckboxColor
     Black,
     Green,
     Red,
-    Blue
+    Blue,
+    // The colours the app names as well; each has its checkboxchecked<name>.png.
+    Default,
+    None,
+    Orange,
+    Primary,
+    PrimaryColor,
+    Purple,
+    Tertiary,
+    AccentColor,
+    Danger,
+    mBlueCheckbox,
+    mGreenCheckbox
 }
 
 public enum RadioButtonColor
 {
     Green,
     Red,
-    Blue
+    Blue,
+    // The colours the app names as well; the radio button shows them as green.
+    Orange,
+    Yellow,
+    DarkBlue,
+    PrimaryColor,
+    AccentColor
 }
 
 public enum RadioButtonListLayoutMode
