@@ -82,7 +82,7 @@ public class OfflineTests : IClassFixture<BackEnd>
 
         // One session: started anew while offline, the app asks to log in again.
         var run = phone.LogIn(Email, Password, "tap OK", "tap Config", "tap Download", "tap Download#3", "tap OK", "tap Account settings", "tap Online", "tap Go offline",
-            "tap Home", "tap Bayview Tower", "tap Housekeeping", "type : = Aisles blocked near stair 2", "tap Update",
+            "tap Home", "tap Bayview Tower", "tap Housekeeping", "type Category comments = Aisles blocked near stair 2", "tap Update",
             "tap Config", "tap Offline", "tap Sync table", "tap downbutton", "tap Bayview Tower - Weekly Walk", "tap Sync table#2", "tap OK",
             "tap Sync inspections offline.");
 
@@ -112,5 +112,56 @@ public class OfflineTests : IClassFixture<BackEnd>
         var run = phone.LogIn(Email, Password, "tap OK", "tap Config", "tap Sync table", "tap Sync inspections offline.");
 
         Assert.Contains("Error\nSynclog error.", run.Last);
+    }
+
+    // Going offline and making a new inspection there (the default databases came down at login).
+    static readonly string[] OfflineNewInspection =
+    {
+        "tap OK", "tap Config", "tap Account settings", "tap Online", "tap Go offline",
+        "tap Home", "tap Start new", "tap Company downbutton", "tap Northgate Mall & Plaza", "tap Checklist downbutton", "tap General Construction",
+        "type Inspection name = Dock 4 Walk", "tap Add responsible parties", "tap Apex Electric", "tap OK", "tap OK", "tap Start new",
+    };
+
+    [Fact]
+    public void AnInspectionMadeOfflineWithAnswersPhotoAndSignatureIsSyncedWhenBackOnline()
+    {
+        using var backEnd = new BackEnd();
+        var phone = new Phone(backEnd) { MediaFile = PhotoTests.Png() };
+
+        var run = phone.LogIn(Email, Password, OfflineNewInspection.Concat(new[] {
+            "tap Home", "tap Dock 4 Walk", "tap Fall Protection", "tap emptycheckbox#2 (Guardrails", "tap OK", "tap Guardrails",
+            "type Comments = Rail down on level 3", "tap 0 RPs selected", "tap Apex Electric", "tap OK", "tap Update",
+            "type Category comments = Edges open on level 3", "tap Update",
+            "tap Photo", "tap Gallery", "tap Ok", "tap Save", "wait 3",
+            "tap Inspect", "tap redsignature", "tap Inspector signature", "draw X = 10,10 60,40 120,20", "tap Accept", "tap Save signature", "back",
+            "tap Config", "tap Offline", "tap Sync table", "tap downbutton", "tap Dock 4 Walk", "tap Sync table#2", "tap OK" }).ToArray());
+
+        Assert.Contains("- Northgate Mall & Plaza Dock 4 Walk", run.All.Single(s => s.StartsWith("> tap downbutton")));
+        Assert.Contains("Synced success.", run.All[^2]);
+        var id = Device(phone, "SELECT j FROM jobs WHERE n = 'Dock 4 Walk' AND u = 'N'").Single();
+        (string, string)[] Job(params (string, string)[] more) => new[] { ("userid", "101"), ("uuid", ""), ("jobid", id) }.Concat(more).ToArray();
+        var job = backEnd.Post("/loginserv.asmx/getjob", Job());
+        Assert.Contains("\"n\":\"Dock 4 Walk\"", job);
+        Assert.Contains("\"cu\":\"3\"", job);
+        Assert.Contains("\"scl\":\"1~Apex Electric\"", job);
+        Assert.Contains("\"n\":\"Fall Protection\",\"r\":\"GEN\",\"j\":\"" + id + "\",\"c\":\"2\",\"m\":\"Edges open on level 3\"", backEnd.Post("/loginserv.asmx/getjobcategory", Job(("catid", "0"))));
+        var items = backEnd.Post("/loginserv.asmx/getjobsubcategory", Job(("catid", "2")));
+        Assert.Contains("\"s\":\"21\",\"c\":\"2\",\"n\":\"Guardrails on open sides and edges?1926.502(b)\",\"i\":\"F\"", items);
+        Assert.Contains("\"ic\":\"Rail down on level 3\",\"iv\":\"N\",\"ip\":\"0\",\"scl\":\"1\"", items);
+        Assert.Contains("\"j\":\"" + id + "\",\"u\":\"101\",\"f\":\"Y\",\"del\":\"0\",\"p\":\"/files/", backEnd.Post("/loginserv.asmx/getpictures", Job()));
+        Assert.Contains("\"siURL\":\"/files/", backEnd.Post("/loginserv.asmx/selectSignature", Job()));
+    }
+
+    [Fact]
+    public void AnInspectionWaitingForUploadStopsTheDownloadAndCanBeCleared()
+    {
+        var phone = new Phone(_BackEnd);
+
+        var run = phone.LogIn(Email, Password, OfflineNewInspection.Concat(new[] {
+            "tap Config", "tap Download", "tap Download#3", "tap OK", "tap Download", "tap Clear", "tap Clear", "tap OK" }).ToArray());
+
+        Assert.Contains("Load job warning.", run.All[^6]);
+        Assert.Contains("Clear inspection success.", run.All[^2]);
+        Assert.Equal("N", Device(phone, "SELECT u FROM jobs WHERE n = 'Dock 4 Walk'").Single());
     }
 }

@@ -126,7 +126,7 @@ public class PhotoTests
     }
 
     /// <summary>A small RGB PNG (40 x 30, a colour ramp) written with System bytes.</summary>
-    static string Png()
+    internal static string Png()
     {
         var path = Path.Combine(Path.GetTempPath(), "si-photo-test.png");
         if (File.Exists(path)) return path;

@@ -73,8 +73,9 @@ public partial class LoginPage : ContentPage
 			else
 				{
 				// Jobs with u = 'Y' are local inspections still pending sync. Downloading would
-				// overwrite them, so the user is sent to the sync panel instead.
-				List<jobs> job = await App.Database.QueryJobsTable("SELECT * FROM jobs WHERE u = 'Y'", new string[] { });
+				// overwrite them, so the user is sent to the sync panel instead. (Without arguments: the
+				// overload with an empty argument array skips the query.)
+				List<jobs> job = await App.Database.QueryJobsTable("SELECT * FROM jobs WHERE u = 'Y'");
 				if (job.Count > 0)
 					{
 					await _DialogService.DisplayAlert(AppResources.WarningAlertTitle, AppResources.LoadJobWarningMsg, AppResources.BtnOkay);
