@@ -11,7 +11,6 @@ namespace SafetyInspection.Host
 {
     public class Screen
     {
-        Window _Window;
         readonly Dictionary<(object, object), View> _Rows = new();
         readonly List<(string Text, Action Act)> _Targets = new();
         readonly List<(string Name, object Field)> _Fields = new();
@@ -30,7 +29,7 @@ namespace SafetyInspection.Host
             public Action<string> Answer;
         }
 
-        public Window Window { get => _Window; set => _Window = value; }
+        public Window Window { get; set; }
 
         /// <summary>
         /// Keyed services MAUI asks the window's services for to show alerts, action sheets and prompts.
@@ -65,7 +64,7 @@ namespace SafetyInspection.Host
                 // A popup (RGPopup) is drawn over the app's page.
                 if (RGPopup.Maui.Services.PopupNavigation.Instance.PopupStack is { Count: > 0 } popups)
                     return popups[^1];
-                var page = _Window.Page;
+                var page = Window.Page;
                 if (page?.Navigation.ModalStack.Count > 0)
                     page = page.Navigation.ModalStack[^1];
                 if (page is Shell shell)
@@ -77,7 +76,7 @@ namespace SafetyInspection.Host
                 }
                 if (page is NavigationPage navigation)
                     page = navigation.CurrentPage;
-                if (page?.Navigation.NavigationStack.Count > 1 && page.Navigation.NavigationStack[^1] is Page top && !(_Window.Page is Shell))
+                if (page?.Navigation.NavigationStack.Count > 1 && page.Navigation.NavigationStack[^1] is Page top && !(Window.Page is Shell))
                     page = top;
                 if (page is TabbedPage tabbed && tabbed.CurrentPage != null)
                     page = tabbed.CurrentPage;
@@ -95,7 +94,7 @@ namespace SafetyInspection.Host
             var text = new StringBuilder();
             var page = CurrentPage;
             text.AppendLine($"=== {page?.Title} ===");
-            if (_Window.Page is Shell shell)
+            if (Window.Page is Shell shell)
             {
                 var tabs = shell.CurrentItem?.Items.Where(s => s.IsVisible).ToList();
                 if (tabs?.Count > 1)
@@ -148,7 +147,7 @@ namespace SafetyInspection.Host
             switch (element)
             {
                 case Label label:
-                    var value = label.FormattedText?.ToString() ?? label.Text;
+                    var value = TextOf(label);
                     if (!string.IsNullOrWhiteSpace(value))
                     {
                         text.AppendLine(pad + value.Trim());
@@ -163,13 +162,14 @@ namespace SafetyInspection.Host
                 case ImageButton imageButton:
                     var name = Numbered(imageButton.Source is FileImageSource file ? Path.GetFileNameWithoutExtension(file.File) : "image");
                     text.AppendLine($"{pad}[imagebutton {name}]");
-                    Target(name, () => ((IButtonController)imageButton).SendClicked());
+                    Action click = () => ((IButtonController)imageButton).SendClicked();
+                    Target(name, click);
                     // Also named with the field it follows, e.g. "Company downbutton", or the label before it
                     // ("Category: downbutton"), where several share a name.
                     if (_Fields.Count > 0)
-                        Target($"{_Fields[^1].Name} {name}", () => ((IButtonController)imageButton).SendClicked());
+                        Target($"{_Fields[^1].Name} {name}", click);
                     if (_LastLabel != null)
-                        Target($"{_LastLabel} {name}", () => ((IButtonController)imageButton).SendClicked());
+                        Target($"{_LastLabel} {name}", click);
                     return;
                 case Image image when image.GestureRecognizers.Count > 0 || image.Source is StreamImageSource || image.Source is FileImageSource:
                     // An image is named by its file (a tappable one in a list row also by the row: "name (row text)"),
@@ -287,13 +287,15 @@ namespace SafetyInspection.Host
                     .Invoke(tap, new object[] { view, null }));
         }
 
+        static string TextOf(Label label) => label.FormattedText?.ToString() ?? label.Text;
+
         static string RowText(Element element)
         {
             var parts = new List<string>();
             void Collect(Element e)
             {
                 if (e is VisualElement v && !v.IsVisible) return;
-                if (e is Label l && !string.IsNullOrWhiteSpace(l.FormattedText?.ToString() ?? l.Text)) parts.Add((l.FormattedText?.ToString() ?? l.Text).Trim());
+                if (e is Label l && !string.IsNullOrWhiteSpace(TextOf(l))) parts.Add(TextOf(l).Trim());
                 else if (e is Button b && !string.IsNullOrWhiteSpace(b.Text)) parts.Add(b.Text);
                 foreach (var c in ((IVisualTreeElement)e).GetVisualChildren().OfType<Element>()) Collect(c);
             }
@@ -441,7 +443,7 @@ namespace SafetyInspection.Host
                     return $"no field is named '{name}'";
                 case "back":
                     var page = CurrentPage;
-                    if (_Window.Page is Shell shell)
+                    if (Window.Page is Shell shell)
                     {
                         if (!page.SendBackButtonPressed() && !shell.SendBackButtonPressed())
                         {
