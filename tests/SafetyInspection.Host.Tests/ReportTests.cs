@@ -78,21 +78,23 @@ public class ReportTests : IClassFixture<BackEnd>
     }
 
     [Fact]
-    public void AFreeAccountPastItsMonthsSubmissionsGetsTheUpgradePageAsItsReportSettingsDoAndNoHistory()
+    public void AFreeAccountPastItsMonthsSubmissionsAndItsReportSettingsGetTheUpgradePageWhichClosesAndNoHistory()
     {
         for (var i = 0; i < 3; i++)
             _BackEnd.Post("/loginserv.asmx/emailreport", ("userid", "102"), ("jobid", "1003"), ("jsonObj", "[{\"ec\":\"\"}]"));
         var phone = new Phone(_BackEnd);
 
         var run = phone.LogIn("owner@sparrow.example", "Sparrow#2024", Steps(new[] { "tap Inspection history", "tap OK" },
-            Steps(OpenReport("Kitchen Remodel - Elm St"), "tap Send report", "tap Close", "tap Account settings", "tap Upgrade")));
+            Steps(OpenReport("Kitchen Remodel - Elm St"), "tap Send report", "tap Close", "tap Account settings", "tap Upgrade", "tap Close")));
 
         Assert.Contains("Account free validate.", run.All.First(s => s.StartsWith("> tap Inspection history")));
         Assert.DoesNotContain("/history/", run.Output);
         Assert.Contains("Upgrade full version.", run.All.First(s => s.StartsWith("> tap Send report")));
         Assert.Contains("Submissions: 3 of 3 used", run.All.First(s => s.StartsWith("> tap Close")));
-        Assert.Contains("Upgrade full version.", run.Last);
-        Assert.Contains("[button Close]", run.Last);
+        Assert.Contains("Upgrade full version.", run.All[^2]);
+        Assert.Contains("[button Close]", run.All[^2]);
+        Assert.DoesNotContain("Upgrade full version.", run.Last);
+        Assert.Contains("[button Account settings]", run.Last);
         Assert.Contains("Submissions: 3 of 3 used", _BackEnd.Post("/loginserv.asmx/CheckAppModeStats", ("userid", "102"), ("setting", "ReportStats")));
     }
 

@@ -9,6 +9,9 @@ public partial class InAppUpgradePage : ContentPage
 
     private async void OnClose(object sender, EventArgs e)
     {
-        await Navigation.PopAsync();
+        if (Navigation.ModalStack.Contains(this))
+            await Navigation.PopModalAsync();
+        else
+            await Navigation.PopAsync();
     }
 }
