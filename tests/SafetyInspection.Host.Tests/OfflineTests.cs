@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using SQLite;
 
 namespace SafetyInspection.Host.Tests;
@@ -30,13 +31,17 @@ public class OfflineTests : IClassFixture<BackEnd>
     }
 
     [Fact]
-    public void AutoCropIsKeptInThePhonesPreferences()
+    public void AutoCropIsKeptInThePhonesPreferencesAndASingleGalleryPhotoIsSavedCroppedWithoutTheEditor()
     {
-        var phone = new Phone(_BackEnd);
+        var phone = new Phone(_BackEnd) { MediaFile = PhotoTests.Png(40, 40) };
 
-        phone.LogIn(Email, Password, "tap OK", "tap Config", "tap Auto crop photos");
+        var run = phone.LogIn(Email, Password, "tap OK", "tap Config", "tap Auto crop photos", "tap Home", "tap Bayview Tower", "tap Photo", "tap Gallery", "wait 5");
 
         Assert.Contains("\"AutoCropPhotos\": \"Y\"", File.ReadAllText(Path.Combine(phone.DataFolder, "preferences.json")));
+        Assert.Contains("- Photo #1", run.Last);
+        var photo = _BackEnd.Http.GetByteArrayAsync(Regex.Match(_BackEnd.Post("/loginserv.asmx/getpictures", ("userid", "101"), ("uuid", ""), ("jobid", "1001")), "\"p\":\"(.*?)\"").Groups[1].Value).Result;
+        var frame = photo.AsSpan().IndexOf(new byte[] { 0xFF, 0xC0 }); // the JPEG's frame header: precision, height, width
+        Assert.Equal((900, 1200), (photo[frame + 5] << 8 | photo[frame + 6], photo[frame + 7] << 8 | photo[frame + 8]));
     }
 
     [Fact]

@@ -125,12 +125,11 @@ public class PhotoTests
         backEnd.Http.PostAsync("/loginserv.asmx/fileupload", content).Result.EnsureSuccessStatusCode();
     }
 
-    /// <summary>A small RGB PNG (40 x 30, a colour ramp) written with System bytes.</summary>
-    internal static string Png()
+    /// <summary>A small RGB PNG (40 x 30 unless told, a colour ramp) written with System bytes.</summary>
+    internal static string Png(int width = 40, int height = 30)
     {
-        var path = Path.Combine(Path.GetTempPath(), "si-photo-test.png");
+        var path = Path.Combine(Path.GetTempPath(), $"si-photo-test-{width}x{height}.png");
         if (File.Exists(path)) return path;
-        const int width = 40, height = 30;
         var raw = new MemoryStream();
         for (var y = 0; y < height; y++)
         {
@@ -148,7 +147,7 @@ public class PhotoTests
             png.Write(body);
             png.Write(BigEndian(Crc(body)));
         }
-        Chunk("IHDR", BigEndian(width).Concat(BigEndian(height)).Concat(new byte[] { 8, 2, 0, 0, 0 }).ToArray());
+        Chunk("IHDR", BigEndian((uint)width).Concat(BigEndian((uint)height)).Concat(new byte[] { 8, 2, 0, 0, 0 }).ToArray());
         Chunk("IDAT", zipped.ToArray());
         Chunk("IEND", Array.Empty<byte>());
         File.WriteAllBytes(path, png.ToArray());
