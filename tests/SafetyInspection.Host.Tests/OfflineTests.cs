@@ -88,9 +88,10 @@ public class OfflineTests : IClassFixture<BackEnd>
         // One session: started anew while offline, the app asks to log in again.
         var run = phone.LogIn(Email, Password, "tap OK", "tap Config", "tap Download", "tap Download#3", "tap OK", "tap Account settings", "tap Online", "tap Go offline",
             "tap Home", "tap Bayview Tower", "tap Housekeeping", "type Category comments = Aisles blocked near stair 2", "tap Update",
-            "tap Config", "tap Offline", "tap Sync table", "tap downbutton", "tap Bayview Tower - Weekly Walk", "tap Sync table#2", "tap OK",
+            "tap Config", "tap Offline", "tap OK", "tap downbutton", "tap Bayview Tower - Weekly Walk", "tap Sync table#2", "tap OK",
             "tap Sync inspections offline.");
 
+        Assert.Contains("--- dialog ---\nNotification\nSync inspections offline.", run.All.Single(s => s.StartsWith("> tap Offline")));
         Assert.Contains("- Bayview Medical Center Bayview Tower - Weekly Walk", run.All.Single(s => s.StartsWith("> tap downbutton")));
         Assert.Contains("Synced success.", run.All.Single(s => s.StartsWith("> tap Sync table#2")));
         Assert.Contains("Synclog success", run.Last);
@@ -139,7 +140,7 @@ public class OfflineTests : IClassFixture<BackEnd>
             "type Category comments = Edges open on level 3", "tap Update",
             "tap Photo", "tap Gallery", "tap Ok", "tap Save", "wait 3",
             "tap Inspect", "tap redsignature", "tap Inspector signature", "draw X = 10,10 60,40 120,20", "tap Accept", "tap Save signature", "back",
-            "tap Config", "tap Offline", "tap Sync table", "tap downbutton", "tap Dock 4 Walk", "tap Sync table#2", "tap OK" }).ToArray());
+            "tap Config", "tap Offline", "tap OK", "tap downbutton", "tap Dock 4 Walk", "tap Sync table#2", "tap OK" }).ToArray());
 
         Assert.Contains("- Northgate Mall & Plaza Dock 4 Walk", run.All.Single(s => s.StartsWith("> tap downbutton")));
         Assert.Contains("Synced success.", run.All[^2]);

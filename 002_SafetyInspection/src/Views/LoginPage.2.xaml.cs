@@ -629,7 +629,7 @@ namespace SafetyInspection.Views
                     OnlineOfflineBtn.Text = AppResources.BtnOnline;
                     // When going back online, any job rows flagged u = 'Y' trigger a prompt and
                     // open the Sync tab so they can be uploaded.
-                    if ((await App.Database.QueryJobsTable("SELECT * FROM jobs WHERE u = 'Y'", new string[0])).Count > 0)
+                    if ((await App.Database.QueryJobsTable("SELECT * FROM jobs WHERE u = 'Y'")).Count > 0)
                     {
                         await _DialogService.DisplayAlert(AppResources.NotificationAlertTitle,
                                                            AppResources.SyncInspectionsOfflineMsg,
