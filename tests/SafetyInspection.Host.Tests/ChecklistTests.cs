@@ -70,6 +70,19 @@ public class ChecklistTests
     }
 
     [Fact]
+    public void TheDetailOfAnItemWithoutAStandardShowsNoStandardButton()
+    {
+        using var server = new BackEnd();
+        var phone = new Phone(server);
+
+        var run = phone.LogIn("inspector@harbor.example", "Harbor#2024", "tap OK", $"tap {Job}", "tap Electrical", "tap emptycheckbox#2 (Extension", "tap OK",
+            "tap Extension cords");
+
+        Assert.Contains("Extension cords free of damage\n  [ ]\n  Important", run.Last);
+        Assert.DoesNotContain("OSHA standard", run.Last);
+    }
+
+    [Fact]
     public void SearchAsksForATextAndOpensTheSubCategoriesOfAHit()
     {
         using var server = new BackEnd();
