@@ -48,6 +48,7 @@ public class LocationTests : IClassFixture<BackEnd>
         Assert.Contains("Light Rain", weather);
         Assert.Contains("Temperature: 55 F", weather);
         Assert.Contains($"[image {icon} bytes]", weather);
+        Assert.Contains("Gust: 16 mph", saved.All[^2]);
         Assert.Contains("\"wx\":\"New York Light Rain 55 F\"", GetJob());
         Assert.Contains("[image wxgreen]", saved.Last);
 

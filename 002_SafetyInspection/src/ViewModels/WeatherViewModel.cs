@@ -336,7 +336,7 @@ namespace SafetyInspection.ViewModels
                             SavedWind = ObdaRix.Resources.AppResources.LblWind + ": " + jobwx.wxwinddir + " " + jobwx.wxwindspeed + " mph";
                             if (jobwx.savedwxwindgust != "" && jobwx.savedwxwindgust != " mph")
                             {
-                                SavedWindGust = " " + ObdaRix.Resources.AppResources.LblGust + ": '" + jobwx.savedwxwindgust;
+                                SavedWindGust = " " + ObdaRix.Resources.AppResources.LblGust + ": " + jobwx.savedwxwindgust;
                             }
                         }
                     }
