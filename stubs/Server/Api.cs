@@ -57,8 +57,9 @@ static class Api
         ["checkappmodesetting"] = () => X(u == null ? "Invalid" : Setting(f["setting"])),
         ["checkappmodestats"] = Stats,
         // inspections
-        ["getjobs"] = () => J(Jobs(j => u != null && j.S("user") == u.S("i") || j.S("t") == "5" && j.S("acct") == aid, false)),
-        ["getjobsforrepeat"] = () => J(Jobs(j => u != null && j.S("user") == u.S("i") && j.S("t") != "5", false)),
+        // The active account's jobs: the user's own and its job bank.
+        ["getjobs"] = () => J(Jobs(j => j.S("acct") == aid && (u != null && j.S("user") == u.S("i") || j.S("t") == "5"), false)),
+        ["getjobsforrepeat"] = () => J(Jobs(j => j.S("acct") == aid && u != null && j.S("user") == u.S("i") && j.S("t") != "5", false)),
         ["getjobbankjobs"] = () =>
         {
             string g = f["jobbankgroupid"], id = f["jobid"]; var one = id is not ("" or "0");

@@ -16,17 +16,27 @@ public class OfflineTests : IClassFixture<BackEnd>
         return db.QueryScalars<string>(query);
     }
 
+    // Home lists the active account's jobs: after a switch, those of the other account are gone until it is switched back,
+    // and a job made under the other account is gone after the switch back.
     [Fact]
-    public void SwitchingTheMasterAccountMakesItActiveOnTheServerAndLoadsItsLists()
+    public void SwitchingTheMasterAccountMakesItActiveOnTheServerAndLoadsItsListsAndJobs()
     {
         using var backEnd = new BackEnd();
         var phone = new Phone(backEnd);
 
-        var run = phone.LogIn(Email, Password, "tap OK", "tap Config", "tap downbutton", "tap Harbor Marine Services");
+        var run = phone.LogIn(Email, Password, "tap OK", "tap Config", "tap downbutton", "tap Harbor Marine Services",
+            "tap Home", "tap Start new", "type Inspection name = Pier Walk", "tap Company downbutton", "tap Pier 9 Terminal", "tap Start new", "tap OK",
+            "tap Home", "tap Config", "tap downbutton", "tap Harbor Construction Co.", "tap Home");
 
-        Assert.Contains("Download complete", run.Last);
-        Assert.Contains("{\"a\":\"2\",\"n\":\"Harbor Marine Services\",\"act\":\"Y\"}", backEnd.Post("/loginserv.asmx/GetMasterUserAccounts", ("userid", "101")));
-        Assert.Equal(new[] { "Pier 9 Terminal" }, Device(phone, "SELECT n FROM company"));
+        Assert.Contains("Download complete", run.All.Single(s => s.StartsWith("> tap Harbor Marine Services")));
+        Assert.DoesNotContain("Bayview Tower", run.All.First(s => s.StartsWith("> tap Home")));
+        var companies = run.All.Single(s => s.StartsWith("> tap Company downbutton"));
+        Assert.Contains("- Pier 9 Terminal", companies);
+        Assert.DoesNotContain("- Northgate", companies);
+        Assert.Contains("- Pier Walk Pier 9 Terminal", run.All[^5]);
+        Assert.Contains("{\"a\":\"1\",\"n\":\"Harbor Construction Co.\",\"act\":\"Y\"}", backEnd.Post("/loginserv.asmx/GetMasterUserAccounts", ("userid", "101")));
+        Assert.Contains("- 06-02-2025 - Bayview Tower - Weekly Walk Bayview Medical Center", run.Last);
+        Assert.DoesNotContain("Pier Walk", run.Last);
     }
 
     [Fact]
