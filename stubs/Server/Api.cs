@@ -563,7 +563,7 @@ static class Api
         var set = Settings(job.S("acct"));
         var missing = "Division:dv Location:l Site Contact:c Position/Title:p Contractor:g Description:desc Number Of Employees:ne Number of Contractors:nc Closing Comments:cc".Split(' ')
             .Select(t => t.Split(':')).Zip("Division Location SiteContact PositionTitle GenContractor Description Employees Contractors ClosingComments".Split(' '))
-            .Where(t => set.S("Require" + t.Second) == "Y" && job.S(t.First[1]).Trim() == "").Select(t => t.First[0] + " is required").ToList();
+            .Where(t => set.S("Require" + t.Second) == "True" && job.S(t.First[1]).Trim() == "").Select(t => t.First[0] + " is required").ToList();
         if (missing.Count > 0) return X("Error~" + string.Join(";", missing));
         if (Setting(preview ? "PreviewsPerMonth" : "SubmissionsPerMonth") != "Valid") return X("Limited");
         var rep = Add("reports", new JsonObject { ["id"] = Next("reports", "id", 0).ToString(), ["j"] = job.S("j"), ["u"] = u.S("i"), ["acct"] = job.S("acct"),

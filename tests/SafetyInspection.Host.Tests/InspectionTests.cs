@@ -57,16 +57,19 @@ public class InspectionTests : IClassFixture<BackEnd>
         Assert.Contains($"- {DateTime.Today:MM-dd-yyyy} - Monthly Scaffold Check Harbor Construction Co.", screens.Last);
     }
 
+    // The account requires a location: its field is starred and an inspection without one is refused.
     [Fact]
-    public void ANewInspectionIsSavedOnTheServerAndStandsInTheList()
+    public void ANewInspectionNeedsTheAccountsRequiredLocationAndIsSavedOnTheServerAndStandsInTheList()
     {
         var screens = LogInFull(new Phone(_BackEnd), "tap Start new", "tap Company downbutton", "tap Northgate Mall & Plaza",
-            "type Inspection name = Dock 4 Walk", "type Location description = Pier 4", "type Site contact = Lee Park", "type Position = Foreman",
+            "type Inspection name = Dock 4 Walk", "tap Start new", "tap OK",
+            "type Location description = Pier 4", "type Site contact = Lee Park", "type Position = Foreman",
             "type Permit Number = P-77", "type Description scope work = Loading dock walk",
             "tap Add responsible parties", "tap Apex Electric", "tap OK", "tap OK", "tap Start new", "tap OK", "tap Home");
 
-        var job = Job(FullId, "Dock 4 Walk");
-        Assert.NotNull(job);
+        Assert.Contains("[entry *Location description: ]", screens.All[12]);
+        Assert.Contains(Programs.AppText("LocationRequiredMsg"), screens.All[12]);
+        var job = Assert.Single(Jobs(FullId), j => (string)j["n"] == "Dock 4 Walk");
         Assert.Equal("Pier 4", (string)job["l"]);
         Assert.Equal("3", (string)job["cu"]);
         Assert.Equal("P-77", (string)job["pm"]);

@@ -124,12 +124,12 @@ public class OfflineTests : IClassFixture<BackEnd>
         Assert.Contains("Error\nSynclog error.", run.Last);
     }
 
-    // Going offline and making a new inspection there (the default databases came down at login).
+    // Going offline and making a new inspection there (the default databases came down at login; the account requires a location).
     static readonly string[] OfflineNewInspection =
     {
         "tap OK", "tap Config", "tap Account settings", "tap Online", "tap Go offline",
         "tap Home", "tap Start new", "tap Company downbutton", "tap Northgate Mall & Plaza", "tap Checklist downbutton", "tap General Construction",
-        "type Inspection name = Dock 4 Walk", "tap Add responsible parties", "tap Apex Electric", "tap OK", "tap OK", "tap Start new",
+        "type Inspection name = Dock 4 Walk", "type Location description = Pier 4", "tap Add responsible parties", "tap Apex Electric", "tap OK", "tap OK", "tap Start new",
     };
 
     [Fact]
