@@ -58,6 +58,8 @@ public class ChecklistTests
             "tap 0 RPs selected", "tap Add responsible parties", "tap Keystone Concrete", "tap OK", "tap Apex Electric", "tap OK",
             "tap Start new", "tap Update");
 
+        Assert.Contains($"[entry {Programs.AppText("DdlSeverityRatingOptional")}: High]", run.All[10]);
+        Assert.Contains($"[entry {Programs.AppText("DdlContributingFactorOptional")}: None]", run.All[10]);
         Assert.Contains("Install guardrails before work resumes.", run.All[11]);
         Assert.Contains("[platform] open https://www.osha.gov/laws-regs/regulations/standardnumber/1926/1926.502", run.Output);
         Assert.Contains("[button 1 RPs selected]", run.All[^3]);
