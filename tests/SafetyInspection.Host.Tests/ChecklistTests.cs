@@ -87,20 +87,24 @@ public class ChecklistTests
         Assert.Contains("Harnesses and lanyards inspected", run.Last);
     }
 
+    // The observations inspection is made on the create page with the account's ad hoc type, which picks the ad hoc checklist.
     [Fact]
     public void AnObservationIsAddedEditedAndDeletedOnAnObservationsInspection()
     {
         using var server = new BackEnd();
-        Post(server, "updatejob", ("jobid", "0"), ("jsonObj", "[{\"n\":\"Lobby Observations\",\"jt\":\"6\",\"r\":\"Adhoc\",\"cu\":\"2\",\"dd\":\"06-10-2025\",\"i\":\"0\"}]"));
         var phone = new Phone(server);
 
-        var added = phone.LogIn("inspector@harbor.example", "Harbor#2024", "tap OK", "tap Lobby Observations", "tap Start new observation",
+        var added = phone.LogIn("inspector@harbor.example", "Harbor#2024", "tap OK", "tap Start new", "tap Inspection type downbutton", "tap Ad Hoc Observations",
+            "type Inspection name = Lobby Observations", "tap Company downbutton", "tap Bayview Medical Center", "type Location description = Lobby",
+            "tap Start new", "tap OK", "tap Start new observation",
             "tap Update", "tap OK", "pick Observation type = Negative", "type Observation = Wet floor at entrance",
             "type Recommendation = Place warning signs", "tap downbutton", "tap High", "tap Update");
         var changed = phone.Run("tap Lobby Observations", "tap Wet floor at entrance", "type Observation = Wet floor at side door", "tap Update");
         var obs = Post(server, "getjobobs", ("jobid", "1004"), ("iteminstance", "-1"));
         var deleted = phone.Run("tap Lobby Observations", "tap Wet floor at side door", "tap Delete", "tap Delete");
 
+        Assert.Contains("[entry Checklist: Ad Hoc Observations]", added.All[10]);
+        Assert.Contains("Observations: 0\n [button Start new observation]", added.All[^10]);
         Assert.Contains("Please select the Observation Type.", added.All[^8]);
         Assert.Contains("Observations: 1", added.Last);
         Assert.Contains("- Wet floor at entrance", added.Last);
