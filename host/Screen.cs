@@ -208,6 +208,11 @@ namespace SafetyInspection.Host
                     return;
                 case CheckBox checkBox:
                     text.AppendLine($"{pad}[{(checkBox.IsChecked ? "x" : " ")}]");
+                    // Named by the label beside it (the one after it in its row, else the one before it); a tap on
+                    // that name toggles it as a finger on the box does, through its IsChecked (CheckedChanged, binding).
+                    var beside = ((IVisualTreeElement)checkBox.Parent)?.GetVisualChildren().OfType<Element>().ToList() ?? new();
+                    var named = beside.SkipWhile(e => e != checkBox).Skip(1).OfType<Label>().FirstOrDefault() ?? beside.TakeWhile(e => e != checkBox).OfType<Label>().LastOrDefault();
+                    Target(named != null ? TextOf(named) : _LastLabel, () => checkBox.IsChecked = !checkBox.IsChecked);
                     return;
                 case Switch toggle:
                     text.AppendLine($"{pad}[switch {(toggle.IsToggled ? "on" : "off")}]");
@@ -403,7 +408,10 @@ namespace SafetyInspection.Host
                     var name = rest.Substring(0, split).Trim();
                     var value = rest.Substring(split + 1).Trim();
                     // A pick goes to a field that takes its value (a date picker a date, a time picker a time) where one has that name.
-                    object Find(IEnumerable<(string Name, object Field)> fields) => fields.FirstOrDefault(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase)).Field
+                    // "<field>#<n>": the n-th of several fields with that name.
+                    var nthField = System.Text.RegularExpressions.Regex.Match(name, @"^(.+)#(\d+)$");
+                    object Find(IEnumerable<(string Name, object Field)> fields) => (nthField.Success ? fields.Where(f => string.Equals(f.Name, nthField.Groups[1].Value, StringComparison.OrdinalIgnoreCase)).ElementAtOrDefault(int.Parse(nthField.Groups[2].Value) - 1).Field : null)
+                        ?? fields.FirstOrDefault(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase)).Field
                         ?? fields.FirstOrDefault(f => f.Name.Contains(name, StringComparison.OrdinalIgnoreCase)).Field;
                     var field = Find(_Fields.Where(f => verb == "type" || Takes(f.Field, value))) ?? Find(_Fields);
                     switch (field)

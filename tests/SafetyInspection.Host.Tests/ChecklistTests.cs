@@ -70,6 +70,22 @@ public class ChecklistTests
     }
 
     [Fact]
+    public void ImportantAndImmediatelyCorrectedTickedOnTheDetailOfAnItemAreSaved()
+    {
+        using var server = new BackEnd();
+        var phone = new Phone(server);
+
+        var run = phone.LogIn("inspector@harbor.example", "Harbor#2024", "tap OK", $"tap {Job}", "tap Fall Protection", "tap Guardrails",
+            "tap Important", "tap Immediately corrected", "tap Update", "tap Update");
+
+        Assert.Contains("[x]\n  Immediately corrected", run.All[^3]);
+        Assert.Contains("[x]\n  Important", run.All[^3]);
+        var rows = Post(server, "getjobsubcategory", ("jobid", "1001"), ("catid", "2"));
+        Assert.Contains("\"ic\":\"Guardrail missing on level 3\",\"iv\":\"Y\"", rows);
+        Assert.Contains("\"ii\":\"0\",\"im\":\"1\"", rows);
+    }
+
+    [Fact]
     public void SearchAsksForATextAndOpensTheSubCategoriesOfAHit()
     {
         using var server = new BackEnd();

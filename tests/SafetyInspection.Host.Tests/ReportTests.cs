@@ -49,6 +49,21 @@ public class ReportTests : IClassFixture<BackEnd>
         Assert.Contains("\"tId\":\"2\",\"dt\":\"WORD\"", defaults);
     }
 
+    // The report's own link tells it from the other reports this class's server sent.
+    [Fact]
+    public void AReportSentWithTheCompanyContactUntickedReachesTheTwoTypedAddressesAndNotTheContact()
+    {
+        var phone = new Phone(_BackEnd);
+
+        var run = LogInFull(phone, Steps(OpenReport("Bayview Tower - Weekly Walk"),
+            "tap Email company contact", "type Email = north@crew.example", "type Email#2 = south@crew.example", "tap Send report", "tap Send report"));
+
+        Assert.Contains("[ ]\n  Email company contact", run.All.First(s => s.StartsWith("> tap Email company contact")));
+        var report = Mail("north@crew.example").Split('\n').Last(l => l.StartsWith("Report: "));
+        Assert.Contains(report, Mail("south@crew.example").Split('\n'));
+        Assert.DoesNotContain(report, Mail("facilities@bayview.example").Split('\n'));
+    }
+
     [Fact]
     public void AnExtraAddressThatIsNoEmailAddressStopsTheReport()
     {
