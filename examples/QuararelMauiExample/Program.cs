@@ -24,7 +24,7 @@ using SkiaSharp;
 
 var serverIndex = Array.IndexOf(args, "--server");
 var server = serverIndex >= 0 && serverIndex + 1 < args.Length ? args[serverIndex + 1].TrimEnd('/') : null;
-var image = args.Where((a, i) => i != serverIndex && i != serverIndex + 1).FirstOrDefault() ?? CreateSampleImage();
+var image = args.Where((a, i) => serverIndex < 0 || (i != serverIndex && i != serverIndex + 1)).FirstOrDefault() ?? CreateSampleImage();
 using var serverProcess = server == null ? StartServer(out server) : null;
 try
 {
