@@ -40,6 +40,18 @@ public class ControlTests
         return session;
     }
 
+    /// <summary>A server of the test's own on a free loopback port, answering at the given path.</summary>
+    static HttpListener Listen(string path, out string url)
+    {
+        for (var port = 18800; ; port++)
+        {
+            url = $"http://127.0.0.1:{port}{path}";
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            try { listener.Start(); return listener; } catch (HttpListenerException) { }
+        }
+    }
+
     static async Task<string> Input(Session session, params string[] lines)
     {
         var screen = "";
@@ -124,16 +136,7 @@ public class ControlTests
     public async Task SafetyDocsPickerPicksADocumentFromTheServicesTree()
     {
         string posted = null;
-        var listener = new HttpListener();
-        var url = "";
-        for (var port = 18800; ; port++)
-        {
-            url = $"http://127.0.0.1:{port}/SafetyDocs.asmx/GetActiveSafetyDocs/";
-            listener = new HttpListener();
-            listener.Prefixes.Add(url);
-            try { listener.Start(); break; } catch (HttpListenerException) { }
-        }
-        using var server = listener;
+        using var listener = Listen("/SafetyDocs.asmx/GetActiveSafetyDocs/", out var url);
         _ = Task.Run(async () =>
         {
             var context = await listener.GetContextAsync();
@@ -169,10 +172,17 @@ public class ControlTests
     public async Task ContentPopupShowsOverThePageAndClosesOnOk()
     {
         var closed = false;
+        using var listener = Listen("/admin/", out var url);
+        _ = Task.Run(async () =>
+        {
+            var context = await listener.GetContextAsync();
+            await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes("<p>Notice</p>"));
+            context.Response.Close();
+        });
         var session = await Show(await OnUi(() => new Label()));
         await PlatformStandIn.Dispatcher.DispatchAsync(async () =>
         {
-            var popup = new ContentPopup("Notice", 200, "http://127.0.0.1/admin/AdminPopUpView.aspx");
+            var popup = new ContentPopup("Notice", 200, url + "AdminPopUpView.aspx");
             popup.CallbackOkayEvent += (s, e) => closed = true;
             await PopupNavigation.Instance.PushAsync(popup);
         });
