@@ -26,12 +26,12 @@ public class AccountTests : IClassFixture<BackEnd>
     [Fact]
     public void AWrongPasswordShowsTheAppsMessageAndTheRightOneReachesHomeWithTheServersMenu()
     {
-        var screens = new Phone(_BackEnd).Run("tap Login on home", "type Email/Username = inspector@harbor.example", "type Password = Harbor#2025", "tap Login",
+        var screens = new Phone(_BackEnd).Run("tap Login", "type Email/Username = inspector@harbor.example", "type Password = Harbor#2025", "tap Login",
             "type Password = Harbor#2024", "tap Login", "tap OK", "tap Download");
 
         Assert.Contains("Your login information is not valid or not currently active.", screens.All[4]);
         Assert.Contains("*Home*", screens.Last);
-        Assert.Contains("menu: Safety doc", screens.Last);
+        Assert.Contains("menu: Safety documents", screens.Last);
     }
 
     [Fact]
@@ -39,7 +39,7 @@ public class AccountTests : IClassFixture<BackEnd>
     {
         NewAccount("half@accounts.example", "Half#2024x", false);
 
-        var screens = new Phone(_BackEnd).Run("tap Login on home", "type Email/Username = half@accounts.example", "type Password = Half#2024x", "tap Login",
+        var screens = new Phone(_BackEnd).Run("tap Login", "type Email/Username = half@accounts.example", "type Password = Half#2024x", "tap Login",
             "tap OK", "type First name = Hal", "type Last name = Finch", "tap Continue");
 
         Assert.Contains("please complete your profile", screens.All[4]);
@@ -67,14 +67,14 @@ public class AccountTests : IClassFixture<BackEnd>
     [Fact]
     public void TheLoginPagesSignUpLinkRegistersInTwoStepsAndMailsAPasswordThatLogsIn()
     {
-        var screens = new Phone(_BackEnd).LogIn("inspector@harbor.example", "Harbor#2024", new[] { "tap OK" }.Concat(LogOutToLoginPage).Concat(new[] { "tap Sign up free account",
-            "type First name = Rae", "type Last name = Stone", "type Job title position = Foreman", "type Work email = rae@accounts.example",
+        var screens = new Phone(_BackEnd).LogIn("inspector@harbor.example", "Harbor#2024", new[] { "tap OK" }.Concat(LogOutToLoginPage).Concat(new[] { "tap Sign up for a free account",
+            "type First name = Rae", "type Last name = Stone", "type Job title = Foreman", "type Work email = rae@accounts.example",
             "type Email confirmation = rae@accounts.example", "tap downbutton", "tap Trade Show", "tap Continue",
             "tap Register", "tap OK", "type Company = Stone Builders", "tap Construction Ind", "tap Register" }).ToArray());
 
         Assert.Contains("Healthcare", screens.All[^6]);
-        Assert.Contains("Missing company.", screens.All[^5]);
-        Assert.Contains("Registration success.", screens.Last);
+        Assert.Contains("Please enter your company name.", screens.All[^5]);
+        Assert.Contains("Your account has been created.", screens.Last);
         var password = Regex.Match(Mail("rae@accounts.example"), "Password: (\\S+)").Groups[1].Value;
         Assert.Contains("\"n\":\"Rae Stone\"", LoginAnswer("rae@accounts.example", password));
     }
@@ -82,7 +82,7 @@ public class AccountTests : IClassFixture<BackEnd>
     [Fact]
     public void LoginAssistanceMailsTheCredentialsWritesToSupportAndResetsThePassword()
     {
-        var screens = new Phone(_BackEnd).Run("tap Login on home", "tap Forgot Username or Password?", "tap Email credentials", "tap OK",
+        var screens = new Phone(_BackEnd).Run("tap Login", "tap Forgot Username or Password?", "tap Email credentials", "tap OK",
             "type Email address = nobody@accounts.example", "tap Email credentials", "tap OK",
             "type Email address = owner@sparrow.example", "tap Email credentials", "tap OK", "tap Email support", "type Email address = owner@sparrow.example", "tap Reset password");
 
@@ -90,7 +90,7 @@ public class AccountTests : IClassFixture<BackEnd>
         Assert.Contains("That email address could not be found.", screens.All[6]);
         Assert.Contains("An email has been sent.", screens.All[9]);
         Assert.Contains("[platform] email to support@helpdesk.example: Inspection App Login Assistance", screens.All[11]);
-        Assert.Contains("Reset success.", screens.Last);
+        Assert.Contains("We have emailed you your password.", screens.Last);
         var mail = Mail("owner@sparrow.example");
         Assert.Contains("Subject: Your login details", mail);
         Assert.Contains("Subject: Your password", mail);
@@ -104,7 +104,7 @@ public class AccountTests : IClassFixture<BackEnd>
             { ["email"] = "owner@sparrow.example", ["password"] = "Sparrow#2024", ["redirect_uri"] = "obdarix://auth", ["state"] = "1" }));
         var phone = new Phone(_BackEnd) { SignInCode = Regex.Match(answer.Headers.Location!.ToString(), "code=([0-9a-f]+)").Groups[1].Value };
 
-        var screens = phone.Run("tap Login on home", "tap SSO Login", "tap OK", "tap Download");
+        var screens = phone.Run("tap Login", "tap SSO Login", "tap OK", "tap Download");
 
         Assert.Contains("[platform] sign in at", screens.All[2]);
         Assert.Contains("*Home*", screens.Last);
@@ -118,10 +118,10 @@ public class AccountTests : IClassFixture<BackEnd>
 
         var screens = phone.LogIn("inspector@harbor.example", "Harbor#2024", "tap OK", "tap Config", "tap Logout");
 
-        Assert.Contains("Logout success.", screens.Last);
-        Assert.Contains("[button Login on home]", screens.Last);
+        Assert.Contains("You have been logged out.", screens.Last);
+        Assert.Contains("[button Login]", screens.Last);
         Assert.DoesNotContain("inspector@harbor.example", File.ReadAllText(Path.Combine(phone.DataFolder, "preferences.json")));
-        Assert.Contains("[button Login on home]", phone.Run().First);
+        Assert.Contains("[button Login]", phone.Run().First);
     }
 
     [Fact]
@@ -131,7 +131,7 @@ public class AccountTests : IClassFixture<BackEnd>
 
         var screens = new Phone(_BackEnd).LogIn("gone@accounts.example", "Gone#2024x", "tap Config", "tap Account deletion", "tap Delete");
 
-        Assert.Contains("Account deletion success.", screens.Last);
+        Assert.Contains("Your account has been deleted.", screens.Last);
         Assert.Contains("Invalid UUID", LoginAnswer("gone@accounts.example", "Gone#2024x"));
     }
 }

@@ -20,6 +20,7 @@ public class ChecklistTests
 
         var inspect = run.All[^4];
         Assert.Contains("Safety score: 50%", inspect);
+        Assert.Contains("[button Submit]", inspect);
         Assert.Contains("- Fall Protection\n   [image catchkbox_p]", inspect);
         Assert.Contains("- Electrical\n   [image catchkbox_n]", inspect);
         Assert.Contains("[image greencheckbox]\n  GFCI protection", run.All[^2]);

@@ -62,7 +62,7 @@ public class InspectionTests : IClassFixture<BackEnd>
     {
         var screens = LogInFull(new Phone(_BackEnd), "tap Start new", "tap Company downbutton", "tap Northgate Mall & Plaza",
             "type Inspection name = Dock 4 Walk", "type Location description = Pier 4", "type Site contact = Lee Park", "type Position = Foreman",
-            "type Permit Number = P-77", "type Description scope work = Loading dock walk",
+            "type Permit Number = P-77", "type Description and scope of work = Loading dock walk",
             "tap Add responsible parties", "tap Apex Electric", "tap OK", "tap OK", "tap Start new", "tap OK", "tap Home");
 
         var job = Job(FullId, "Dock 4 Walk");
@@ -79,7 +79,7 @@ public class InspectionTests : IClassFixture<BackEnd>
     {
         var screens = LogInFull(new Phone(_BackEnd), "tap Start new", "tap Start new");
 
-        Assert.Contains("Inspection name required.", screens.Last);
+        Assert.Contains("Please enter an inspection name.", screens.Last);
     }
 
     [Fact]
@@ -91,7 +91,7 @@ public class InspectionTests : IClassFixture<BackEnd>
         var screens = new Phone(_BackEnd).LogIn("owner@sparrow.example", "Sparrow#2024", "tap Start new");
 
         Assert.Contains("Inspections: 5 of 5 used this month", screens.All[^2]);
-        Assert.Contains("Upgrade full version", screens.Last);
+        Assert.Contains("Upgrade to the full version", screens.Last);
     }
 
     [Fact]

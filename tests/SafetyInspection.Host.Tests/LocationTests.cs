@@ -30,7 +30,7 @@ public class LocationTests : IClassFixture<BackEnd>
 
         var screens = phone.LogIn("inspector@harbor.example", "Harbor#2024", OpenJob.Append("tap locationpin").ToArray());
 
-        Assert.Contains("Error getting location.", screens.Last);
+        Assert.Contains("Your location could not be found.", screens.Last);
         Assert.Contains("[web ]", screens.Last);
         Assert.Equal(before, GetJob());
     }
@@ -53,7 +53,7 @@ public class LocationTests : IClassFixture<BackEnd>
 
         var removed = phone.Run(OpenJob.Concat(new[] { "tap wxgreen", "tap Remove", "tap OK", "tap OK", "tap Close" }).ToArray());
 
-        Assert.Contains("Removed weather.", removed.All[^3]);
+        Assert.Contains("The weather has been removed from the inspection.", removed.All[^3]);
         Assert.Contains("\"wx\":\"\"", GetJob());
         Assert.Contains("[image wxred]", removed.Last);
     }

@@ -53,7 +53,7 @@ public class OfflineTests : IClassFixture<BackEnd>
         backEnd.Post("/admin/customers", ("i", "6"), ("acct", "1"), ("n", "Dockside Storage"), ("u", "0"));
         backEnd.Post("/admin/customers", ("i", "2"), ("del", "true"));
         backEnd.Post("/admin/subcats", ("s", "12"), ("sn", "Materials blocked and stored safely"));
-        var run = phone.Run("tap Config", "tap Download", "pick Full incremental = Incremental", "tap Download#2", "tap OK");
+        var run = phone.Run("tap Config", "tap Download", "pick Full download = Incremental", "tap Download#2", "tap OK");
 
         Assert.Contains("Download complete", run.Last);
         Assert.Equal(new[] { "Harbor Construction Co.", "Northgate Mall & Plaza", "Dockside Storage" }, Device(phone, "SELECT n FROM company ORDER BY i"));
@@ -83,12 +83,12 @@ public class OfflineTests : IClassFixture<BackEnd>
         // One session: started anew while offline, the app asks to log in again.
         var run = phone.LogIn(Email, Password, "tap OK", "tap Config", "tap Download", "tap Download#3", "tap OK", "tap Account settings", "tap Online", "tap Go offline",
             "tap Home", "tap Bayview Tower", "tap Housekeeping", "type Category comments = Aisles blocked near stair 2", "tap Update",
-            "tap Config", "tap Offline", "tap Sync table", "tap downbutton", "tap Bayview Tower - Weekly Walk", "tap Sync table#2", "tap OK",
-            "tap Sync inspections offline.");
+            "tap Config", "tap Offline", "tap Sync", "tap downbutton", "tap Bayview Tower - Weekly Walk", "tap Sync#2", "tap OK",
+            "tap Inspections changed offline");
 
         Assert.Contains("- Bayview Medical Center Bayview Tower - Weekly Walk", run.All.Single(s => s.StartsWith("> tap downbutton")));
-        Assert.Contains("Synced success.", run.All.Single(s => s.StartsWith("> tap Sync table#2")));
-        Assert.Contains("Synclog success", run.Last);
+        Assert.Contains("The inspection has been synced.", run.All.Single(s => s.StartsWith("> tap Sync#2")));
+        Assert.Contains("Sync log sent", run.Last);
         Assert.Contains("\"m\":\"Aisles blocked near stair 2\"", backEnd.Post("/loginserv.asmx/getjobcategory", ("userid", "101"), ("jobid", "1001")));
         Assert.Equal("N", Device(phone, "SELECT u FROM jobs WHERE j = 1001").Single());
     }
@@ -100,7 +100,7 @@ public class OfflineTests : IClassFixture<BackEnd>
 
         var run = phone.LogIn("owner@sparrow.example", "Sparrow#2024", "tap Config", "tap Online");
 
-        Assert.Contains("Upgrade full version\nUpgrade full version.\n[Upgrade] [Cancel]", run.Last);
+        Assert.Contains("Upgrade to the full version\nThe free version has limits. Upgrade to the full version for unlimited inspections and reports, and to work offline.\n[Upgrade] [Cancel]", run.Last);
         Assert.Contains("[button Online]", run.Last);
     }
 
@@ -109,9 +109,9 @@ public class OfflineTests : IClassFixture<BackEnd>
     {
         var phone = new Phone(_BackEnd);
 
-        var run = phone.LogIn(Email, Password, "tap OK", "tap Config", "tap Sync table", "tap Sync inspections offline.");
+        var run = phone.LogIn(Email, Password, "tap OK", "tap Config", "tap Sync", "tap Inspections changed offline");
 
-        Assert.Contains("Error\nSynclog error.", run.Last);
+        Assert.Contains("Error\nThere is no sync log to send yet.", run.Last);
     }
 
     // Going offline and making a new inspection there (the default databases came down at login).
@@ -134,10 +134,10 @@ public class OfflineTests : IClassFixture<BackEnd>
             "type Category comments = Edges open on level 3", "tap Update",
             "tap Photo", "tap Gallery", "tap Ok", "tap Save", "wait 3",
             "tap Inspect", "tap redsignature", "tap Inspector signature", "draw X = 10,10 60,40 120,20", "tap Accept", "tap Save signature", "back",
-            "tap Config", "tap Offline", "tap Sync table", "tap downbutton", "tap Dock 4 Walk", "tap Sync table#2", "tap OK" }).ToArray());
+            "tap Config", "tap Offline", "tap Sync", "tap downbutton", "tap Dock 4 Walk", "tap Sync#2", "tap OK" }).ToArray());
 
         Assert.Contains("- Northgate Mall & Plaza Dock 4 Walk", run.All.Single(s => s.StartsWith("> tap downbutton")));
-        Assert.Contains("Synced success.", run.All[^2]);
+        Assert.Contains("The inspection has been synced.", run.All[^2]);
         var id = Device(phone, "SELECT j FROM jobs WHERE n = 'Dock 4 Walk' AND u = 'N'").Single();
         (string, string)[] Job(params (string, string)[] more) => new[] { ("userid", "101"), ("uuid", ""), ("jobid", id) }.Concat(more).ToArray();
         var job = backEnd.Post("/loginserv.asmx/getjob", Job());
@@ -160,8 +160,8 @@ public class OfflineTests : IClassFixture<BackEnd>
         var run = phone.LogIn(Email, Password, OfflineNewInspection.Concat(new[] {
             "tap Config", "tap Download", "tap Download#3", "tap OK", "tap Download", "tap Clear", "tap Clear", "tap OK" }).ToArray());
 
-        Assert.Contains("Load job warning.", run.All[^6]);
-        Assert.Contains("Clear inspection success.", run.All[^2]);
+        Assert.Contains("Some inspections on this phone have not been synced yet.", run.All[^6]);
+        Assert.Contains("The inspections waiting to sync have been cleared.", run.All[^2]);
         Assert.Equal("N", Device(phone, "SELECT u FROM jobs WHERE n = 'Dock 4 Walk'").Single());
     }
 }

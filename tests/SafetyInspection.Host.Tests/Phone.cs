@@ -114,7 +114,7 @@ public class Phone
 
     /// <summary>Starts the app and logs in with the given account from the landing page.</summary>
     public Screens LogIn(string email, string password, params string[] then) =>
-        Run(new[] { "tap Login on home", $"type Email/Username = {email}", $"type Password = {password}", "tap Login", "tap OK", "tap Download" }.Concat(then).ToArray());
+        Run(new[] { "tap Login", $"type Email/Username = {email}", $"type Password = {password}", "tap Login", "tap OK", "tap Download" }.Concat(then).ToArray());
 }
 
 /// <summary>The screens the app showed: the one at the start, then one after each input.</summary>

@@ -18,7 +18,7 @@ public class PhotoTests
 
         var screens = phone.LogIn(Inspector, InspectorPassword, "tap OK", "tap Photo", "tap OK", JobRow, "tap Photo", "tap Gallery", "tap Ok", "tap Save", "wait 5");
 
-        Assert.Contains("Insp select validate.", screens.All[8]);
+        Assert.Contains("Please select an inspection on the Home tab first.", screens.All[8]);
         Assert.Contains("- Photo #1", screens.Last);
         var photo = Assert.Single(Pictures(backEnd, "1001"));
         Assert.StartsWith("/files/", (string)photo["p"]);
@@ -103,7 +103,7 @@ public class PhotoTests
 
         var screens = phone.LogIn("owner@sparrow.example", "Sparrow#2024", "tap Kitchen Remodel", "tap Photo", "tap Gallery", "wait 4");
 
-        Assert.Contains("Max photo validate.", screens.All[8]);
+        Assert.Contains("This inspection has all the photos a free account allows.", screens.All[8]);
         Assert.Equal(5, Pictures(backEnd, "1003").Count);
     }
 

@@ -35,7 +35,7 @@ public class ReportTests : IClassFixture<BackEnd>
         var settings = run.All.First(s => s.StartsWith("> tap Account settings"));
         Assert.Contains("[entry Report type: Standard Inspection Report]", settings);
         Assert.Contains("[picker Format: PDF]", settings);
-        Assert.Contains("Report send complete.", run.All[^2]);
+        Assert.Contains("The report has been sent.", run.All[^2]);
         Assert.Contains("*Home*", run.Last);
         foreach (var to in new[] { "inspector@harbor.example", "facilities@bayview.example", "risk@harbor.example", "kim@example.com", "crew@harbor.example" })
             Assert.Contains("All clear", Mail(to));
@@ -57,7 +57,7 @@ public class ReportTests : IClassFixture<BackEnd>
         var run = LogInFull(phone, Steps(OpenReport("Bayview Tower - Weekly Walk"),
             "type Email = site office", "tap Send report", "tap Send report"));
 
-        Assert.Contains("Client side validation error.", run.Last);
+        Assert.Contains("One of the extra email addresses is not a valid email address.", run.Last);
         Assert.Contains("*Submit*", run.Last);
         Assert.DoesNotContain("site office", _BackEnd.Http.GetStringAsync("/outbox").Result);
     }
@@ -87,11 +87,11 @@ public class ReportTests : IClassFixture<BackEnd>
         var run = phone.LogIn("owner@sparrow.example", "Sparrow#2024", Steps(new[] { "tap Inspection history", "tap OK" },
             Steps(OpenReport("Kitchen Remodel - Elm St"), "tap Send report", "tap Close", "tap Account settings", "tap Upgrade")));
 
-        Assert.Contains("Account free validate.", run.All.First(s => s.StartsWith("> tap Inspection history")));
+        Assert.Contains("Inspection history is available with the full version.", run.All.First(s => s.StartsWith("> tap Inspection history")));
         Assert.DoesNotContain("/history/", run.Output);
-        Assert.Contains("Upgrade full version.", run.All.First(s => s.StartsWith("> tap Send report")));
+        Assert.Contains("The free version has limits. Upgrade to the full version for unlimited inspections and reports, and to work offline.", run.All.First(s => s.StartsWith("> tap Send report")));
         Assert.Contains("Submissions: 3 of 3 used", run.All.First(s => s.StartsWith("> tap Close")));
-        Assert.Contains("Upgrade full version.", run.Last);
+        Assert.Contains("The free version has limits. Upgrade to the full version for unlimited inspections and reports, and to work offline.", run.Last);
         Assert.Contains("[button Close]", run.Last);
         Assert.Contains("Submissions: 3 of 3 used", _BackEnd.Post("/loginserv.asmx/CheckAppModeStats", ("userid", "102"), ("setting", "ReportStats")));
     }
@@ -102,9 +102,9 @@ public class ReportTests : IClassFixture<BackEnd>
         var phone = new Phone(_BackEnd);
 
         var run = LogInFull(phone,
-            "tap Safety doc", "tap Safety Programs", "tap Fall Protection Plan", "back", "tap Inspection history", "tap Privacy Policy");
+            "tap Safety documents", "tap Safety Programs", "tap Fall Protection Plan", "back", "tap Inspection history", "tap Privacy Policy");
 
-        Assert.Contains("menu: Safety doc | Inspection history | Privacy Policy\n", run.Last.Replace("\r", ""));
+        Assert.Contains("menu: Safety documents | Inspection history | Privacy Policy\n", run.Last.Replace("\r", ""));
         var docs = run.All.First(s => s.StartsWith("> tap Safety Programs"));
         Assert.Contains("Lockout Tagout Procedure", docs);
         Assert.Contains("Fall Protection Plan", docs);

@@ -12,10 +12,10 @@ public class StartTests : IClassFixture<BackEnd>
 
         var first = phone.LogIn("inspector@harbor.example", "Harbor#2024");
 
-        Assert.Contains("[button Login on home]", first.First);
+        Assert.Contains("[button Login]", first.First);
         Assert.Contains("*Home*", first.Last);
         var second = phone.Run();
         Assert.Contains("*Home*", second.First);
-        Assert.DoesNotContain("Login on home", second.First);
+        Assert.DoesNotContain("[button Login]", second.First);
     }
 }

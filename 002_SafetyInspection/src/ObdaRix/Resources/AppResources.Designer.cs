@@ -341,6 +341,12 @@ namespace ObdaRix.Resources {
             }
         }
 
+        public static string BtnSubmit {
+            get {
+                return ResourceManager.GetString("BtnSubmit", resourceCulture);
+            }
+        }
+
         public static string BtnUpdate {
             get {
                 return ResourceManager.GetString("BtnUpdate", resourceCulture);
