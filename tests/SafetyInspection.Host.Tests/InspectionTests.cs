@@ -64,7 +64,7 @@ public class InspectionTests : IClassFixture<BackEnd>
         var screens = LogInFull(new Phone(_BackEnd), "tap Start new", "tap Company downbutton", "tap Northgate Mall & Plaza",
             "type Inspection name = Dock 4 Walk", "tap Start new", "tap OK",
             "type Location description = Pier 4", "type Site contact = Lee Park", "type Position = Foreman",
-            "type Permit Number = P-77", "type Description scope work = Loading dock walk",
+            "type Permit Number = P-77", "type Description and scope of work = Loading dock walk",
             "tap Add responsible parties", "tap Apex Electric", "tap OK", "tap OK", "tap Start new", "tap OK", "tap Home");
 
         Assert.Contains("[entry *Location description: ]", screens.All[12]);
@@ -82,7 +82,7 @@ public class InspectionTests : IClassFixture<BackEnd>
     {
         var screens = LogInFull(new Phone(_BackEnd), "tap Start new", "tap Start new");
 
-        Assert.Contains("Inspection name required.", screens.Last);
+        Assert.Contains("Please enter an inspection name.", screens.Last);
     }
 
     [Fact]
@@ -94,7 +94,7 @@ public class InspectionTests : IClassFixture<BackEnd>
         var screens = new Phone(_BackEnd).LogIn("owner@sparrow.example", "Sparrow#2024", "tap Start new");
 
         Assert.Contains("Inspections: 5 of 5 used this month", screens.All[^2]);
-        Assert.Contains("Upgrade full version", screens.Last);
+        Assert.Contains("Upgrade to the full version", screens.Last);
     }
 
     [Fact]
