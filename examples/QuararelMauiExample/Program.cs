@@ -24,7 +24,7 @@ using SkiaSharp;
 
 var serverIndex = Array.IndexOf(args, "--server");
 var server = serverIndex >= 0 && serverIndex + 1 < args.Length ? args[serverIndex + 1].TrimEnd('/') : null;
-var image = args.Where((a, i) => serverIndex < 0 || (i != serverIndex && i != serverIndex + 1)).FirstOrDefault() ?? CreateSampleImage();
+var image = args.Where((a, i) => serverIndex < 0 || (i != serverIndex && i != serverIndex + 1)).FirstOrDefault() ?? SampleImage.Create();
 using var serverProcess = server == null ? StartServer(out server) : null;
 try
 {
@@ -118,20 +118,6 @@ try
 finally
 {
     try { serverProcess?.Kill(true); } catch { }
-}
-
-static string CreateSampleImage()
-{
-    var path = Path.Combine(Path.GetTempPath(), "quararel-maui-sample.jpg");
-    using var bitmap = new SKBitmap(800, 600);
-    using (var canvas = new SKCanvas(bitmap))
-    {
-        canvas.Clear(SKColors.SkyBlue);
-        canvas.DrawCircle(400, 300, 150, new SKPaint { Color = SKColors.Orange });
-    }
-    using var data = bitmap.Encode(SKEncodedImageFormat.Jpeg, 90);
-    File.WriteAllBytes(path, data.ToArray());
-    return path;
 }
 
 // stubs/Server, as built beside this example, on a free loopback port.

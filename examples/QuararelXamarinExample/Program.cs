@@ -45,24 +45,10 @@ var datePicker = new Quararel.Xamarin.Controls.DatePicker { HeaderText = "Inspec
 Console.WriteLine($"DatePicker '{datePicker.HeaderText}': {datePicker.DateAndTimeString}");
 
 // A photo picker fed an image file through the gallery stand-in; it crops the photo to its edge sizes.
-var imageFile = args.Length > 1 ? args[1] : CreateSampleImage();
+var imageFile = args.Length > 1 ? args[1] : SampleImage.Create();
 Environment.SetEnvironmentVariable("QUARAREL_MEDIA_FILE", imageFile);
 var photoPicker = new PhotoPicker { HeaderText = "Photo", LongEdgeSize = 600, ShortEdgeSize = 540 };
 await photoPicker.UseGalleryCommand.ExecuteAsync();
 using (var photo = SKBitmap.Decode(photoPicker.ImageBytes))
     Console.WriteLine($"PhotoPicker '{photoPicker.HeaderText}' from {Path.GetFileName(imageFile)}: " +
         (photo == null ? $"no photo ({photoPicker.ErrorMessage})" : $"{photo.Width}x{photo.Height} JPEG, {photoPicker.ImageBytes.Length} bytes"));
-
-static string CreateSampleImage()
-{
-    var path = Path.Combine(Path.GetTempPath(), "quararel-sample.jpg");
-    using var bitmap = new SKBitmap(800, 600);
-    using (var canvas = new SKCanvas(bitmap))
-    {
-        canvas.Clear(SKColors.SkyBlue);
-        canvas.DrawCircle(400, 300, 150, new SKPaint { Color = SKColors.Orange });
-    }
-    using var data = bitmap.Encode(SKEncodedImageFormat.Jpeg, 90);
-    File.WriteAllBytes(path, data.ToArray());
-    return path;
-}
