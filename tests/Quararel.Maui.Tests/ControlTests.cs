@@ -40,15 +40,24 @@ public class ControlTests
         return session;
     }
 
-    /// <summary>A server of the test's own on a free loopback port, answering at the given path.</summary>
-    static HttpListener Listen(string path, out string url)
+    /// <summary>A server of the test's own on a free loopback port: its first request at the given path gets the answer to its body.</summary>
+    static HttpListener Serve(string path, Func<string, string> answer, out string url)
     {
         for (var port = 18800; ; port++)
         {
             url = $"http://127.0.0.1:{port}{path}";
             var listener = new HttpListener();
             listener.Prefixes.Add(url);
-            try { listener.Start(); return listener; } catch (HttpListenerException) { }
+            try { listener.Start(); }
+            catch (HttpListenerException) { continue; }
+            _ = Task.Run(async () =>
+            {
+                var context = await listener.GetContextAsync();
+                var body = answer(await new StreamReader(context.Request.InputStream).ReadToEndAsync());
+                await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(body));
+                context.Response.Close();
+            });
+            return listener;
         }
     }
 
@@ -136,16 +145,12 @@ public class ControlTests
     public async Task SafetyDocsPickerPicksADocumentFromTheServicesTree()
     {
         string posted = null;
-        using var listener = Listen("/SafetyDocs.asmx/GetActiveSafetyDocs/", out var url);
-        _ = Task.Run(async () =>
+        using var listener = Serve("/SafetyDocs.asmx/GetActiveSafetyDocs/", body =>
         {
-            var context = await listener.GetContextAsync();
-            posted = await new StreamReader(context.Request.InputStream).ReadToEndAsync();
-            var body = Encoding.UTF8.GetBytes("<string xmlns=\"http://tempuri.org/\">[{\"sdid\":\"1\",\"dt\":1,\"n\":\"Safety Programs\",\"children\":" +
-                "[{\"sdid\":\"2\",\"dt\":2,\"n\":\"Fall Protection Plan\",\"fn\":\"Safety Programs/Fall Protection Plan.pdf\"}]}]</string>");
-            await context.Response.OutputStream.WriteAsync(body);
-            context.Response.Close();
-        });
+            posted = body;
+            return "<string xmlns=\"http://tempuri.org/\">[{\"sdid\":\"1\",\"dt\":1,\"n\":\"Safety Programs\",\"children\":" +
+                "[{\"sdid\":\"2\",\"dt\":2,\"n\":\"Fall Protection Plan\",\"fn\":\"Safety Programs/Fall Protection Plan.pdf\"}]}]</string>";
+        }, out var url);
         var picker = await OnUi(() => new SafetyDocsPicker { HeaderText = "Document", SafetyDocProvider = new WebServiceSafetyDocItemProvider(url, new() { ["accountId"] = "1" }) });
         var session = await Show(picker);
 
@@ -172,13 +177,7 @@ public class ControlTests
     public async Task ContentPopupShowsOverThePageAndClosesOnOk()
     {
         var closed = false;
-        using var listener = Listen("/admin/", out var url);
-        _ = Task.Run(async () =>
-        {
-            var context = await listener.GetContextAsync();
-            await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes("<p>Notice</p>"));
-            context.Response.Close();
-        });
+        using var listener = Serve("/admin/", _ => "<p>Notice</p>", out var url);
         var session = await Show(await OnUi(() => new Label()));
         await PlatformStandIn.Dispatcher.DispatchAsync(async () =>
         {
