@@ -146,13 +146,11 @@ public partial class App : Application
         var displayInfo = DeviceDisplay.MainDisplayInfo;
         int width = (int)displayInfo.Width;
         int height = (int)displayInfo.Height;
-        // Density is truncated to an int, so a density of 2.625 becomes 2 and the computed size
-        // comes out larger than the real one; a density below 1 would become 0 and the division
-        // would throw.
-        int density = (int)displayInfo.Density;
-        // Physical pixels are turned into device-independent units by integer division, so
-        // fractions are dropped: a 1080 x 1920 display at density 3 gives 360 x 640 and counts as
-        // small.
+        // Density is kept as a double, so fractional densities such as 2.625 or values below 1
+        // are used as reported.
+        double density = displayInfo.Density;
+        // Physical pixels are turned into device-independent units by dividing by the density:
+        // a 1080 x 1920 display at density 3 gives 360 x 640 and counts as small.
         var widthBasedOnDensity = width / density;
         var heightBasedOnDensity = height / density;
 
