@@ -136,7 +136,7 @@ public partial class AppShell : Shell
             ((Application.Current.MainPage as AppShell).CurrentPage as BottomTabsPage)?.SwitchToTab1();
             // This second navigation to home only happens for the first app when the new-account
             // creation flow reports true.
-            if (_Variables.SelectedApp == 0 && _RestService.IsNewInspectionsAccountCreationFlow().Result)
+            if (_Variables.SelectedApp == 0 && await _RestService.IsNewInspectionsAccountCreationFlow())
             {
                 await GoToAsync("///home");
             }
