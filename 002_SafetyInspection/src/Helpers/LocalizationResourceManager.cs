@@ -79,7 +79,7 @@ namespace SafetyInspection.Helpers
             // A new ResourceManager is built on every call, from the assembly that contains
             // TranslateExtension.
             ResourceManager temp = new ResourceManager(ResourceId, typeof(TranslateExtension).GetTypeInfo().Assembly);
-            return temp.GetString(text, CultureInfo.CurrentCulture);
+            return temp.GetString(text, CurrentCulture);
         }
         public CultureInfo CurrentCulture
         {
