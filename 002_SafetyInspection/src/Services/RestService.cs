@@ -28,7 +28,7 @@ namespace SafetyInspection.Services
         public string ResetPasswordUrl => _Variables.GetServerDomain() + "/loginserv.asmx/ResetPassword";
         public string GetAdsUrl => _Variables.GetServerDomain() + "/loginserv.asmx/GetAds";
         public string GetPhotoContolFlagUrl => _Variables.GetServerDomain() + "/loginserv.asmx/GetPhotoControlFlag";
-        public string SafetyDocsUrl => _Variables.GetServerDomain() + "SafetyDocs.asmx/GetSafetyDocs";
+        public string SafetyDocsUrl => _Variables.GetServerDomain() + "/SafetyDocs.asmx/GetSafetyDocs";
         public string LoadInspectionsUrl => _Variables.GetServerDomain() + "/loginserv.asmx/getjobs";
         public string LoadInspectionUrl => _Variables.GetServerDomain() + "/loginserv.asmx/getjob";
         public string LoadInspectionSummaryUrl => _Variables.GetServerDomain() + "/loginserv.asmx/getJobSummary";
@@ -807,8 +807,13 @@ namespace SafetyInspection.Services
         {
             using (HttpClient http = GetClientWithAuthorization())
             {
-                var response = http.GetAsync(_Variables.GetServerDomain() + "/loginserv.asmx/GetDefaultFlags").Result;
+                var response = await http.GetAsync(_Variables.GetServerDomain() + "/loginserv.asmx/GetDefaultFlags");
 
+                if (!response.IsSuccessStatusCode)
+                {
+                    TryHandleUnauthorizedResponse(response);
+                    return null;
+                }
 
                 string json = await GetJsonString(response);
 
@@ -861,7 +866,7 @@ namespace SafetyInspection.Services
             };
             using (HttpClient http = GetClientWithAuthorization())
             {
-                var response = http.PostAsync(_Variables.GetServerDomain() + "/loginserv.asmx/GetSRFlags", new FormUrlEncodedContent(parameters)).Result;
+                var response = await http.PostAsync(_Variables.GetServerDomain() + "/loginserv.asmx/GetSRFlags", new FormUrlEncodedContent(parameters));
 
                 if (!response.IsSuccessStatusCode)
                 {

@@ -748,9 +748,7 @@ namespace SafetyInspection.ViewModels
                         }
                         else if (_Variables.SelectedApp == 0 && _Variables.Auth == 0)
                         {
-                            // .Result blocks the calling thread until the check finishes, unlike
-                            // the awaited calls around it.
-                            if (_RestService.IsNewInspectionsAccountCreationFlow().Result)
+                            if (await _RestService.IsNewInspectionsAccountCreationFlow())
                             {
                                 await Application.Current.MainPage.Navigation.PushAsync(new LandingPage());
                             }

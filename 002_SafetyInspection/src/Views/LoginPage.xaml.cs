@@ -252,7 +252,7 @@ public partial class LoginPage : ContentPage
 
         LogoutLbl.GestureRecognizers.Add(new TapGestureRecognizer
         {
-            Command = new Command(() =>
+            Command = new Command(async () =>
             {
                 // The session is ended first; the lines after it only reset the page to its
                 // logged-out state: login form shown, credentials cleared, account and crop
@@ -284,10 +284,9 @@ public partial class LoginPage : ContentPage
                     SelectedLanguage = Languages.Single(p => p.Value == System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName);
                 }
 
-                // The account-creation check is only made for app 0, and Result blocks the UI
-                // thread until the rest call returns.
+                // The account-creation check is only made for app 0.
                 if (_Variables.SelectedApp == 0 &&
-                    _RestService.IsNewInspectionsAccountCreationFlow().Result
+                    await _RestService.IsNewInspectionsAccountCreationFlow()
                 )
                 {
 

@@ -74,9 +74,8 @@ public partial class BottomTabsPage : TabbedPage
 
         UpdateHeader();
 
-        // Blocks on the async check with .Result inside the constructor, so the UI thread waits
-        // for the rest call.
-        if (_Variables.SelectedApp == (int)ObdaRix.Models.Apps.ObdaRix && _Variables.Auth == 0 && _RestService.IsNewInspectionsAccountCreationFlow().Result)
+        // The constructor waits for the check, which runs off the UI thread so that it can finish.
+        if (_Variables.SelectedApp == (int)ObdaRix.Models.Apps.ObdaRix && _Variables.Auth == 0 && Task.Run(_RestService.IsNewInspectionsAccountCreationFlow).Result)
         {
             // Not awaited: the landing page push starts while the constructor returns.
             GoToLandingPage();
