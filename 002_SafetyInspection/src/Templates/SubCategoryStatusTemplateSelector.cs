@@ -30,7 +30,7 @@ namespace SafetyInspection.Templates
 
         /// <summary>
         /// Converts the pixel width to device-independent units and compares it with a per-platform
-        /// limit. Example: 1080 px at density 2.625 truncates to density 2, which gives 540, so a
+        /// limit. Example: 1080 px at density 2.625 gives 411, so a
         /// non-iOS device counts as small.
         /// </summary>
         public static bool IsASmallDevice()
@@ -39,12 +39,11 @@ namespace SafetyInspection.Templates
             int width = (int)mainDisplayInfo.Width;
             int height = (int)mainDisplayInfo.Height;
 
-            var density = (int)mainDisplayInfo.Density;
+            var density = mainDisplayInfo.Density;
 
-            // Density is truncated to an int before dividing. A density below 1 becomes 0 and the
-            // division throws.
-            width = width / density;
-            height = height / density;
+            // Density keeps its fractional part when dividing; only the result is truncated.
+            width = (int)(width / density);
+            height = (int)(height / density);
 
             if (DeviceInfo.Platform == DevicePlatform.iOS)
             {
