@@ -688,7 +688,7 @@ namespace SafetyInspection.ViewModels
 
                 if (userSettings == null)
                 {
-                    return;
+                    userSettings = new List<userSettings>();
                 }
 
 				foreach (userSettings us in userSettings)
@@ -1185,7 +1185,7 @@ namespace SafetyInspection.ViewModels
 			item.Value = "1";
 			InputModeList.Add(item);
 			
-			if (Int32.Parse(defaultInputMode) == 0) 
+			if (!string.IsNullOrEmpty(defaultInputMode)) 
 			{
 				SelectedInputMode = InputModeList.FirstOrDefault(x => x.Value == defaultInputMode);
 			}
