@@ -8,6 +8,7 @@ using System.Collections.ObjectModel;
 using System.Net.Http;
 using System.Net;
 using System.Linq;
+using System.Globalization;
 using SafetyInspection.Services.Routing;
 using Newtonsoft.Json;
 using Quararel.Maui.Models;
@@ -876,6 +877,7 @@ public class EditInspectionViewModel : BaseViewModel
                             SelectedProcoreProject = ProcoreProjectList.FirstOrDefault(x => x.Value == SelectedProject);
                         }
                         SelectedAdmin = AdminList.FirstOrDefault(x => x.Value == planGridProjectParts[0]);
+                        await LoadProcoreCompanies();
 					}
                 }
 			}
@@ -889,7 +891,7 @@ public class EditInspectionViewModel : BaseViewModel
                 CustomerId = item.ci.ToString();
                 SelectedCompany = CompanyList.FirstOrDefault(x => x.Value == item.ci.ToString());
                 InspectionName = item.n;
-                Date = DateTime.Parse(item.dd).Date;
+                Date = DateTime.TryParseExact(item.dd, "MM-dd-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime storedDate) ? storedDate.Date : DateTime.Parse(item.dd).Date;
                 Location = item.l;
                 Division = item.dv;
                 Contact = item.c;
@@ -1511,7 +1513,7 @@ public class EditInspectionViewModel : BaseViewModel
 			_Variables.CurrentJobName = InspectionName.Replace("'", "''");
 			_Variables.DueDate = Date.ToString("MM-dd-yyyy");
 			_Variables.CurrentLocation = Location.Replace("'", "''");
-			_Variables.CurrentSubContractors = SelectedSubContractorList.Replace("'", "''");
+			_Variables.CurrentSubContractors = SelectedSubContractorList;
 			await _DialogService.DisplayAlert(AppResources.InspectionAlertTitle, AppResources.InspectionUpdatedSuccessMsg, AppResources.BtnOkay);
             ((AppShell)Application.Current.MainPage).SwitchtoTab(1);
         }
@@ -1570,7 +1572,7 @@ public class EditInspectionViewModel : BaseViewModel
             values["userid"] = _Variables.Userid;
             values["rpList"] = rps;
             var response = await _Service.PostAsync(_Variables.GetServerDomain() + "/loginserv.asmx/updaterespparty", new FormUrlEncodedContent(values));
-            _Variables.CurrentSubContractors = SelectedSubContractorList.Replace("'", "''");
+            _Variables.CurrentSubContractors = SelectedSubContractorList;
         }
         catch
         {
