@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net.Http.Headers;
 using Microsoft.Maui.Devices.Sensors;
 using SafetyInspection.Services;
@@ -94,7 +95,7 @@ public partial class GeoLocationViewModel : BaseViewModel
                     // into the value sent as the lang parameter.
                     if (Preferences.Get("UserPreferedLanguage", null) != null)
                         lang = Preferences.Get("UserPreferedLanguage", null) ?? ObdaRix.Models.AppsLanguages.en.ToString();
-                    GeoURL = _Variables.GetServerDomain() + "/geoLocation.aspx?lat=" + location.Latitude.ToString() + "&lon=" + location.Longitude.ToString()
+                    GeoURL = _Variables.GetServerDomain() + "/geoLocation.aspx?lat=" + location.Latitude.ToString(CultureInfo.InvariantCulture) + "&lon=" + location.Longitude.ToString(CultureInfo.InvariantCulture)
                                                     + "&jobId=" + _Variables.CurrentJobId + "&userId=" + _Variables.Userid + "&lang=" + lang.GetLangInt(); 
                 }
                 else
