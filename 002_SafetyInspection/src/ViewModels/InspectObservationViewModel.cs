@@ -10,6 +10,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Web;
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.ApplicationModel;
 using Splat;
 using Application = Microsoft.Maui.Controls.Application;
 using CheckboxColor = Quararel.Maui.Models.Enums.CheckboxColor;
@@ -161,6 +162,7 @@ namespace SafetyInspection.ViewModels
         bool _IsLoadingPhotos = false;
         bool _IsSavingPhotos = false;
         bool _IsCreatingObs = false;
+        Task _PhotoSaveTask = Task.CompletedTask;
 
         ObservableCollection<byte[]> _Photos;
         public ObservableCollection<byte[]> Photos
@@ -266,7 +268,7 @@ namespace SafetyInspection.ViewModels
                 handler => Photos.CollectionChanged += handler,
                 handler => Photos.CollectionChanged -= handler).Throttle(TimeSpan.FromMilliseconds(3000));
             // The subscription is never disposed, so it lives as long as Photos does.
-            _ItemAddedObservable.Subscribe(query => UpdateFromDatabase());
+            _ItemAddedObservable.Subscribe(query => MainThread.BeginInvokeOnMainThread(UpdateFromDatabase));
             PhotosForDisplay = new ObservableCollection<Photo>();
             UpdatCommand = new Command(async () => await UpdateInspection(true));
             DeleteCommand = new Command(async () => await DeleteInspection());
@@ -445,14 +447,15 @@ namespace SafetyInspection.ViewModels
             {
                 IsBusy = true;
                 _IsSavingPhotos = true;
-                await AddPhotosAsync(e.NewItems.Cast<byte[]>());
+                var save = AddPhotosAsync(e.NewItems.Cast<byte[]>());
+                _PhotoSaveTask = Task.WhenAll(_PhotoSaveTask, save);
+                await save;
             }
         }
 
         /// <summary>
-        /// Called from the throttled stream, so it may run off the UI thread. It only acts when a
-        /// save is pending, and the one second delay gives the save time to finish before photos
-        /// are read back.
+        /// Called from the throttled stream on the UI thread. It only acts when a save is pending,
+        /// and waits for pending saves to finish before photos are read back.
         /// </summary>
         private async void UpdateFromDatabase()
         {
@@ -460,7 +463,10 @@ namespace SafetyInspection.ViewModels
             if (_initialLoad && !_IsLoadingPhotos && _IsSavingPhotos)
             {
                 IsBusy = true;
-                await Task.Delay(1000);
+                while (!_PhotoSaveTask.IsCompleted)
+                {
+                    await Task.WhenAny(_PhotoSaveTask);
+                }
                 _IsSavingPhotos = false;
                 await LoadPhotos();
                 IsBusy = false;
@@ -631,7 +637,7 @@ namespace SafetyInspection.ViewModels
 
         /// <summary>
         /// Copies the form into PassedSelectedItem, then saves it to the server when online or to
-        /// SQLite when offline. With closeScreen false, the offline path stays on the page; this is
+        /// SQLite when offline. With closeScreen false, it stays on the page; this is
         /// used when a photo forces the observation to be created first.
         /// </summary>
         private async Task UpdateInspection(bool closeScreen)
@@ -694,16 +700,16 @@ namespace SafetyInspection.ViewModels
                     // below.
                     List<jobobs> jobobsObj = JsonConvert.DeserializeObject<List<jobobs>>(updatedObs);
 
-                    // With cid "0" the local row is inserted before the server ids are copied in,
-                    // so the INSERT uses the old scid and ii values. On an update, the ids are
+                    // With cid "0" the server ids are copied in before the local row is inserted,
+                    // so the INSERT uses the server's keys. On an update, the ids are
                     // copied first so the WHERE clause matches the server's keys.
                     if (PassedSelectedItem.cid == "0")
                     {
-                        //Create Offline Obs and go back.
-                        await InsertUpdateObsOfflineAfterSave(true);
+                        //Create Offline Obs.
                         PassedSelectedItem.cid = jobobsObj[0].cid;
                         PassedSelectedItem.scid = jobobsObj[0].scid;
                         PassedSelectedItem.ii = jobobsObj[0].ii;
+                        await InsertUpdateObsOfflineAfterSave(true);
                     }
                     else
                     {
@@ -717,6 +723,10 @@ namespace SafetyInspection.ViewModels
                     {
                         MaxNumberOfImages = 6;
                     }
+                    if (closeScreen)
+                    {
+                        await Routing.GoBack();
+                    }
                 }
                 else
                 {
@@ -726,7 +736,7 @@ namespace SafetyInspection.ViewModels
         }
 
         /// <summary>
-        /// Mirrors a successful online save into jobsubcat and then always navigates back. Any
+        /// Mirrors a successful online save into jobsubcat. Any
         /// exception is swallowed, so a failed local write is silent.
         /// </summary>
         private async Task InsertUpdateObsOfflineAfterSave(bool insertObs)
@@ -774,7 +784,6 @@ namespace SafetyInspection.ViewModels
                 {
                     MaxNumberOfImages = 6;
                 }
-                await Routing.GoBack();
             }
             catch
             {
@@ -1161,7 +1170,7 @@ namespace SafetyInspection.ViewModels
             string scl = "";
             string scls = "";
             //Loop Selected First
-            foreach (var item in RPList)
+            foreach (var item in AvailableSubContractorList.Split('^').Where(x => x != "").Select(x => x.Split('~')).Select(x => new Quararel.Maui.Models.CheckboxListItem() { Value = x[0], Label = x[1] }))
             {
                 if (scl == "")
                 {
