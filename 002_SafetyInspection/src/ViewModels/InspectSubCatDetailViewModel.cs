@@ -332,7 +332,7 @@ public class InspectSubCatDetailViewModel : BaseViewModel
         // own.
         _ItemAddedObservable.Subscribe(query =>
         {
-            UpdateFromDatabase();
+            MainThread.BeginInvokeOnMainThread(UpdateFromDatabase);
         });
 
         PhotosForDisplay = new ObservableCollection<Photo>();
@@ -880,6 +880,7 @@ public class InspectSubCatDetailViewModel : BaseViewModel
     private async Task LoadSeverityRating()
     {
         SevertyRatingHeader = AppResources.DdlSeverityRatingOptional;
+        SeverityRatingList.Clear();
         List<severityRatings> allRatings = await App.Database.QuerySeverityRatingsTable("SELECT i, dn, n FROM severityRatings");
 
         DropDownListItem blank = new DropDownListItem();
@@ -913,6 +914,7 @@ public class InspectSubCatDetailViewModel : BaseViewModel
     private async Task LoadContributingFactors()
     {
         ContributingFactorHeader = AppResources.DdlContributingFactorOptional;
+        ContributingFactorList.Clear();
         List<contributingFactors> allFactors = await App.Database.QueryContributingFactorsTable("SELECT i, dn, n FROM contributingFactors");
 
         DropDownListItem blank = new DropDownListItem();
@@ -1082,6 +1084,14 @@ public class InspectSubCatDetailViewModel : BaseViewModel
 
         string scls = "";
         int q = 0;
+        foreach (string s in PassedSelectedItem.scl.Split(','))
+        {
+            if (s != "" && !RPList.Any(x => x.Value == s))
+            {
+                scls = scls == "" ? s : scls + "," + s;
+                q++;
+            }
+        }
         foreach (CheckboxListItem RP in RPList)
         {
             if (RP.IsChecked)
@@ -1092,7 +1102,7 @@ public class InspectSubCatDetailViewModel : BaseViewModel
                 }
                 else
                 {
-                    if (scls.IndexOf(RP.Value) < 0)
+                    if (!scls.Split(',').Contains(RP.Value))
                     {
                         scls = scls + "," + RP.Value;
                     }
@@ -1161,7 +1171,7 @@ public class InspectSubCatDetailViewModel : BaseViewModel
         string ids = "";
         // The new available list keeps every current entry, checked or not, and adds only the
         // checked new ones. ids follows the same order.
-        foreach (CheckboxListItem RP in RPList)
+        foreach (CheckboxListItem RP in AvailableSubContractorList.Split('^').Where(x => x != "").Select(x => new CheckboxListItem { Value = x.Split('~')[0], Label = x.Split('~')[1] }))
         {
             if (scl == "")
             {
