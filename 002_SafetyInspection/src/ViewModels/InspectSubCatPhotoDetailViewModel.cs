@@ -297,7 +297,7 @@ namespace SafetyInspection.ViewModels
                 response = await TryToUpdatePhoto(response);
 
                 // Only the exact reply "ok", in any letter case, counts as success. An empty
-                // string from a failed call leaves the user on this page with IsBusy still set.
+                // string from a failed call leaves the user on this page and enables the update again.
                 if (response.ToLower() == "ok")
                 {
                     InspectSubCatDetailViewModel.reloadPhotos = true;
@@ -308,6 +308,9 @@ namespace SafetyInspection.ViewModels
                 }
                 else
                 {
+                    IsBusy = false;
+                    IsUpdateEnabled = true;
+
                     // if so we popup a box
                     // remember ios to android the exclamation EVERWHERE has to match!
                     int startPos = response.IndexOf("!");
@@ -349,11 +352,14 @@ namespace SafetyInspection.ViewModels
                         ["picRecId"] = PassedSelectedItem.jobRecId
                     };
 
-                    // A null response means the error was already shown. The method returns with
-                    // IsBusy still true.
+                    // A null response means the error was already shown. The method clears
+                    // IsBusy and returns.
                     HttpResponseMessage response = await TryToDeletePicture(parameters);
                     if (response == null)
+                    {
+                        IsBusy = false;
                         return;
+                    }
 
                     var incidentJsonString = await TryToGetJsonString(response);
                     // TryToGetJsonString returns null on failure, and null is not equal to "", so
@@ -365,6 +371,10 @@ namespace SafetyInspection.ViewModels
 
                         IsBusy = false;
                         await Routing.GoBack();
+                    }
+                    else
+                    {
+                        IsBusy = false;
                     }
                 }
                 else
