@@ -709,7 +709,7 @@ public class InspectSubCatViewModel : BaseViewModel
                 }
                 fcnt++;
             }
-            else if ((item.yb == "off") && (item.ip == "P"))
+            else if ((item.yb == "off") && (item.pi == "P"))
             {
                 queries.Add("UPDATE jobsubcat SET i = '', yb = 'off', nb = 'off', p = -1, f = -1, ic = '" + SqlText(item.ic) + "', iv = '" + SqlText(item.iv) + "', ip = '" + SqlText(item.ip) + "', scl = '" + SqlText(item.scl) + "', udfOne = '" + SqlText(item.udfOne) + "', udfTwo = '" + SqlText(item.udfTwo) + "', im = '" + SqlText(item.im) + "' WHERE mj = '" + SqlText(_Variables.CurrentJobId) + "' and s = '" + SqlText(item.s) + "' and ii = '" + SqlText(item.ii) + "'");
                 if (_Variables.JobStat == "offline")
