@@ -6,6 +6,7 @@ using SafetyInspection.Services.Identity;
 using SafetyInspection.Services.Routing;
 using ObdaRix.Services;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Web;
 using CommunityToolkit.Maui.Views;
 using SafetyInspection.Views;
@@ -475,9 +476,9 @@ namespace SafetyInspection.ViewModels
                 }
 
                 // Each item overwrites SafetyScore, so only the last summary row's rounded score
-                // is kept. Decimal.Parse uses the current culture.
+                // is kept. Decimal.Parse uses the invariant culture, matching the server's format.
                 foreach (var sum in summary)
-                    SafetyScore = Math.Round(Decimal.Parse(sum.s)).ToString();             
+                    SafetyScore = Math.Round(Decimal.Parse(sum.s, CultureInfo.InvariantCulture)).ToString();             
                 
                 _Variables.CurrentJobScore = (SafetyScore);
                 SafetyScore = $"{AppResources.LblSafetyScore}: {SafetyScore}%";
@@ -517,10 +518,10 @@ namespace SafetyInspection.ViewModels
                 {
                     score = pass / (pass + fail);
                     score = score * 100;
-                    // Worked example: 8 passes, 2 fails, 1 N/A and 1 poor give 80 - 5 + 10 = 85.
-                    // N/A items subtract 5 each and poor items add 10 each, so the result can go
-                    // above 100.
-                    score = score - (na * 5) + (poor * 10);
+                    // Worked example: 8 passes, 2 fails, 1 N/A and 1 poor give 80 - 5 - 10 = 65.
+                    // N/A items subtract 5 each and poor items subtract 10 each, so the result
+                    // cannot go above 100.
+                    score = score - (na * 5) - (poor * 10);
                 }
                 if (score < 0) { score = 0; }
                 score = Math.Round(score, 2);
