@@ -1511,10 +1511,13 @@ public class PhotoDetailViewModel : BaseViewModel
             if (this._Variables.JobStat == "online")
             {
                 // When the delete call returns an empty string, which is also what
-                // TryToDeletePicture returns after an error, the page stays open and IsBusy stays
-                // true.
+                // TryToDeletePicture returns after an error, the page stays open and leaves its
+                // busy state.
                 if (!(await this.TryToDeletePicture() != ""))
+                {
+                    this.IsBusy = false;
                     return;
+                }
                 PhotoViewModel.reloadPhotos = true;
                 this.IsBusy = false;
                 await this.Routing.GoBack();
@@ -1701,6 +1704,7 @@ public class PhotoDetailViewModel : BaseViewModel
         Database database = App.Database;
         object[] objArray = Array.Empty<object>();
         List<severityRatings> severityRatingsList = await database.QuerySeverityRatingsTable("SELECT i, dn, n FROM severityRatings", objArray);
+        this.SeverityRatingList.Clear();
         DropDownListItem selectedItem = new DropDownListItem();
         // "-1" marks "None". The AddInstanceCb reset looks for this value to clear the severity
         // rating.
@@ -1732,6 +1736,7 @@ public class PhotoDetailViewModel : BaseViewModel
         Database database = App.Database;
         object[] objArray = Array.Empty<object>();
         List<contributingFactors> contributingFactorsList = await database.QueryContributingFactorsTable("SELECT i, dn, n FROM contributingFactors", objArray);
+        this.ContributingFactorList.Clear();
         DropDownListItem selectedItem = new DropDownListItem();
         // Unlike severity, "None" here has an empty value, so a cleared contributing factor is
         // stored as ''.
@@ -1865,7 +1870,7 @@ public class PhotoDetailViewModel : BaseViewModel
         {
           if (str1 == "")
             str1 = rp.Value;
-          else if (str1.IndexOf(rp.Value) < 0)
+          else if (!str1.Split(',').Contains(rp.Value))
             str1 = str1 + "," + rp.Value;
           ++num;
         }
@@ -1947,8 +1952,10 @@ public class PhotoDetailViewModel : BaseViewModel
     {
         string str1 = "";
         string str2 = "";
-        // All parties currently in RPList are kept. When a search was active, only the parties
-        // that matched the search are in RPList, so the others are dropped from the rebuilt list.
+        // The search is cleared first so that RPList holds every party of the customer, and all
+        // of them are kept in the rebuilt list.
+        this.RPSearch = "";
+        await this.ShowSelectedRPs(true);
         foreach (CheckboxListItem rp in this.RPList)
         {
             if (str1 == "")
