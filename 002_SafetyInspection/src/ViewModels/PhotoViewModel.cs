@@ -1,6 +1,7 @@
 namespace SafetyInspection.ViewModels;
 
 using CommunityToolkit.Mvvm.Input;
+using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using SafetyInspection.Models;
 using SafetyInspection.Services;
@@ -286,11 +287,11 @@ public class PhotoViewModel : BaseViewModel
             handler => Photos.CollectionChanged += handler, // Attach(add) the handler to the event.
             handler => Photos.CollectionChanged -= handler // Detach(remove) the handler to the event.
         ).Throttle(TimeSpan.FromMilliseconds(3000));
-        // Throttle emits on a background scheduler, so UpdateFromDatabase and the property changes
-        // it causes run off the UI thread.
+        // Throttle emits on a background scheduler, so UpdateFromDatabase is dispatched to the UI
+        // thread before it changes bound properties.
         _ItemAddedObservable.Subscribe(query =>
             {
-                UpdateFromDatabase();
+                MainThread.BeginInvokeOnMainThread(() => UpdateFromDatabase());
             });
         PhotosForDisplay = new ObservableCollection<Photo>();
     }
@@ -708,14 +709,13 @@ public class PhotoViewModel : BaseViewModel
                     return;
                 }
 
-                // The quota reply wraps its message between "!" and "*". Substring takes endResult
-                // as a length, not an end index, so the shown text starts at "!" and its span
-                // depends on the position of "*".
+                // The quota reply wraps its message between "!" and "*". The shown text starts at
+                // "!" and ends before "*".
                 int counter = resultText.IndexOf("!");
                 int endResult = resultText.IndexOf("*");
-                if (counter > -1 && endResult > -1)
+                if (counter > -1 && endResult > counter)
                 {
-                    if (await Application.Current!.MainPage!.DisplayAlert(AppResources.UpgradeFullVersionTitle, resultText.Substring(counter, endResult), AppResources.BtnUpgrade, AppResources.BtnCancel))
+                    if (await Application.Current!.MainPage!.DisplayAlert(AppResources.UpgradeFullVersionTitle, resultText.Substring(counter, endResult - counter), AppResources.BtnUpgrade, AppResources.BtnCancel))
                     {
                         InAppUpgradePage? inAppUpgradePage = new InAppUpgradePage();
                         await Application.Current.MainPage.Navigation.PushModalAsync(inAppUpgradePage);
