@@ -376,7 +376,8 @@ namespace SafetyInspection.ViewModels
         public ObservableCollection<object> SelectedContactList { get; }
 
         /// <summary>
-        /// Device contacts are read only once and cached. Each email address becomes its own
+        /// Device contacts are read once and cached; a failed read caches nothing, so the next
+        /// opening reads them again. Each email address becomes its own
         /// checkbox, sorted by label, so a contact with two addresses appears twice.
         /// </summary>
         private async Task SearchMyContacts()
@@ -425,6 +426,7 @@ namespace SafetyInspection.ViewModels
             }
             catch (Exception ex)
             {
+                AllContactCheckboxes = null;
                 await Application.Current.MainPage.DisplayAlert(AppResources.ErrorAlertTitle, AppResources.ContactsAccessPermisionsMsg, AppResources.BtnOkay);
                 ContactsIsVisible = false;
             }
