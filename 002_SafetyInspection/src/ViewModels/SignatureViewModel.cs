@@ -335,8 +335,8 @@ namespace SafetyInspection.ViewModels
                         //HAS NETWORK
                         _jobsigs = await TryToGetJobSig();
                         // A null result means the fetch failed and an error alert was already
-                        // shown. The method stops here, so nothing below runs.
-                        if (_jobsigs == null) return;
+                        // shown. The method ends the loading state and stops here.
+                        if (_jobsigs == null) { _IsLoading = false; return; }
 
                         // If several rows come back, the URLs of the last row win.
                         foreach (var item in _jobsigs)
