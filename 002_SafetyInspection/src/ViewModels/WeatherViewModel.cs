@@ -211,7 +211,7 @@ namespace SafetyInspection.ViewModels
                     }
                     if (location != null)
                     {
-                        await LoadWx(location.Latitude.ToString(), location.Longitude.ToString());
+                        await LoadWx(location.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture), location.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     }
                     else
                     {
@@ -292,7 +292,7 @@ namespace SafetyInspection.ViewModels
                         SavedWx.stationone = jobwx.sone;
                         SavedWx.stationtwo = jobwx.stwo;
                         SavedWx.stationthree = jobwx.sthree;
-                        // Lat and lon are stored exactly as received, formatted with the current
+                        // Lat and lon are stored exactly as received, formatted with the invariant
                         // culture by the caller's ToString.
                         SavedWx.lat = lat;
                         SavedWx.lon = lon;
@@ -377,7 +377,7 @@ namespace SafetyInspection.ViewModels
                     var location2 = await Geolocation.GetLastKnownLocationAsync();
                     if (location2 != null)
                     {
-                        await LoadWx(location2.Latitude.ToString(), location2.Longitude.ToString());
+                        await LoadWx(location2.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture), location2.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     }
                 }
                 else
