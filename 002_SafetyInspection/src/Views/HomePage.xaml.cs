@@ -49,6 +49,7 @@ public partial class HomePage : ContentPage
             RowDefinitions =
             {
                 new RowDefinition { Height = GridLength.Auto },
+                new RowDefinition { Height = GridLength.Auto },
                 new RowDefinition { Height = GridLength.Auto }
             },
             ColumnDefinitions =
@@ -110,8 +111,7 @@ public partial class HomePage : ContentPage
         sitePlanMessageLabel.SetBinding(Label.TextProperty, "planNameValMsg");
         // The warning takes space only when IsSitePlan is true; otherwise the row keeps two lines.
         sitePlanMessageLabel.SetBinding(VisualElement.IsVisibleProperty, "IsSitePlan");
-        // This puts the label in row 2, but detailsGrid defines only rows 0 and 1, so the grid
-        // adds an implicit row for it.
+        // This puts the label in row 2, the third auto-sized row of detailsGrid.
         detailsGrid.Add(sitePlanMessageLabel, 0, 2);
         Grid.SetColumnSpan(sitePlanMessageLabel, 3);
 
