@@ -149,7 +149,7 @@ public partial class InspectObservationPage : ContentPage
                         // integer. A value that does not fit that type makes Convert throw.
                         inspModel.Color = new InspectDBController().FindColorHex(Convert.ToInt16(item.criticality));
                         inspModel.LeftOffset = 2;
-                        inspection.checkList.Where(s => s.Sequence == item.Sequence).ToList().ForEach(s => inspModel.iientsnormal.Add(new InspectionObservationModel { Title = s.Description, Description = "" }));
+                        inspection.checkList.Where(s => s.Sequence == item.Sequence && s != item).ToList().ForEach(s => inspModel.iientsnormal.Add(new InspectionObservationModel { Title = s.Description, Description = "" }));
                         // Each non-compliance copies the card's header fields and takes only
                         // Status, MSID and Created from its own record. It also shares the card's
                         // child and non-compliance lists by reference.
@@ -390,14 +390,13 @@ public partial class InspectObservationPage : ContentPage
         if (syncimages.Count > 0)
         {
             Grid grid = new Grid();
-            for (int i = 0; i < syncimages.Count; i++)
+            for (int i = 0; i < syncimages.Count * 3; i++)
             {
                 RowDefinition rw = new RowDefinition();
                 rw.Height = GridLength.Auto;
                 grid.RowDefinitions.Add(rw);
             }
-            // x is the running grid row. Each point advances it over several rows, so rows beyond
-            // the count added above are placed by index.
+            // x is the running grid row. Each point advances it over three rows.
             var x = 0;
             foreach (var item in syncimages)
             {
@@ -455,9 +454,7 @@ public partial class InspectObservationPage : ContentPage
 
 
 
-                grid.Add(real, 0, x);
                 imageFrame.BorderColor = Color.FromHex("#B2B2B5");
-                grid.Add(imageFrame, 0, x);
                 x += 1;
             }
             rec.Add(grid);
@@ -701,7 +698,7 @@ public partial class InspectObservationPage : ContentPage
         if (syncAudios.Count > 0)
         {
             Grid grid = new Grid();
-            for (int i = 0; i < syncAudios.Count; i++)
+            for (int i = 0; i < syncAudios.Count * 4; i++)
             {
                 RowDefinition rw = new RowDefinition();
                 rw.Height = GridLength.Auto;
@@ -722,7 +719,7 @@ public partial class InspectObservationPage : ContentPage
                     DelImage(item.guid);
                 };
                 gridt.Add(deleAudio);
-                grid.Add(gridt);
+                grid.Add(gridt, 0, x);
                 x += 1;
 
                 // The ClassId prefix "audio-" or "video-" plus the file path tags each label with
@@ -770,7 +767,7 @@ public partial class InspectObservationPage : ContentPage
         if (syncvideos.Count > 0)
         {
             Grid grid = new Grid();
-            for (int i = 0; i < syncvideos.Count; i++)
+            for (int i = 0; i < syncvideos.Count * 3; i++)
             {
                 RowDefinition rw = new RowDefinition();
                 rw.Height = GridLength.Auto;
@@ -913,7 +910,7 @@ public partial class InspectObservationPage : ContentPage
                 chklistSwipeView.ItemsSource = null;
                 chklistSwipeView.ItemsSource = null;
                 ExtentedInspectionTab.Children.Clear();
-                predefinedList.Clear();
+                predefinedList?.Clear();
                 ExtentedInspectionTab.Children.Clear();
                 InspectionTypeDTO inspectionType = new InspectDBController().GetInspectionTypeById(InspectObservationVM.InspectionTemplateYype);
             }
