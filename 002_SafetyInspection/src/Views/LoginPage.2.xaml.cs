@@ -288,13 +288,13 @@ namespace SafetyInspection.Views
             if (Preferences.Get("UserPreferedLanguage", null) != null)
             {
                 PreferedLanguage = Preferences.Get("UserPreferedLanguage", null);
-                // Single throws if the saved value or the device language matches no entry in the
-                // list, or matches more than one.
+                // Single throws if the saved value matches no entry in the list, or matches more
+                // than one; a device language that matches no entry leaves nothing selected.
                 SelectedLanguage = Languages.Single(pro => pro.Value == PreferedLanguage);
             }
             else
             {
-                SelectedLanguage = Languages.Single(pro => pro.Value == System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName);
+                SelectedLanguage = Languages.SingleOrDefault(pro => pro.Value == System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName);
             }
         }
         /// <summary>
@@ -710,7 +710,13 @@ namespace SafetyInspection.Views
 
                 // Only reached once the state check has passed; the value read here is the
                 // authorization code, which is exchanged for tokens in ProcessSSOCode.
-                var accessToken = authResult.Properties["code"];
+                if (!authResult.Properties.TryGetValue("code", out var accessToken))
+                {
+                    await _DialogService.DisplayAlert(AppResources.ProcessSSOAlertTitle,
+                                                      AppResources.ProcessSSOInvalidAlertMsg,
+                                                      AppResources.BtnOkay);
+                    return;
+                }
                 await ProcessSSOCode(accessToken);
             }
             catch (TaskCanceledException)
