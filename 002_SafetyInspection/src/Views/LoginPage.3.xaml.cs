@@ -140,14 +140,13 @@ namespace SafetyInspection.Views
 
             string uri = _Variables.GetServerDomain() + "/loginserv.asmx/getuseruuid";
             string jsonObj = await _RestService.PostWebServiceAsync(uri, svParams);
-            // Deserialize runs before any null check. A null or empty reply makes userObj null,
-            // and Count then throws.
-            List<InspUser> userObj = JsonConvert.DeserializeObject<List<InspUser>>(jsonObj);
+            // A null or empty reply is not deserialized and is handled like an invalid account.
+            List<InspUser> userObj = string.IsNullOrWhiteSpace(jsonObj) ? null : JsonConvert.DeserializeObject<List<InspUser>>(jsonObj);
 
-            jsonObj = jsonObj.Replace("/g", "");
+            jsonObj = jsonObj?.Replace("/g", "");
 
             // Check that correct username and password where enetered
-            if (userObj.Count == 0)
+            if (userObj == null || userObj.Count == 0)
             {
                 await _DialogService.DisplayAlert(AppResources.InvalidAccountAlertTitle, AppResources.InvalidAccountAlertMsg, AppResources.BtnOkay);
             }
@@ -301,7 +300,7 @@ namespace SafetyInspection.Views
                 string jsonObj = await _RestService.PostWebServiceAsync(uri, svParams);
 
                 // Ampersands come back HTML-escaped and are unescaped before parsing. A null or
-                // empty reply skips this step and reaches the deserializer as it is.
+                // empty reply skips this step and is treated as an empty list.
                 if (!string.IsNullOrWhiteSpace(jsonObj))
                 {
                     if (jsonObj.Contains("&amp;"))
@@ -310,7 +309,7 @@ namespace SafetyInspection.Views
                     }
                 }
 
-                List<MasterAccount> masterAccountsObj = JsonConvert.DeserializeObject<List<MasterAccount>>(jsonObj);
+                List<MasterAccount> masterAccountsObj = (string.IsNullOrWhiteSpace(jsonObj) ? null : JsonConvert.DeserializeObject<List<MasterAccount>>(jsonObj)) ?? new List<MasterAccount>();
 
                 foreach (MasterAccount item in masterAccountsObj)
                 {
@@ -527,6 +526,7 @@ namespace SafetyInspection.Views
             {
                 // This call is not awaited, so IsShowBusy is cleared before the alert is closed.
                 _DialogService.DisplayAlert(AppResources.NotificationAlertTitle, AppResources.SyncInspectionErrorMsg, AppResources.BtnOkay);
+                _Syncing = 0;
                 IsShowBusy = false;
             }
         }
@@ -579,6 +579,7 @@ namespace SafetyInspection.Views
             }
             catch (TaskCanceledException)
             {
+                _Syncing = 0;
                 IsShowBusy = false;
             }
         }
@@ -743,6 +744,11 @@ namespace SafetyInspection.Views
                     SyncInspectionStatusOneLbl = AppResources.LblGettingJobRPs;
 
                     await LoadJobRPsToSync(jsonData);
+                }
+                else
+                {
+                    _Syncing = 0;
+                    await _DialogService.DisplayAlert(AppResources.NotificationAlertTitle, AppResources.SyncInspectionErrorMsg, AppResources.BtnOkay);
                 }
             }
         }
