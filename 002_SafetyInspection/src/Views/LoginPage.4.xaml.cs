@@ -134,9 +134,9 @@ public partial class LoginPage : ContentPage
                     // "Android*" followed by Variables.AppVer.
                     subCat.pf = DeviceInfo.Current.Platform.ToString() + "*" + Variables.AppVer;
                     subCat.im = val2.im.ToString();
-                    // Only a strictly negative local id takes newJobId here. Zero keeps the row's
-                    // own mj.
-                    if (int.Parse(SelectedJobToSync.Value) < 0)
+                    // A local id (zero or negative) takes newJobId here when the server issued a
+                    // positive id. Otherwise the row's own mj is kept.
+                    if (int.Parse(SelectedJobToSync.Value) <= 0 && int.Parse(newJobId) > 0)
                     {
                         subCat.j = newJobId;
                     }
