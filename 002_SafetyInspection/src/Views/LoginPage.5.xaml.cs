@@ -478,6 +478,9 @@ namespace SafetyInspection.Views
             }
             catch
             {
+                _DownloadDefaultStarted = 0;
+                _Variables.Downloading = _DownloadDefaultStarted;
+                IsShowBusy = false;
                 await _DialogService.DisplayAlert(AppResources.ErrorAlertTitle, AppResources.SyncTableErrorMsg, AppResources.BtnOkay);
             }
         }
@@ -485,8 +488,8 @@ namespace SafetyInspection.Views
         /// <summary>
         /// Processes one entry of incrementalDBDownload, then relies on the handler to call back
         /// with the next index. Past the end, it moves on to job types. Only the Category,
-        /// SubCategory and Customer entries are handled. An entry of any other table neither
-        /// advances the index nor reaches LoadJobTypes.
+        /// SubCategory and Customer entries are handled. An entry of any other table is skipped
+        /// and the chain moves on to the next index.
         /// </summary>
         private async Task LoadIncrementalDBDownload(int syncTableIndex)
         {
@@ -513,6 +516,10 @@ namespace SafetyInspection.Views
                     // LoadCompanyIncremental is what must carry the chain forward.
                     await LoadCompanyIncremental(syncTableIndex, st.SyncId);
                     await LoadCustomerArchive(st.SyncId);
+                }
+                else
+                {
+                    await LoadIncrementalDBDownload(syncTableIndex + 1);
                 }
             }
             else
