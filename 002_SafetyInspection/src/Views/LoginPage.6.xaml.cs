@@ -98,12 +98,20 @@ public partial class LoginPage : ContentPage
 					await _DialogService.DisplayAlert(AppResources.WarningAlertTitle, AppResources.ExistingInspDownloadWarningMsg, AppResources.BtnOkay);
 
 					// Sets this flag before LoadJobs so a second tap shows DownloadExistingDBMsg
-					// instead of starting another download. It is reset only at the end of
-					// LoadJobs, so an exception leaves it set.
+					// instead of starting another download. It is reset at the end of LoadJobs,
+					// or here if LoadJobs throws.
 					_DownloadInspectionsStarted = 1;
 					_Variables.Downloading = _DownloadInspectionsStarted;
 
-					await LoadJobs();
+					try
+						{
+						await LoadJobs();
+						}
+					catch (Exception)
+						{
+						_DownloadInspectionsStarted = 0;
+						_Variables.Downloading = _DownloadInspectionsStarted;
+						}
 					}
 				}
 			}
