@@ -17,6 +17,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 
 namespace SafetyInspection.Views;
@@ -447,7 +448,15 @@ public partial class NewLoginPage : ContentPage
             }
             else
             {
-                SendLoginStepOne();
+                try
+                {
+                    await SendLoginStepOne();
+                }
+                catch
+                {
+                    IsBusy = false;
+                    await _DialogService.DisplayAlert("Error", "There was a problem logging in. Please ensure you have a network connection.", "OK");
+                }
             }
         }
     }
@@ -494,11 +503,17 @@ public partial class NewLoginPage : ContentPage
     {
         try
         {
-            var authUri = new Uri("https://login.microsoftonline.com/common/oauth2/authorize?client_id=YOUR_CLIENT_ID&response_type=code&redirect_uri=obdarix://auth&scope=openid&state=12345&response_mode=query");
+            var state = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+            var authUri = new Uri("https://login.microsoftonline.com/common/oauth2/authorize?client_id=YOUR_CLIENT_ID&response_type=code&redirect_uri=obdarix://auth&scope=openid&state=" + state + "&response_mode=query");
             var callbackUri = new Uri("obdarix://auth");
             var webAuthResult = await WebAuthenticator.AuthenticateAsync(authUri, callbackUri);
 
-            string code = webAuthResult?.Properties["code"];
+            if (webAuthResult == null || !webAuthResult.Properties.TryGetValue("state", out var returnedState) || returnedState != state
+                || !webAuthResult.Properties.TryGetValue("code", out var code))
+            {
+                await _DialogService.DisplayAlert("Alert", "Invalid Login", "Ok");
+                return;
+            }
 
             await ProcessSSOCode(code);
         }
@@ -557,7 +572,7 @@ public partial class NewLoginPage : ContentPage
             await _DialogService.DisplayAlert("Invalid Account", "The username and password combination entered is invalid.", "Ok");
         }
 
-        if (user?.UUID == "Invalid UUID")
+        else if (user?.UUID == "Invalid UUID")
         {
             await _DialogService.DisplayAlert("Login Failed", "Your login information is not valid or not currently active. Please verify your username and password.", "Ok");
             _Variables.UUID = "xxxxxx";
@@ -976,7 +991,7 @@ public partial class NewLoginPage : ContentPage
         try
         {
             var jsonString = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getcustomers", parameters);
-            jsonString.RemoveXmlElements();
+            jsonString = jsonString.RemoveXmlElements();
             
             List<company> companyObj = null;
             var userJson = FormatResponseContent(jsonString);
@@ -1270,7 +1285,7 @@ public partial class NewLoginPage : ContentPage
         parameters["userid"] = _Variables.Userid;
         parameters["accountID"] = _Variables.AccountID.ToString();
         string responsibleParties = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getrespparty", parameters);
-        responsibleParties.RemoveXmlElements();
+        responsibleParties = responsibleParties.RemoveXmlElements();
 
         List<responsibleParties> responsiblePartiesObj = null;
         var userJson = FormatResponseContent(responsibleParties);
@@ -1564,7 +1579,7 @@ public partial class NewLoginPage : ContentPage
                         newST.SyncTable = st.SyncTable;
                         newST.KeyValue = st.KeyValue;
                         newST.SyncId = 0;
-                        incrementalDBDownload.Add(st);
+                        incrementalDBDownload.Add(newST);
                     }
                     else
                     {
