@@ -55,14 +55,28 @@ public partial class WhatNextPage : ContentPage
             $"&a1={_Calendy.Phone}" +
             $"&a2={_Calendy.CompanyName}";
 
-        // Not awaited, so sign-in and opening the link run at the same time.
-        _ = SendLoginStepOne();
+        // Sign-in and opening the link run at the same time.
+        var login = SendLoginStepOne();
         await Launcher.OpenAsync(new Uri(calendlyUrl));
+        await AwaitLogin(login);
     }
 
-    private void ContinueToAppCommand(object sender, EventArgs e)
+    private async void ContinueToAppCommand(object sender, EventArgs e)
     {
-        _ = SendLoginStepOne();
+        await AwaitLogin(SendLoginStepOne());
+    }
+
+    private async Task AwaitLogin(Task login)
+    {
+        try
+        {
+            await login;
+        }
+        catch
+        {
+            IsBusy = false;
+            await DisplayAlert("Error", "There was a problem logging in. Please ensure you have a network connection.", "OK");
+        }
     }
 
     private async Task<string> SendLoginStepOne()
@@ -82,13 +96,14 @@ public partial class WhatNextPage : ContentPage
         // Both button paths end here, so a walkthrough booking signs the user in too. The call
         // fires while the scheduling page opens.
         string Response = await _RestService.PostWebServiceAsync(_Variables.GetServerDomain() + "/loginserv.asmx/LoginInspectionUser", parameters);
-        var userObj = Newtonsoft.Json.JsonConvert.DeserializeObject<List<InspUser>>(Response);
+        var rawResponse = Response;
         Response = Response.Replace("/g", "");
         // A body that parses as WebServiceResponse is handled as a failure and skips sign-in. Only
-        // a body that does not parse leads on to load the user. userObj was read before "/g" was
-        // stripped, so it comes from the raw text.
+        // a body that does not parse leads on to load the user. userObj is read from the raw text,
+        // before "/g" was stripped.
         if (!TryParseJSON(Response))
         {
+            var userObj = Newtonsoft.Json.JsonConvert.DeserializeObject<List<InspUser>>(rawResponse);
             // A failed photo-control lookup counts as false, so sign-in still finishes.
             bool photoControlFlag = await TryGetPhotoControlFlagAsync();
             // Only the first user in the returned list is used. An empty list would throw here.
@@ -99,8 +114,6 @@ public partial class WhatNextPage : ContentPage
             await (Shell.Current as AppShell).GetMenuHttp();
         }
         IsBusy = false;
-        // Callers discard this task, so an exception above never reaches them, and IsBusy then
-        // stays true.
         return "0";
     }
 
