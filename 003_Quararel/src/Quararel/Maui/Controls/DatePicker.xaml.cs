@@ -101,6 +101,7 @@ public partial class DatePicker
 
     public bool IsSetDateInput { get; set; }
     public DateTime MaxDate { get; set; }
+    private DateTime? dateBeforePickerOpened;
 
     public DatePicker()
 	{
@@ -166,6 +167,7 @@ public partial class DatePicker
         }
         // While the dialog is open, Date follows the picker's value, but the visible text keeps
         // its old value until OK is pressed.
+        dateBeforePickerOpened = Date;
         IsSetDateInput = false;
         this.Date = selectedDate;
         this.SFDatePicker.SelectedDate = selectedDate;
@@ -174,6 +176,8 @@ public partial class DatePicker
 
     void SFDatePicker_CancelClicked(object sender, EventArgs e)
     {
+        IsSetDateInput = true;
+        this.Date = dateBeforePickerOpened;
         this.HideDatePicker();
     }
 
