@@ -176,6 +176,7 @@ public partial class DatePickerMaui : PrimaryControlBase
 
 
     public DateTime MaxDate { get; set; }
+    private DateTime? dateBeforePickerOpened;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="DatePickerMaui" /> class.
@@ -259,6 +260,7 @@ public partial class DatePickerMaui : PrimaryControlBase
 
         // Suppresses text updates while Date is pre-set for the dialog, so the field keeps showing
         // the previous value until OK.
+        dateBeforePickerOpened = Date;
         IsSetDateInput = false;
         Date = now;
         SFDatePicker.SelectedDate = now;
@@ -267,6 +269,8 @@ public partial class DatePickerMaui : PrimaryControlBase
     
     private void SFDatePicker_CancelClicked(object sender, EventArgs e)
     {
+        IsSetDateInput = true;
+        Date = dateBeforePickerOpened;
         HideDatePicker();
     }
 
