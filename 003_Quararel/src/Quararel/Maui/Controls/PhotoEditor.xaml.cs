@@ -128,7 +128,7 @@ public partial class PhotoEditor : ContentView
         propertyChanged: SaveButtonTextPropertyChanged);
 
 	private static void SaveButtonTextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
-		=> ((PhotoEditor)bindable).SetToolbarItemText("Save", (string)newValue);
+		=> ((PhotoEditor)bindable).SetToolbarItemText((string)oldValue, (string)newValue);
 
     public string SaveButtonText
     {
@@ -144,15 +144,13 @@ public partial class PhotoEditor : ContentView
         propertyChanged: ResetButtonTextPropertyChanged);
 
 	private static void ResetButtonTextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
-		=> ((PhotoEditor)bindable).SetToolbarItemText("Reset", (string)newValue);
+		=> ((PhotoEditor)bindable).SetToolbarItemText((string)oldValue, (string)newValue);
 
     public string ResetButtonText
     {
         get => (string)GetValue(ResetButtonTextProperty);
         set => SetValue(ResetButtonTextProperty, value);
     }
-
-    private readonly MemoryStream _SavedPhotoStream = new();
 
     public PhotoEditor()
     {
@@ -179,7 +177,7 @@ public partial class PhotoEditor : ContentView
             RemoveToolbarItemByName("crop");
             CanSave = true;
         }
-        else if (e.ToolbarItem.Name == "Save" && CanSave)
+        else if (e.ToolbarItem.Name == SaveButtonText && CanSave)
         {
             // The output is scaled to the configured edges, 600 x 540 by default.
             Size size = new(LongEdgeSize, ShortEdgeSize);
@@ -239,7 +237,7 @@ public partial class PhotoEditor : ContentView
 
         // The event is raised after ImageBytes and SavedFilePath are set, so handlers can read
         // both.
-        ImageEditorSave?.Invoke(this, new ImageEditorSaveEventArgs() { Location = SavedFilePath, SavedPhotoStream = _SavedPhotoStream});
+        ImageEditorSave?.Invoke(this, new ImageEditorSaveEventArgs() { Location = SavedFilePath, SavedPhotoStream = new MemoryStream(ImageBytes)});
     }
 
     private void ImageEditor_ImageLoaded(object sender, System.EventArgs args)
