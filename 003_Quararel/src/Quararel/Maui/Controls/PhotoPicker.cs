@@ -50,10 +50,9 @@ public partial class PhotoPicker : PrimaryControlBase
                 ImageSources.Clear();
                 foreach (var imgByte in ImagesBytes)
                 {
-                    // Each image gets its own stream, and the lambda keeps handing back that same
-                    // instance.
-                    var newStream = new MemoryStream(imgByte);
-                    ImageSources.Add(ImageSource.FromStream(() => newStream));
+                    // Each image gets its own stream, and the lambda hands back a fresh instance
+                    // on every call.
+                    ImageSources.Add(ImageSource.FromStream(() => new MemoryStream(imgByte)));
                 }
             });
         }
