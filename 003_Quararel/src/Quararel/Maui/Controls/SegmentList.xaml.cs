@@ -143,6 +143,9 @@ public partial class SegmentList : PrimaryControlBase
     {
         int index = 0;
 
+        if (ItemsSource is null)
+            return;
+
         foreach (var item in ItemsSource)
         {
             // Reference comparison: only the exact instance held in ItemsSource matches. With no
