@@ -25,7 +25,7 @@ namespace Quararel.Maui.Extensions
 		/// <returns>The or default.</returns>
 		public static object FirstOrDefault(this IEnumerable items)
 		{
-			if (items == null || !items.TryCount().HasValue)
+			if (items == null || items.TryCount() == 0)
 				return null;
 			foreach (var item in items)
 				return item;
