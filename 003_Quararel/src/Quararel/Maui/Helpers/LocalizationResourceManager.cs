@@ -42,7 +42,7 @@ namespace Quararel.Maui.Helpers
                 ResourceId,
                 typeof(TranslateExtension)
                 .GetTypeInfo().Assembly)
-                .GetString(text, CultureInfo.CurrentCulture);
+                .GetString(text, CurrentCulture);
 
             return value;
         }
