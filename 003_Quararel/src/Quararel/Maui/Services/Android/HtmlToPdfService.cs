@@ -159,7 +159,7 @@ public class PdfLayoutResultCallback : PrintDocumentAdapter.LayoutResultCallback
         {
             // Opens the output file at PdfFilePath, creating it if absent, and writes every page
             // into it.
-            var pfd = ParcelFileDescriptor.Open(new Java.IO.File(Options!.PdfFilePath), ParcelFileMode.ReadWrite | ParcelFileMode.Create);
+            var pfd = ParcelFileDescriptor.Open(new Java.IO.File(Options!.PdfFilePath), ParcelFileMode.ReadWrite | ParcelFileMode.Create | ParcelFileMode.Truncate);
             var writeResultCallback = new PdfWriteResultCallback(Options!);
             Adapter!.OnWrite([PageRange.AllPages], pfd, new CancellationSignal(), writeResultCallback);
         }
