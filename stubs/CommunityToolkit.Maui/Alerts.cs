@@ -36,14 +36,14 @@ namespace CommunityToolkit.Maui.Alerts
     public static class SnackbarVisualElementExtension
     {
         /// <summary>
-        /// The returned task is a Task&lt;bool&gt; telling whether the action button was tapped; nobody taps here, so false.
+        /// Nobody taps the action button here, so the action never runs.
         /// </summary>
         public static Task DisplaySnackbar(this VisualElement visualElement, string message, Action action = null,
             string actionButtonText = "OK", TimeSpan? duration = null, CancellationToken token = default)
         {
             token.ThrowIfCancellationRequested();
             Console.WriteLine($"Snackbar ({(duration ?? TimeSpan.FromSeconds(3)).TotalSeconds}s): {message} [{actionButtonText}]");
-            return Task.FromResult(false);
+            return Task.CompletedTask;
         }
     }
 }

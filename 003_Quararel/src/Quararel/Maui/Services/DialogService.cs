@@ -38,12 +38,14 @@ namespace Quararel.Maui.Services
             return toast.Show(cancellationTokenSource.Token);
         }
 
-        public Task<bool> DisplaySnackbar(string message, string actionButtonText,
+        public async Task<bool> DisplaySnackbar(string message, string actionButtonText,
             Func<Task> executeWhenButtonTapped, double displayTimeSeconds = 3.5)
         {
             // For example, 3.5 gives a 3.5-second snackbar.
             var duration = TimeSpan.FromSeconds(displayTimeSeconds);
-            return (Task<bool>)CommunityToolkit.Maui.Alerts.SnackbarVisualElementExtension.DisplaySnackbar(Application.Current.MainPage, message, null, actionButtonText, duration);
+            var tapped = false;
+            await CommunityToolkit.Maui.Alerts.SnackbarVisualElementExtension.DisplaySnackbar(Application.Current.MainPage, message, () => { tapped = true; executeWhenButtonTapped?.Invoke(); }, actionButtonText, duration);
+            return tapped;
         }
 
         public Task OpenUrl(string url)
