@@ -332,14 +332,14 @@ namespace Quararel.Xamarin.Controls
 		}
 
 		/// <summary>
-		/// The stream is created once, and the factory returns that same instance on every call.
+		/// The bytes are captured once, and the factory returns a new stream over them on every call.
 		/// </summary>
 		void SetImageSourceFromImageBytes()
 		{
-			var newStream = new MemoryStream(ImageBytes);
+			var imageBytes = ImageBytes;
 			ImageSource = ImageSource.FromStream(() =>
 			{
-				return newStream;
+				return new MemoryStream(imageBytes);
 			});
 		}
 
