@@ -56,16 +56,31 @@ namespace Quararel.Xamarin.Controls {
         private object LoadImageTemplate() => CreatePhotoItemTemplate().CreateContent();
 
         /// <summary>
-        /// Looks in the control's own resources first, then the application's; returns null when
-        /// neither holds the key or the value is not a Style.
+        /// Looks in the control's own resources first, then those of its child elements, then the
+        /// application's; returns null when none holds the key or the value is not a Style.
         /// </summary>
         private Style FindStyle(string key) {
             object value;
             if (Resources != null && Resources.TryGetValue(key, out value))
                 return value as Style;
+            var childStyle = FindStyleInChildren(this, key);
+            if (childStyle != null)
+                return childStyle;
             var appResources = Application.Current?.Resources;
             if (appResources != null && appResources.TryGetValue(key, out value))
                 return value as Style;
+            return null;
+        }
+
+        private static Style FindStyleInChildren(Element element, string key) {
+            foreach (var child in ((IElementController)element).LogicalChildren) {
+                object value;
+                if (child is VisualElement visual && visual.Resources != null && visual.Resources.TryGetValue(key, out value) && value is Style style)
+                    return style;
+                var found = FindStyleInChildren(child, key);
+                if (found != null)
+                    return found;
+            }
             return null;
         }
     }
