@@ -44,7 +44,7 @@ namespace Quararel.Xamarin.Controls
             multiPhotoDeleteButtonStyle.Setters.Add(new Setter { Property = Button.PaddingProperty, Value = new Thickness(0d) });
             multiPhotoDeleteButtonStyle.Setters.Add(new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.FillAndExpand });
             multiPhotoDeleteButtonStyle.Setters.Add(new Setter { Property = View.VerticalOptionsProperty, Value = LayoutOptions.FillAndExpand });
-            multiPhotoDeleteButtonStyle.Setters.Add(new Setter { Property = Button.FontSizeProperty, Value = new OnIdiom<double> { Tablet = 20d } });
+            multiPhotoDeleteButtonStyle.Setters.Add(new Setter { Property = Button.FontSizeProperty, Value = new OnIdiom<double> { Phone = 16d, Tablet = 20d } });
             multiPhotoDeleteButtonStyle.Setters.Add(new Setter { Property = Button.FontAttributesProperty, Value = FontAttributes.Bold });
             multiPhotoDeleteButtonStyle.Setters.Add(new Setter { Property = Button.BorderColorProperty, Value = Color.Gray });
             multiPhotoDeleteButtonStyle.Setters.Add(new Setter { Property = Button.BorderWidthProperty, Value = 1d });
