@@ -51,10 +51,9 @@ namespace Quararel.Xamarin.Controls
             else
             {
                 var bytes = ((byte[])newValue);
-                var stream = new MemoryStream(bytes);
-                // The same MemoryStream is returned on every call of the factory, so the source
-                // can be read once from position zero; a reload reads a stream already at its end.
-                obj.ImageSource = XFImageLoading.FromStream(() => stream);
+                // A new MemoryStream is returned on every call of the factory, so each reload
+                // reads the bytes from position zero.
+                obj.ImageSource = XFImageLoading.FromStream(() => new MemoryStream(bytes));
             }
         }
         public byte[] ImageBytes { get { return (byte[])GetValue(ImageBytesProperty); } set { SetValue(ImageBytesProperty, value); } }
@@ -225,12 +224,15 @@ public static readonly BindableProperty ConfirmDeletePhotoFuncProperty = Bindabl
             // The index into ImageSources is used against ImagesBytes, which holds only while both
             // lists are in the same order and length.
             int photoIndex = ImageSources.IndexOf(_CurrentlySelectedImage);
+            // A source not found in ImageSources gives -1 here, so the editor is not opened.
+            if (photoIndex < 0)
+            {
+                _CurrentlySelectedImage = null;
+                return;
+            }
             SelectedPhotoIndex = photoIndex;
-            // A source not found in ImageSources gives -1 here and throws before the editor opens;
-            // the catch below covers only StartPhotoEditor.
             var bytes = ImagesBytes[photoIndex];
-            var stream = new MemoryStream(bytes);
-            var imageToEdit = XFImageLoading.FromStream(() => stream);
+            var imageToEdit = XFImageLoading.FromStream(() => new MemoryStream(bytes));
             try
             {
                 await StartPhotoEditor(imageToEdit);
@@ -607,10 +609,10 @@ public static readonly BindableProperty ConfirmDeletePhotoFuncProperty = Bindabl
                             {                                
                                 using (var encoded = orientedBitmap.Encode(SKEncodedImageFormat.Jpeg, 75))
                                 {
-                                    // The encoded data is disposed when this block ends, once the
-                                    // editor has been pushed; the factory reads it only if the
-                                    // image loads before then.
-                                    var convertToEditorImage = XFImageLoading.FromStream(() => encoded.AsStream());
+                                    // The encoded data is copied before this block ends, so the
+                                    // factory can read it whenever the editor loads the image.
+                                    var editorBytes = encoded.ToArray();
+                                    var convertToEditorImage = XFImageLoading.FromStream(() => new MemoryStream(editorBytes));
                                     await StartPhotoEditor(convertToEditorImage);
                                     return;
                                 }
@@ -711,10 +713,9 @@ public static readonly BindableProperty ConfirmDeletePhotoFuncProperty = Bindabl
                 ImageSources.Clear();
                 foreach (var bytes in ImagesBytes)
                 {
-                    // Each thumbnail keeps its own MemoryStream, which its factory returns on
+                    // Each thumbnail's factory returns a new MemoryStream over its bytes on
                     // every call, as in ImageBytesPropertyChanged.
-                    var stream = new MemoryStream(bytes);
-                    ImageSources.Add(XFImageLoading.FromStream(() => stream));
+                    ImageSources.Add(XFImageLoading.FromStream(() => new MemoryStream(bytes)));
                 }
             });
         }
