@@ -13,8 +13,8 @@ namespace Quararel.Xamarin.Controls
     public partial class SafetyChecklistCheckboxList : PrimaryControlBase
     {
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(SafetyChecklistCheckboxList), new List<CheckboxListItem>(), BindingMode.TwoWay);
-        public static readonly BindableProperty SelectedItemsProperty = BindableProperty.Create(nameof(SelectedItems), typeof(IList<object>), typeof(SafetyChecklistCheckboxList), new List<object>(), BindingMode.OneWay);
-        public static readonly BindableProperty CheckboxListProperty = BindableProperty.Create(nameof(CheckboxList), typeof(IList<ColoredCheckbox>), typeof(SafetyChecklistCheckboxList), new List<ColoredCheckbox>(), BindingMode.OneWay);
+        public static readonly BindableProperty SelectedItemsProperty = BindableProperty.Create(nameof(SelectedItems), typeof(IList<object>), typeof(SafetyChecklistCheckboxList), null, BindingMode.OneWay, defaultValueCreator: bindable => new List<object>());
+        public static readonly BindableProperty CheckboxListProperty = BindableProperty.Create(nameof(CheckboxList), typeof(IList<ColoredCheckbox>), typeof(SafetyChecklistCheckboxList), null, BindingMode.OneWay, defaultValueCreator: bindable => new List<ColoredCheckbox>());
         public static readonly BindableProperty LabelFontSizeProperty = BindableProperty.Create(nameof(LabelFontSize), typeof(double), typeof(SafetyChecklistCheckboxList), Device.GetNamedSize(NamedSize.Large, typeof(Label)), BindingMode.OneWay);
         public static readonly BindableProperty LabelTextColorProperty = BindableProperty.Create(nameof(LabelTextColor), typeof(Color), typeof(SafetyChecklistCheckboxList), Color.Black, BindingMode.OneWay);
         /// <summary>
