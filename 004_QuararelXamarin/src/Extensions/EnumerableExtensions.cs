@@ -14,9 +14,9 @@ namespace Quararel.Xamarin.Extensions
 
         public static object FirstOrDefault(this IEnumerable items)
         {
-            // Sequences that are not collections, such as lazy queries, give null here even when
-            // they hold items.
-            if (items == null || items.TryCount() == null)
+            // Sequences that are not collections, such as lazy queries, are enumerated to find
+            // their first item.
+            if (items == null)
             {
                 return null;
             }
