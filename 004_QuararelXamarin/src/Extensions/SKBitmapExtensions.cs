@@ -250,6 +250,8 @@ namespace Quararel.Xamarin.Extensions
                 }
 
                 resizeX = 0;
+                resizeHeight = resizeWidth / aspect;
+                resizeY = (imageHeight - resizeHeight) / 2;
             }
 
             // .. or not tall enough
@@ -263,6 +265,8 @@ namespace Quararel.Xamarin.Extensions
                 }
 
                 resizeY = 0;
+                resizeWidth = resizeHeight * aspect;
+                resizeX = (imageWidth - resizeWidth) / 2;
             }
 
             // The casts truncate toward zero, so 150.7 becomes 150.
