@@ -56,6 +56,10 @@ namespace Quararel.Xamarin.Services.Android
 					};
 					printAdapter.OnLayout(null, attributes, null, layoutResult, null);
 				}
+				else
+				{
+					_Options.Status = HtmlToPdfResult.Failed;
+				}
 			}
 			catch (Exception)
 			{
