@@ -43,7 +43,7 @@ namespace Quararel.Xamarin.Helpers
                 ResourceId,
                 typeof(TranslateExtension)
                 .GetTypeInfo().Assembly)
-                .GetString(text, CultureInfo.CurrentCulture);
+                .GetString(text, CurrentCulture);
 
             return value;
         }
