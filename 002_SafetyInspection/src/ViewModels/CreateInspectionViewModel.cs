@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
@@ -729,7 +730,7 @@ namespace SafetyInspection.ViewModels
 						if (job.pe == "N") {
 							item = new DropDownListItem();
 							item.Value = job.j + "=" + job.scl;
-							item.Text = DateTime.Parse(job.d).ToString("MMM dd") + " - " + job.n;
+							item.Text = (DateTime.TryParseExact(job.d, "MM-dd-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dueDate) ? dueDate : DateTime.Parse(job.d)).ToString("MMM dd") + " - " + job.n;
 							item.DescriptionText = job.c;
 							JobList.Add(item);
 						}
@@ -755,7 +756,7 @@ namespace SafetyInspection.ViewModels
 						string newJobCreated = "";
 						if (job.dd != "")
 						{
-							newJobCreated = DateTime.Parse(job.dd).ToString("MMM dd") + " - " + job.n;
+							newJobCreated = (DateTime.TryParseExact(job.dd, "MM-dd-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dueDate) ? dueDate : DateTime.Parse(job.dd)).ToString("MMM dd") + " - " + job.n;
 						}
 						else
 						{
@@ -766,7 +767,7 @@ namespace SafetyInspection.ViewModels
 						{
 							if (job.dd != "")
 							{
-								newJobCreated = DateTime.Parse(job.dd).ToString("MMM dd") + " - " + job.n + " - " + (job.j*-1).ToString();
+								newJobCreated = (DateTime.TryParseExact(job.dd, "MM-dd-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dueDate) ? dueDate : DateTime.Parse(job.dd)).ToString("MMM dd") + " - " + job.n + " - " + (job.j*-1).ToString();
 							}
 							else
 							{

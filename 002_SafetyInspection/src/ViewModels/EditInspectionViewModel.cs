@@ -826,7 +826,7 @@ public class EditInspectionViewModel : BaseViewModel
                 CustomerId = item.cu;
 				SelectedCompany = CompanyList.FirstOrDefault(x => x.Value == item.cu);
                 InspectionName = item.n;
-                Date = DateTime.Parse(item.dd).Date;
+                Date = DateTime.TryParseExact(item.dd, "MM-dd-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime storedDate) ? storedDate.Date : DateTime.Parse(item.dd).Date;
                 Location = item.l;
                 Division = item.dv;
                 Contact = item.c;
