@@ -520,11 +520,11 @@ public class PhotoViewModel : BaseViewModel
                 if (jobSummaryList != null && jobSummaryList.Any())
                 {
                     // Only the last summary row sets the score, because each pass overwrites
-                    // SafetyScore. The decimal.Parse rounding uses the device culture and banker's
+                    // SafetyScore. The decimal.Parse rounding uses the invariant culture and banker's
                     // rounding, so 72.5 becomes 72.
                     foreach (jobsummary js in jobSummaryList)
                     {
-                        decimal roundedSS = Math.Round(decimal.Parse(js.s));
+                        decimal roundedSS = Math.Round(decimal.Parse(js.s, System.Globalization.CultureInfo.InvariantCulture));
                         SafetyScore = roundedSS.ToString();
                     }
                     // The bare number is stored before the label and percent sign are added, so
@@ -578,11 +578,10 @@ public class PhotoViewModel : BaseViewModel
                 {
                     score = (passed) / (passed + failed);
                     score = score * 100;
-                    score = score - (na * 5) + (incomplete * 10);
+                    score = score - (na * 5) - (incomplete * 10);
                 }
 
-                // The ip 4 deduction can push the score below zero, so it is floored at 0. Nothing
-                // caps the upper end, so ip 5 items can lift it past 100.
+                // The deductions can push the score below zero, so it is floored at 0.
                 if (score < 0)
                 {
                     score = 0;

@@ -1118,7 +1118,7 @@ namespace SafetyInspection.ViewModels
                 // Math.Round on a decimal rounds halves to even, so 72.5 becomes 72.
                 foreach (var jobsummary in getJobSummary)
                 {
-                    SafetyScore = Math.Round(decimal.Parse(jobsummary.s)).ToString();
+                    SafetyScore = Math.Round(decimal.Parse(jobsummary.s, System.Globalization.CultureInfo.InvariantCulture)).ToString();
                 }
                 // The bare number is stored before the label and percent sign are added for
                 // display.
