@@ -1066,8 +1066,9 @@ namespace SafetyInspection.ViewModels
         }
 
         /// <summary>
-        /// Writes the checked ids back as a comma-separated list and drops duplicates. The counter
-        /// still counts each checked item, duplicates included.
+        /// Writes the checked ids back as a comma-separated list and drops duplicates. Selected
+        /// ids that the search hides are kept. The counter still counts each checked item,
+        /// duplicates included.
         /// </summary>
         async Task AcceptRPs()
         {
@@ -1075,6 +1076,14 @@ namespace SafetyInspection.ViewModels
             RPStackOneIsVisible = false;
             string rpList = "";
             int counter = 0;
+            foreach (string s in PassedSelectedItem.scl.Split(','))
+            {
+                if (s != "" && !RPList.Any(x => x.Value == s))
+                {
+                    rpList = rpList == "" ? s : rpList + "," + s;
+                    counter++;
+                }
+            }
             foreach (var item in RPList)
             {
                 if (item.IsChecked)

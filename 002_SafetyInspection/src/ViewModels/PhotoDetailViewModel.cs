@@ -1864,6 +1864,14 @@ public class PhotoDetailViewModel : BaseViewModel
       this.RPStackOneIsVisible = false;
       string str1 = "";
       int num = 0;
+      foreach (string s in this.SelectedSubContractorList.Split(','))
+      {
+        if (s != "" && !this.RPList.Any(x => x.Value == s))
+        {
+          str1 = str1 == "" ? s : str1 + "," + s;
+          ++num;
+        }
+      }
       foreach (CheckboxListItem rp in this.RPList)
       {
         if (rp.IsChecked)
