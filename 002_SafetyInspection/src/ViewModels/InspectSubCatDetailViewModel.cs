@@ -101,6 +101,7 @@ public class InspectSubCatDetailViewModel : BaseViewModel
 
     private bool _IsLoadingPhotos;
     private bool _IsSavingPhotos;
+    private Task _PhotoSaveTask = Task.CompletedTask;
 
     private ObservableCollection<byte[]> _Photos;
     public ObservableCollection<byte[]> Photos
@@ -597,18 +598,23 @@ public class InspectSubCatDetailViewModel : BaseViewModel
 
             picId--;
             _IsSavingPhotos = true;
-            await AddPhotosAsync(e.NewItems.Cast<byte[]>());
+            var save = AddPhotosAsync(e.NewItems.Cast<byte[]>());
+            _PhotoSaveTask = Task.WhenAll(_PhotoSaveTask, save);
+            await save;
         }
     }
 
     private async void UpdateFromDatabase()
     {
-        // Reloads only after a save started by Collection_ItemAdded. The 1 second delay gives the
-        // save time to settle before the list is read back.
+        // Reloads only after a save started by Collection_ItemAdded, once pending saves have
+        // finished.
         if (_initialLoad && _IsLoadingPhotos == false && _IsSavingPhotos == true)
         {
             IsBusy = true;
-            await Task.Delay(1000);
+            while (!_PhotoSaveTask.IsCompleted)
+            {
+                await Task.WhenAny(_PhotoSaveTask);
+            }
             _IsSavingPhotos = false;
             await LoadPhotos();
 

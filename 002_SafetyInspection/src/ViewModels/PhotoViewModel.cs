@@ -219,6 +219,7 @@ public class PhotoViewModel : BaseViewModel
     /// Gets or sets a value indicating whether the photos are being saved.
     /// </summary>
     private bool _IsSavingPhotos { get; set; } = false;
+    private Task _PhotoSaveTask = Task.CompletedTask;
 
     public ObservableCollection<byte[]> Photos
     {
@@ -436,7 +437,9 @@ public class PhotoViewModel : BaseViewModel
             // images added in one event share one picId.
             picId--;
             _IsSavingPhotos = true;
-            await AddPhotosAsync(e.NewItems.Cast<byte[]>());
+            var save = AddPhotosAsync(e.NewItems.Cast<byte[]>());
+            _PhotoSaveTask = Task.WhenAll(_PhotoSaveTask, save);
+            await save;
         }
 
     }
@@ -452,8 +455,11 @@ public class PhotoViewModel : BaseViewModel
         if (_initialLoadCompleted && !_IsLoadingPhotos && _IsSavingPhotos)
         {
             IsBusy = true;
-            // Extra settling time before reading back what was just written.
-            await Task.Delay(1000);
+            // Pending saves finish before what was just written is read back.
+            while (!_PhotoSaveTask.IsCompleted)
+            {
+                await Task.WhenAny(_PhotoSaveTask);
+            }
             _IsSavingPhotos = false;
 
             await LoadPhotos();
