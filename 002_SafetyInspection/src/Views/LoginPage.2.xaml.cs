@@ -530,9 +530,15 @@ namespace SafetyInspection.Views
                 }
                 else
                 {
-                    // This call is not awaited, so LoginCommand returns before the login step
-                    // finishes.
-                    SendLoginStepOne();
+                    try
+                    {
+                        await SendLoginStepOne();
+                    }
+                    catch
+                    {
+                        IsShowBusy = false;
+                        await _DialogService.DisplayAlert(AppResources.ErrorAlertTitle, AppResources.ProcessSSOInvalidAlertMsg, AppResources.BtnOkay);
+                    }
                 }
             }
         }

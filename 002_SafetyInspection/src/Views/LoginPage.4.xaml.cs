@@ -522,7 +522,7 @@ public partial class LoginPage : ContentPage
         try
         {
             var result = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getcustomers", postData);
-            result.RemoveXmlElements();
+            result = result.RemoveXmlElements();
 
             List<SafetyInspection.Models.company> companies = null;
             string content = FormatResponseContent(result);
@@ -572,7 +572,7 @@ public partial class LoginPage : ContentPage
 
         try{
             var result = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getCatsAndSubs", postData);
-            result.RemoveXmlElements();
+            result = result.RemoveXmlElements();
 
             List<SafetyInspection.Models.catDownload> catDownloads = null;
             string content = FormatResponseContent(result);
@@ -675,7 +675,7 @@ public partial class LoginPage : ContentPage
         try
         {
             var result = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getAccountSettings", postData);
-            result.RemoveXmlElements();
+            result = result.RemoveXmlElements();
 
             List<SafetyInspection.Models.wsAccountSettings> accSettings = null;
             string content = FormatResponseContent(result);

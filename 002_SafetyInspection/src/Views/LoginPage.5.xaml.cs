@@ -74,9 +74,7 @@ namespace SafetyInspection.Views
             pairs.Add("userid", _Variables.Userid);
 
             string contents = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/selectContributingFactors", pairs);
-            // The return value is discarded, so contents goes on unchanged unless this extension
-            // changes it in place.
-            contents.RemoveXmlElements();
+            contents = contents.RemoveXmlElements();
 
             List<contributingFactors> factors_list = null;
 
@@ -111,7 +109,7 @@ namespace SafetyInspection.Views
             pairs.Add("accountID", _Variables.AccountID.ToString());
 
             string contents = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getrespparty", pairs);
-            contents.RemoveXmlElements();
+            contents = contents.RemoveXmlElements();
 
             List<responsibleParties> parties_list = null;
 
@@ -230,7 +228,7 @@ namespace SafetyInspection.Views
             pairs.Add("accountid", _Variables.AccountID.ToString());
 
             string contents = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getjobbankgroups", pairs);
-            contents.RemoveXmlElements();
+            contents = contents.RemoveXmlElements();
 
             List<wsJobBankGroups> jobbankgroups_list = null;
 
@@ -270,7 +268,7 @@ namespace SafetyInspection.Views
             pairs.Add("jobbankgroupid", "0");
 
             string contents = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getjobbankjobs", pairs);
-            contents.RemoveXmlElements();
+            contents = contents.RemoveXmlElements();
 
             List<wsJobBankJobs> jobbankjobs_list = null;
 

@@ -818,7 +818,7 @@ public partial class NewLoginPage : ContentPage
         }
 
         List<MasterAccount> masterAccountObj = null;
-        masterAccountObj = JsonConvert.DeserializeObject<List<MasterAccount>>(jsonUserAccounts);
+        masterAccountObj = (string.IsNullOrWhiteSpace(jsonUserAccounts) ? null : JsonConvert.DeserializeObject<List<MasterAccount>>(jsonUserAccounts)) ?? new List<MasterAccount>();
         foreach (MasterAccount ma in masterAccountObj)
         {
             DropDownListItem ddlItem = new DropDownListItem();
@@ -1039,7 +1039,7 @@ public partial class NewLoginPage : ContentPage
         {
             
             jsonString = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getCatsAndSubs", parameters);
-            jsonString.RemoveXmlElements();
+            jsonString = jsonString.RemoveXmlElements();
 
             List<catDownload> catsObj = null;
             var userJson = FormatResponseContent(jsonString);
@@ -1155,7 +1155,7 @@ public partial class NewLoginPage : ContentPage
         {
             
             accountSettings = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getAccountSettings", parameters);
-            accountSettings.RemoveXmlElements();
+            accountSettings = accountSettings.RemoveXmlElements();
 
             List<wsAccountSettings> wsAccountSettingsObj = null;
             var userJson = FormatResponseContent(accountSettings);
@@ -1252,7 +1252,7 @@ public partial class NewLoginPage : ContentPage
         parameters["uuid"] = _Variables.UUID;
         parameters["userid"] = _Variables.Userid;
         string contributingFactors = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/selectContributingFactors", parameters);
-        contributingFactors.RemoveXmlElements();
+        contributingFactors = contributingFactors.RemoveXmlElements();
 
         List<contributingFactors> contributingFactorsObj = null;
         var userJson = FormatResponseContent(contributingFactors);
@@ -1396,7 +1396,7 @@ public partial class NewLoginPage : ContentPage
         parameters["accountid"] = _Variables.AccountID.ToString();
 
         string jobBankGroups = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getjobbankgroups", parameters);
-        jobBankGroups.RemoveXmlElements();
+        jobBankGroups = jobBankGroups.RemoveXmlElements();
 
         List<wsJobBankGroups> jobBankGroupsObj = null;
         var userJson = FormatResponseContent(jobBankGroups);
@@ -1435,7 +1435,7 @@ public partial class NewLoginPage : ContentPage
         parameters["jobbankgroupid"] = "0";
 
         string jobBankJobs = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getjobbankjobs", parameters);
-        jobBankJobs.RemoveXmlElements();
+        jobBankJobs = jobBankJobs.RemoveXmlElements();
 
         List<wsJobBankJobs> jobBankJobsObj = null;
         var userJson = FormatResponseContent(jobBankJobs);
@@ -1644,6 +1644,10 @@ public partial class NewLoginPage : ContentPage
             {
                 await LoadCompanyIncremental(syncTableIndex, st.SyncId);
                 await LoadCustomerArchive(st.SyncId);
+            }
+            else
+            {
+                await LoadIncrementalDBDownload(syncTableIndex + 1);
             }
         }
         else
