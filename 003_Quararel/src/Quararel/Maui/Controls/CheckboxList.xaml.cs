@@ -37,12 +37,12 @@ namespace Quararel.Maui.Controls
             set => SetValue(SelectedItemsProperty, value);
         }
         /// <summary>
-        /// This default list is one instance shared by every CheckboxList that keeps the default,
-        /// so additions show up in all of them.
+        /// Each CheckboxList that keeps the default gets its own list,
+        /// so additions show up only in that one.
         /// </summary>
         public static readonly BindableProperty SelectedItemsProperty =
             BindableProperty.Create("SelectedItems", typeof(IList<object>), typeof(CheckboxList),
-                                    defaultValue: new List<object>(), defaultBindingMode: BindingMode.OneWay);
+                                    defaultBindingMode: BindingMode.OneWay, defaultValueCreator: bindable => new List<object>());
 
         /// <summary>
         /// Gets or sets the Label Font of this CheckboxList

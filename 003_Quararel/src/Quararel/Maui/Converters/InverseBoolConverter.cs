@@ -13,7 +13,7 @@ namespace Quararel.Maui.Converters
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			return value;
+			return !(bool)value;
 		}
 	}
 }
