@@ -46,11 +46,10 @@ namespace Quararel.Xamarin.Controls {
             SignaturePad signaturePad = (SignaturePad)bindable;
             if (newValue != null) {
                 byte[] imageData = (byte[])newValue;
-                var imageStream = new MemoryStream(imageData);
                 // Setting ImageBytes cascades: ImageSource changes, ShowImage follows, and the
                 // buttons are refreshed. So after Accept the saved image covers the pad and Accept
                 // becomes disabled.
-                signaturePad.ImageSource = ImageSource.FromStream(() => imageStream);
+                signaturePad.ImageSource = ImageSource.FromStream(() => new MemoryStream(imageData));
             } else {
                 signaturePad.ImageSource = null;
             }

@@ -307,9 +307,9 @@ public partial class PhotoEditor : ContentView
 
     private void SetImageSourceFromImageBytes()
     {
-        MemoryStream newStream = new(ImageBytes);
+        byte[] imageBytes = ImageBytes;
 
-        ImageSource = ImageSource.FromStream(() => newStream);
+        ImageSource = ImageSource.FromStream(() => new MemoryStream(imageBytes));
     }
 
     private void OnSavePickerOpening(object sender, CancelEventArgs args)

@@ -90,12 +90,9 @@ public partial class PhotoPicker : PrimaryControlBase
             return;
         }
         byte[] newBytes = (byte[])newValue;
-        // The stream is created once and captured, so every call of the factory gets back the same
-        // MemoryStream. If the source is read a second time, it starts wherever the first read
-        // stopped.
-        MemoryStream newStream = new MemoryStream(newBytes);
+        // Every call of the factory gets a new MemoryStream, so each read starts at the first byte.
         instance.ImageSource =
-            ImageSource.FromStream(() => newStream);
+            ImageSource.FromStream(() => new MemoryStream(newBytes));
     }
 
     public byte[]? ImageBytes
@@ -424,10 +421,14 @@ public partial class PhotoPicker : PrimaryControlBase
         }
 
         _CurrentlySelectedImage = imageSource;
-        // This looks up the position by reference among the current sources. It returns -1 when
-        // the source is not in the list, and indexing ImagesBytes with -1 then throws before the
-        // editor opens.
+        // This looks up the position by reference among the current sources. A source not found
+        // in the list gives -1, so the editor is not opened.
         int index = ImageSources.IndexOf(_CurrentlySelectedImage);
+        if (index < 0)
+        {
+            _CurrentlySelectedImage = null;
+            return;
+        }
         SelectedPhotoIndex = index;
 
         byte[] bytes = ImagesBytes[index];
@@ -625,9 +626,10 @@ public partial class PhotoPicker : PrimaryControlBase
             using SKBitmap oriented = originalBitmap.Orient(codec);
             using SKData encoded = oriented.Encode(SKEncodedImageFormat.Jpeg, 75);
 
-            // Like the MediaFile overload, this relies on the editor reading the stream before the
-            // using declarations above release the encoded data.
-            ImageSource source = ImageSource.FromStream(() => encoded.AsStream());
+            // The editor may read the stream after the using declarations above release the
+            // encoded data, so the source reads a copy of its bytes.
+            byte[] bytes = encoded.ToArray();
+            ImageSource source = ImageSource.FromStream(() => new MemoryStream(bytes));
             await StartPhotoEditor(source);
         }
         catch (Exception ex)
@@ -877,7 +879,8 @@ public partial class PhotoPicker : PrimaryControlBase
             using SKBitmap oriented = originalBitmap.Orient(codec);
             using SKData encoded = oriented.Encode(SKEncodedImageFormat.Jpeg, 75);
 
-            ImageSource source = ImageSource.FromStream(() => encoded.AsStream());
+            byte[] bytes = encoded.ToArray();
+            ImageSource source = ImageSource.FromStream(() => new MemoryStream(bytes));
             await StartPhotoEditor(source);
         }
         catch (Exception ex)
