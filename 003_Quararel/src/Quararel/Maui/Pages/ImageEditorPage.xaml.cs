@@ -157,17 +157,22 @@ namespace Quararel.Maui.Pages
             }
 
             //Saving the file using the FileStream class
-            using(FileStream fileStream = File.Open(ImageFilePath, FileMode.Create)) 
+            try
             {
-                try
+                using(FileStream fileStream = File.Open(ImageFilePath, FileMode.Create)) 
                 {
-                    await args.ImageStream.CopyToAsync(fileStream);
+                    _SavedPhotoStream = new MemoryStream();
+                    await args.ImageStream.CopyToAsync(_SavedPhotoStream);
+                    _SavedPhotoStream.Position = 0;
+                    await _SavedPhotoStream.CopyToAsync(fileStream);
+                    _SavedPhotoStream.Position = 0;
                     fileStream.Flush();
                     fileStream.Close();
                 }
-                catch
-                {
-                }
+            }
+            catch
+            {
+                return;
             }
 
             // Subscribers get the location only after the write block has finished, so the file on
