@@ -224,15 +224,18 @@ namespace Quararel.Xamarin.Controls
 			//On Android and iOS an error occurs when saving an image the file is larger than 500 x 500 px so refactored to avoid.
 			string filePath = Path.Combine(FileSystem.CacheDirectory, "temp.jpg");
 
-			using (FileStream fileStream = File.Open(filePath, System.IO.FileMode.Create))
+			try
 			{
-				try
+				using (FileStream fileStream = File.Open(filePath, System.IO.FileMode.Create))
 				{
 					await args.Stream.CopyToAsync(fileStream);
 					fileStream.Flush();
 					fileStream.Close();
 				}
-				catch { }
+			}
+			catch
+			{
+				return;
 			}
 
 			// The flag keeps OnImageBytesChanged from feeding these bytes back into ImageSource,

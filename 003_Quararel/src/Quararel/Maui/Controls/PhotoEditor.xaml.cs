@@ -213,17 +213,18 @@ public partial class PhotoEditor : ContentView
         // The file name is fixed, so each save overwrites the previous one.
         string filePath = Path.Combine(FileSystem.CacheDirectory, "temp.jpg");
 
-        using (var fileStream = File.Open(filePath, FileMode.Create))
+        try
         {
-            try
+            using (var fileStream = File.Open(filePath, FileMode.Create))
             {
                 await args.ImageStream.CopyToAsync(fileStream);
                 fileStream.Flush();
                 fileStream.Close();
             }
-            catch
-            {
-            }
+        }
+        catch
+        {
+            return;
         }
 
         // Set the flag before writing ImageBytes so OnImageBytesChanged does not reload the saved
