@@ -48,9 +48,22 @@ public partial class PhotoPicker : PrimaryControlBase
 
     private Style FindStyle(string key)
     {
-        // Control resources win over application ones; null if the key is in neither or isn't a
-        // Style.
-        if (Resources.TryGetValue(key, out var value) || (Application.Current?.Resources.TryGetValue(key, out value) ?? false))
+        // Control resources win over those of its child elements, where the tile styles sit, and
+        // those over application ones; null if the key is in none or isn't a Style.
+        if (Resources.TryGetValue(key, out var value))
+        {
+            return value as Style;
+        }
+
+        foreach (var child in Children.OfType<VisualElement>())
+        {
+            if (child.Resources.TryGetValue(key, out value))
+            {
+                return value as Style;
+            }
+        }
+
+        if (Application.Current?.Resources.TryGetValue(key, out value) ?? false)
         {
             return value as Style;
         }
