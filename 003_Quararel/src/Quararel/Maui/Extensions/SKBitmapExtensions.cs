@@ -249,6 +249,8 @@ namespace Quararel.Maui.Extensions
                 }
 
                 resizeX = 0;
+                resizeHeight = resizeWidth / aspect;
+                resizeY = (imageHeight - resizeHeight) / 2;
             }
 
             // .. or not tall enough
@@ -262,6 +264,8 @@ namespace Quararel.Maui.Extensions
                 }
 
                 resizeY = 0;
+                resizeWidth = resizeHeight * aspect;
+                resizeX = (imageWidth - resizeWidth) / 2;
             }
 
             // The casts truncate toward zero, so 150.7 becomes 150.
