@@ -38,7 +38,7 @@ namespace Quararel.Xamarin.Services.Android
 			{
 				// After layout the target file is opened, created if missing, and all pages are
 				// written; the write callback sets the final status.
-				var file = ParcelFileDescriptor.Open(new File(Options.PdfFilePath), ParcelFileMode.ReadWrite | ParcelFileMode.Create);
+				var file = ParcelFileDescriptor.Open(new File(Options.PdfFilePath), ParcelFileMode.ReadWrite | ParcelFileMode.Create | ParcelFileMode.Truncate);
 				var resultCallback = new PdfWriteResultCallback(Options);
 				Adapter.OnWrite(new PageRange[] { PageRange.AllPages }, file, new CancellationSignal(), resultCallback);
 			}

@@ -100,6 +100,10 @@ public class WebViewCallback : WebViewClient
                 // callback then starts the write.
                 adapter.OnLayout(null, printAttributes, null, layoutResultCallback, null);
             }
+            else
+            {
+                _Options.Status = HtmlToPdfResult.Failed;
+            }
         }
         catch
         {
