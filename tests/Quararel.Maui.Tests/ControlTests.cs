@@ -116,6 +116,36 @@ public class ControlTests
     }
 
     [Fact]
+    public async Task DatePickersKeepTheirDateOnCancelAndShowALaterOne()
+    {
+        var picker = await OnUi(() => new Quararel.Maui.Controls.DatePicker { HeaderText = "Inspected on", IncludeTime = true });
+        var pickerMaui = await OnUi(() => new DatePickerMaui { HeaderText = "Due" });
+        var session = await Show(picker, pickerMaui);
+
+        await Input(session, "tap datetimebutton", "pick Inspected on = 2024-03-05", "pick Inspected on = 14:30", "tap OK", "tap datetimebutton", "pick Inspected on = 2024-06-01", "tap Cancel",
+            "tap datebutton", "pick Due = 2024-04-01", "tap OK", "tap datebutton", "pick Due = 2024-05-01", "tap Cancel");
+        var kept = await OnUi(() => pickerMaui.Date);
+        await OnUi(() => pickerMaui.Date = new DateTime(2024, 6, 1));
+
+        Assert.Equal(new DateTime(2024, 3, 5, 14, 30, 0), await OnUi(() => picker.Date));
+        Assert.Equal(new DateTime(2024, 4, 1), kept);
+        Assert.Equal(new DateTime(2024, 6, 1).ToString("MM/dd/yyyy"), await OnUi(() => pickerMaui.DateAndTimeString));
+    }
+
+    [Fact]
+    public async Task CheckboxListsWithoutASelectionListOfTheirOwnKeepTheirTicksApart()
+    {
+        var first = await OnUi(() => new CheckboxList { ItemsSource = new List<CheckboxListItem> { new() { Value = "a", Label = "Noise" } } });
+        var second = await OnUi(() => new CheckboxList { ItemsSource = new List<CheckboxListItem> { new() { Value = "b", Label = "Dust" } } });
+        var session = await Show(first, second);
+
+        await Input(session, "tap Noise");
+
+        Assert.Single(await OnUi(() => first.SelectedItems));
+        Assert.Empty(await OnUi(() => second.SelectedItems));
+    }
+
+    [Fact]
     public async Task SegmentListSelectsTheTappedSegmentsItem()
     {
         var list = await OnUi(() => new SegmentList { ItemsSource = new List<RadioButtonListItem> { new() { Value = "1", Label = "Low" }, new() { Value = "3", Label = "High" } } });

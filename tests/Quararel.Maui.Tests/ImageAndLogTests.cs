@@ -26,6 +26,19 @@ public class ImageAndLogTests
         Assert.Equal((600, 540), (result.Width, result.Height));
     }
 
+    // A photo too narrow (or too short) for the target's aspect is still cropped to that aspect and resized.
+    [Theory]
+    [InlineData(1000, 950, 600, 540)]
+    [InlineData(950, 1000, 540, 600)]
+    public void CropAndResizeKeepsTheTargetAspectWhenThePhotoIsTooNarrowOrTooShortForIt(int width, int height, int targetWidth, int targetHeight)
+    {
+        using var bitmap = SKBitmap.Decode(Jpeg(width, height));
+
+        using var result = bitmap.CropAndResize(targetWidth, targetHeight);
+
+        Assert.Equal((targetWidth, targetHeight), (result.Width, result.Height));
+    }
+
     [Fact]
     public void CropAndResizeReturnsTheInputWhenItAlreadyHasTheTargetSize()
     {

@@ -143,10 +143,13 @@ public class ControlTests
         Assert.True(pad.ShowImage);
     }
 
-    [Fact]
-    public async Task PhotoPickerCropsAGalleryPhotoToItsEdgeSizes()
+    // The landscape photo is too narrow for the 3:2 target, so its crop window is cut in height.
+    [Theory]
+    [InlineData(400, 800)]
+    [InlineData(800, 600)]
+    public async Task PhotoPickerCropsAGalleryPhotoToItsEdgeSizes(int width, int height)
     {
-        Environment.SetEnvironmentVariable("QUARAREL_MEDIA_FILE", Jpeg(400, 800));
+        Environment.SetEnvironmentVariable("QUARAREL_MEDIA_FILE", Jpeg(width, height));
         var picker = new PhotoPicker { LongEdgeSize = 300, ShortEdgeSize = 200 };
 
         await picker.UseGalleryCommand.ExecuteAsync();

@@ -72,6 +72,22 @@ public class ChecklistTests
         Assert.Contains("\"scl\":\"1~Apex Electric^3~Keystone Concrete\"", Post(server, "getjob", ("jobid", "1001")));
     }
 
+    // A party that the search hides stays selected on the item, and one added meanwhile joins the job's list beside the others.
+    [Fact]
+    public void PartiesHiddenByTheSearchStaySelectedAndOnTheJobWhenANewOneIsAdded()
+    {
+        using var server = new BackEnd();
+        var phone = new Phone(server);
+
+        var run = phone.LogIn("inspector@harbor.example", "Harbor#2024", "tap OK", $"tap {Job}", "tap Fall Protection", "tap Guardrails",
+            "tap 0 RPs selected", "tap Apex Electric", "tap OK", "tap 1 RPs selected", "type Search = Keystone", "tap Search",
+            "tap Add responsible parties", "tap Keystone Concrete", "tap OK", "tap OK", "tap Update", "tap Update");
+
+        Assert.Contains("[button 1 RPs selected]", run.All[^3]);
+        Assert.Contains("\"ic\":\"Guardrail missing on level 3\",\"iv\":\"N\",\"ip\":\"3\",\"scl\":\"1\"", Post(server, "getjobsubcategory", ("jobid", "1001"), ("catid", "2")));
+        Assert.Contains("\"scl\":\"1~Apex Electric^3~Keystone Concrete\"", Post(server, "getjob", ("jobid", "1001")));
+    }
+
     [Fact]
     public void TheDetailOfAnItemWithoutAStandardShowsNoStandardButton()
     {
@@ -142,6 +158,23 @@ public class ChecklistTests
         Assert.Contains("\"obs\":\"Wet floor at side door\",\"rec\":\"Place warning signs\",\"pf\":\"F\",\"ic\":\"N\",\"sr\":\"3\"", obs);
         Assert.Contains("Observations: 0", deleted.Last);
         Assert.Contains("[]", Post(server, "getjobobs", ("jobid", "1004"), ("iteminstance", "-1")));
+    }
+
+    // A new observation's first photo saves the observation with it, and the page stays open for more.
+    [Fact]
+    public void AFirstPhotoOnANewObservationSavesItAndThePageStaysOpen()
+    {
+        using var server = new BackEnd();
+        var phone = new Phone(server) { MediaFile = PhotoTests.Png() };
+
+        var run = phone.LogIn("inspector@harbor.example", "Harbor#2024", "tap OK", "tap Start new", "tap Inspection type downbutton", "tap Ad Hoc Observations",
+            "type Inspection name = Lobby Observations", "tap Company downbutton", "tap Bayview Medical Center", "type Location description = Lobby",
+            "tap Start new", "tap OK", "tap Start new observation", "pick Observation type = Negative", "type Observation = Wet floor at entrance",
+            "tap Gallery", "tap Ok", "tap Save", "wait 5");
+
+        Assert.Contains("[entry Observation: Wet floor at entrance]", run.Last);
+        Assert.Contains("\"obs\":\"Wet floor at entrance\"", Post(server, "getjobobs", ("jobid", "1004"), ("iteminstance", "-1")));
+        Assert.Contains("\"j\":\"1004\",\"u\":\"101\",\"f\":\"Y\",\"del\":\"0\",\"p\":\"/files/", Post(server, "getpictures", ("jobid", "1004")));
     }
 
     // The free account's seed job "Oak Ave Garage - Tally Walk" (1002) is in counting mode (its i is 1): each item shows

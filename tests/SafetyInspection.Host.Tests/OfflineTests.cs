@@ -109,6 +109,20 @@ public class OfflineTests : IClassFixture<BackEnd>
         Assert.Equal("N", Device(phone, "SELECT u FROM jobs WHERE j = 1001").Single());
     }
 
+    // Offline the app scores the inspection itself: an immediate danger rating takes 10 off, as the server's score does.
+    [Fact]
+    public void OfflineAnImmediateDangerRatingLowersTheScoreAndAClearedAnswerIsSaved()
+    {
+        var phone = new Phone(_BackEnd);
+
+        var run = phone.LogIn(Email, Password, "tap OK", "tap Config", "tap Download", "tap Download#3", "tap OK", "tap Account settings", "tap Online", "tap Go offline",
+            "tap Home", "tap Bayview Tower", "tap Fall Protection", "tap Guardrails", "tap downbutton", "tap Immediate danger", "tap Update", "tap Update",
+            "tap Housekeeping", "tap greencheckbox", "tap OK", "tap Update");
+
+        Assert.Contains("Safety score: 40%", run.All[^5]);
+        Assert.Equal("", Device(phone, "SELECT i FROM jobsubcat WHERE mj = 1001 AND s = 11").Single());
+    }
+
     [Fact]
     public void AFreeAccountIsOfferedTheUpgradeInsteadOfGoingOffline()
     {
