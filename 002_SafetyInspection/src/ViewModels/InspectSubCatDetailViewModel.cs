@@ -101,6 +101,7 @@ public class InspectSubCatDetailViewModel : BaseViewModel
 
     private bool _IsLoadingPhotos;
     private bool _IsSavingPhotos;
+    private Task _PhotoSaveTask = Task.CompletedTask;
 
     private ObservableCollection<byte[]> _Photos;
     public ObservableCollection<byte[]> Photos
@@ -332,7 +333,7 @@ public class InspectSubCatDetailViewModel : BaseViewModel
         // own.
         _ItemAddedObservable.Subscribe(query =>
         {
-            UpdateFromDatabase();
+            MainThread.BeginInvokeOnMainThread(UpdateFromDatabase);
         });
 
         PhotosForDisplay = new ObservableCollection<Photo>();
@@ -597,18 +598,23 @@ public class InspectSubCatDetailViewModel : BaseViewModel
 
             picId--;
             _IsSavingPhotos = true;
-            await AddPhotosAsync(e.NewItems.Cast<byte[]>());
+            var save = AddPhotosAsync(e.NewItems.Cast<byte[]>());
+            _PhotoSaveTask = Task.WhenAll(_PhotoSaveTask, save);
+            await save;
         }
     }
 
     private async void UpdateFromDatabase()
     {
-        // Reloads only after a save started by Collection_ItemAdded. The 1 second delay gives the
-        // save time to settle before the list is read back.
+        // Reloads only after a save started by Collection_ItemAdded, once pending saves have
+        // finished.
         if (_initialLoad && _IsLoadingPhotos == false && _IsSavingPhotos == true)
         {
             IsBusy = true;
-            await Task.Delay(1000);
+            while (!_PhotoSaveTask.IsCompleted)
+            {
+                await Task.WhenAny(_PhotoSaveTask);
+            }
             _IsSavingPhotos = false;
             await LoadPhotos();
 
@@ -880,6 +886,7 @@ public class InspectSubCatDetailViewModel : BaseViewModel
     private async Task LoadSeverityRating()
     {
         SevertyRatingHeader = AppResources.DdlSeverityRatingOptional;
+        SeverityRatingList.Clear();
         List<severityRatings> allRatings = await App.Database.QuerySeverityRatingsTable("SELECT i, dn, n FROM severityRatings");
 
         DropDownListItem blank = new DropDownListItem();
@@ -913,6 +920,7 @@ public class InspectSubCatDetailViewModel : BaseViewModel
     private async Task LoadContributingFactors()
     {
         ContributingFactorHeader = AppResources.DdlContributingFactorOptional;
+        ContributingFactorList.Clear();
         List<contributingFactors> allFactors = await App.Database.QueryContributingFactorsTable("SELECT i, dn, n FROM contributingFactors");
 
         DropDownListItem blank = new DropDownListItem();
@@ -1082,6 +1090,14 @@ public class InspectSubCatDetailViewModel : BaseViewModel
 
         string scls = "";
         int q = 0;
+        foreach (string s in PassedSelectedItem.scl.Split(','))
+        {
+            if (s != "" && !RPList.Any(x => x.Value == s))
+            {
+                scls = scls == "" ? s : scls + "," + s;
+                q++;
+            }
+        }
         foreach (CheckboxListItem RP in RPList)
         {
             if (RP.IsChecked)
@@ -1092,7 +1108,7 @@ public class InspectSubCatDetailViewModel : BaseViewModel
                 }
                 else
                 {
-                    if (scls.IndexOf(RP.Value) < 0)
+                    if (!scls.Split(',').Contains(RP.Value))
                     {
                         scls = scls + "," + RP.Value;
                     }
@@ -1161,7 +1177,7 @@ public class InspectSubCatDetailViewModel : BaseViewModel
         string ids = "";
         // The new available list keeps every current entry, checked or not, and adds only the
         // checked new ones. ids follows the same order.
-        foreach (CheckboxListItem RP in RPList)
+        foreach (CheckboxListItem RP in AvailableSubContractorList.Split('^').Where(x => x != "").Select(x => new CheckboxListItem { Value = x.Split('~')[0], Label = x.Split('~')[1] }))
         {
             if (scl == "")
             {

@@ -1,6 +1,7 @@
 namespace SafetyInspection.ViewModels;
 
 using CommunityToolkit.Mvvm.Input;
+using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using SafetyInspection.Models;
 using SafetyInspection.Services;
@@ -218,6 +219,7 @@ public class PhotoViewModel : BaseViewModel
     /// Gets or sets a value indicating whether the photos are being saved.
     /// </summary>
     private bool _IsSavingPhotos { get; set; } = false;
+    private Task _PhotoSaveTask = Task.CompletedTask;
 
     public ObservableCollection<byte[]> Photos
     {
@@ -286,11 +288,11 @@ public class PhotoViewModel : BaseViewModel
             handler => Photos.CollectionChanged += handler, // Attach(add) the handler to the event.
             handler => Photos.CollectionChanged -= handler // Detach(remove) the handler to the event.
         ).Throttle(TimeSpan.FromMilliseconds(3000));
-        // Throttle emits on a background scheduler, so UpdateFromDatabase and the property changes
-        // it causes run off the UI thread.
+        // Throttle emits on a background scheduler, so UpdateFromDatabase is dispatched to the UI
+        // thread before it changes bound properties.
         _ItemAddedObservable.Subscribe(query =>
             {
-                UpdateFromDatabase();
+                MainThread.BeginInvokeOnMainThread(() => UpdateFromDatabase());
             });
         PhotosForDisplay = new ObservableCollection<Photo>();
     }
@@ -435,7 +437,9 @@ public class PhotoViewModel : BaseViewModel
             // images added in one event share one picId.
             picId--;
             _IsSavingPhotos = true;
-            await AddPhotosAsync(e.NewItems.Cast<byte[]>());
+            var save = AddPhotosAsync(e.NewItems.Cast<byte[]>());
+            _PhotoSaveTask = Task.WhenAll(_PhotoSaveTask, save);
+            await save;
         }
 
     }
@@ -451,8 +455,11 @@ public class PhotoViewModel : BaseViewModel
         if (_initialLoadCompleted && !_IsLoadingPhotos && _IsSavingPhotos)
         {
             IsBusy = true;
-            // Extra settling time before reading back what was just written.
-            await Task.Delay(1000);
+            // Pending saves finish before what was just written is read back.
+            while (!_PhotoSaveTask.IsCompleted)
+            {
+                await Task.WhenAny(_PhotoSaveTask);
+            }
             _IsSavingPhotos = false;
 
             await LoadPhotos();
@@ -519,11 +526,11 @@ public class PhotoViewModel : BaseViewModel
                 if (jobSummaryList != null && jobSummaryList.Any())
                 {
                     // Only the last summary row sets the score, because each pass overwrites
-                    // SafetyScore. The decimal.Parse rounding uses the device culture and banker's
+                    // SafetyScore. The decimal.Parse rounding uses the invariant culture and banker's
                     // rounding, so 72.5 becomes 72.
                     foreach (jobsummary js in jobSummaryList)
                     {
-                        decimal roundedSS = Math.Round(decimal.Parse(js.s));
+                        decimal roundedSS = Math.Round(decimal.Parse(js.s, System.Globalization.CultureInfo.InvariantCulture));
                         SafetyScore = roundedSS.ToString();
                     }
                     // The bare number is stored before the label and percent sign are added, so
@@ -577,11 +584,10 @@ public class PhotoViewModel : BaseViewModel
                 {
                     score = (passed) / (passed + failed);
                     score = score * 100;
-                    score = score - (na * 5) + (incomplete * 10);
+                    score = score - (na * 5) - (incomplete * 10);
                 }
 
-                // The ip 4 deduction can push the score below zero, so it is floored at 0. Nothing
-                // caps the upper end, so ip 5 items can lift it past 100.
+                // The deductions can push the score below zero, so it is floored at 0.
                 if (score < 0)
                 {
                     score = 0;
@@ -708,14 +714,13 @@ public class PhotoViewModel : BaseViewModel
                     return;
                 }
 
-                // The quota reply wraps its message between "!" and "*". Substring takes endResult
-                // as a length, not an end index, so the shown text starts at "!" and its span
-                // depends on the position of "*".
+                // The quota reply wraps its message between "!" and "*". The shown text starts at
+                // "!" and ends before "*".
                 int counter = resultText.IndexOf("!");
                 int endResult = resultText.IndexOf("*");
-                if (counter > -1 && endResult > -1)
+                if (counter > -1 && endResult > counter)
                 {
-                    if (await Application.Current!.MainPage!.DisplayAlert(AppResources.UpgradeFullVersionTitle, resultText.Substring(counter, endResult), AppResources.BtnUpgrade, AppResources.BtnCancel))
+                    if (await Application.Current!.MainPage!.DisplayAlert(AppResources.UpgradeFullVersionTitle, resultText.Substring(counter, endResult - counter), AppResources.BtnUpgrade, AppResources.BtnCancel))
                     {
                         InAppUpgradePage? inAppUpgradePage = new InAppUpgradePage();
                         await Application.Current.MainPage.Navigation.PushModalAsync(inAppUpgradePage);

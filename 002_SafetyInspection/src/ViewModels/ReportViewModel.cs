@@ -376,7 +376,8 @@ namespace SafetyInspection.ViewModels
         public ObservableCollection<object> SelectedContactList { get; }
 
         /// <summary>
-        /// Device contacts are read only once and cached. Each email address becomes its own
+        /// Device contacts are read once and cached; a failed read caches nothing, so the next
+        /// opening reads them again. Each email address becomes its own
         /// checkbox, sorted by label, so a contact with two addresses appears twice.
         /// </summary>
         private async Task SearchMyContacts()
@@ -425,6 +426,7 @@ namespace SafetyInspection.ViewModels
             }
             catch (Exception ex)
             {
+                AllContactCheckboxes = null;
                 await Application.Current.MainPage.DisplayAlert(AppResources.ErrorAlertTitle, AppResources.ContactsAccessPermisionsMsg, AppResources.BtnOkay);
                 ContactsIsVisible = false;
             }
@@ -1116,7 +1118,7 @@ namespace SafetyInspection.ViewModels
                 // Math.Round on a decimal rounds halves to even, so 72.5 becomes 72.
                 foreach (var jobsummary in getJobSummary)
                 {
-                    SafetyScore = Math.Round(decimal.Parse(jobsummary.s)).ToString();
+                    SafetyScore = Math.Round(decimal.Parse(jobsummary.s, System.Globalization.CultureInfo.InvariantCulture)).ToString();
                 }
                 // The bare number is stored before the label and percent sign are added for
                 // display.

@@ -74,9 +74,7 @@ namespace SafetyInspection.Views
             pairs.Add("userid", _Variables.Userid);
 
             string contents = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/selectContributingFactors", pairs);
-            // The return value is discarded, so contents goes on unchanged unless this extension
-            // changes it in place.
-            contents.RemoveXmlElements();
+            contents = contents.RemoveXmlElements();
 
             List<contributingFactors> factors_list = null;
 
@@ -111,7 +109,7 @@ namespace SafetyInspection.Views
             pairs.Add("accountID", _Variables.AccountID.ToString());
 
             string contents = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getrespparty", pairs);
-            contents.RemoveXmlElements();
+            contents = contents.RemoveXmlElements();
 
             List<responsibleParties> parties_list = null;
 
@@ -230,7 +228,7 @@ namespace SafetyInspection.Views
             pairs.Add("accountid", _Variables.AccountID.ToString());
 
             string contents = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getjobbankgroups", pairs);
-            contents.RemoveXmlElements();
+            contents = contents.RemoveXmlElements();
 
             List<wsJobBankGroups> jobbankgroups_list = null;
 
@@ -270,7 +268,7 @@ namespace SafetyInspection.Views
             pairs.Add("jobbankgroupid", "0");
 
             string contents = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getjobbankjobs", pairs);
-            contents.RemoveXmlElements();
+            contents = contents.RemoveXmlElements();
 
             List<wsJobBankJobs> jobbankjobs_list = null;
 
@@ -478,6 +476,9 @@ namespace SafetyInspection.Views
             }
             catch
             {
+                _DownloadDefaultStarted = 0;
+                _Variables.Downloading = _DownloadDefaultStarted;
+                IsShowBusy = false;
                 await _DialogService.DisplayAlert(AppResources.ErrorAlertTitle, AppResources.SyncTableErrorMsg, AppResources.BtnOkay);
             }
         }
@@ -485,8 +486,8 @@ namespace SafetyInspection.Views
         /// <summary>
         /// Processes one entry of incrementalDBDownload, then relies on the handler to call back
         /// with the next index. Past the end, it moves on to job types. Only the Category,
-        /// SubCategory and Customer entries are handled. An entry of any other table neither
-        /// advances the index nor reaches LoadJobTypes.
+        /// SubCategory and Customer entries are handled. An entry of any other table is skipped
+        /// and the chain moves on to the next index.
         /// </summary>
         private async Task LoadIncrementalDBDownload(int syncTableIndex)
         {
@@ -513,6 +514,10 @@ namespace SafetyInspection.Views
                     // LoadCompanyIncremental is what must carry the chain forward.
                     await LoadCompanyIncremental(syncTableIndex, st.SyncId);
                     await LoadCustomerArchive(st.SyncId);
+                }
+                else
+                {
+                    await LoadIncrementalDBDownload(syncTableIndex + 1);
                 }
             }
             else

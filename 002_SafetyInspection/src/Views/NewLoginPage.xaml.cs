@@ -17,6 +17,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 
 namespace SafetyInspection.Views;
@@ -447,7 +448,15 @@ public partial class NewLoginPage : ContentPage
             }
             else
             {
-                SendLoginStepOne();
+                try
+                {
+                    await SendLoginStepOne();
+                }
+                catch
+                {
+                    IsBusy = false;
+                    await _DialogService.DisplayAlert("Error", "There was a problem logging in. Please ensure you have a network connection.", "OK");
+                }
             }
         }
     }
@@ -494,11 +503,17 @@ public partial class NewLoginPage : ContentPage
     {
         try
         {
-            var authUri = new Uri("https://login.microsoftonline.com/common/oauth2/authorize?client_id=YOUR_CLIENT_ID&response_type=code&redirect_uri=obdarix://auth&scope=openid&state=12345&response_mode=query");
+            var state = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+            var authUri = new Uri("https://login.microsoftonline.com/common/oauth2/authorize?client_id=YOUR_CLIENT_ID&response_type=code&redirect_uri=obdarix://auth&scope=openid&state=" + state + "&response_mode=query");
             var callbackUri = new Uri("obdarix://auth");
             var webAuthResult = await WebAuthenticator.AuthenticateAsync(authUri, callbackUri);
 
-            string code = webAuthResult?.Properties["code"];
+            if (webAuthResult == null || !webAuthResult.Properties.TryGetValue("state", out var returnedState) || returnedState != state
+                || !webAuthResult.Properties.TryGetValue("code", out var code))
+            {
+                await _DialogService.DisplayAlert("Alert", "Invalid Login", "Ok");
+                return;
+            }
 
             await ProcessSSOCode(code);
         }
@@ -557,7 +572,7 @@ public partial class NewLoginPage : ContentPage
             await _DialogService.DisplayAlert("Invalid Account", "The username and password combination entered is invalid.", "Ok");
         }
 
-        if (user?.UUID == "Invalid UUID")
+        else if (user?.UUID == "Invalid UUID")
         {
             await _DialogService.DisplayAlert("Login Failed", "Your login information is not valid or not currently active. Please verify your username and password.", "Ok");
             _Variables.UUID = "xxxxxx";
@@ -803,7 +818,7 @@ public partial class NewLoginPage : ContentPage
         }
 
         List<MasterAccount> masterAccountObj = null;
-        masterAccountObj = JsonConvert.DeserializeObject<List<MasterAccount>>(jsonUserAccounts);
+        masterAccountObj = (string.IsNullOrWhiteSpace(jsonUserAccounts) ? null : JsonConvert.DeserializeObject<List<MasterAccount>>(jsonUserAccounts)) ?? new List<MasterAccount>();
         foreach (MasterAccount ma in masterAccountObj)
         {
             DropDownListItem ddlItem = new DropDownListItem();
@@ -976,7 +991,7 @@ public partial class NewLoginPage : ContentPage
         try
         {
             var jsonString = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getcustomers", parameters);
-            jsonString.RemoveXmlElements();
+            jsonString = jsonString.RemoveXmlElements();
             
             List<company> companyObj = null;
             var userJson = FormatResponseContent(jsonString);
@@ -1024,7 +1039,7 @@ public partial class NewLoginPage : ContentPage
         {
             
             jsonString = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getCatsAndSubs", parameters);
-            jsonString.RemoveXmlElements();
+            jsonString = jsonString.RemoveXmlElements();
 
             List<catDownload> catsObj = null;
             var userJson = FormatResponseContent(jsonString);
@@ -1140,7 +1155,7 @@ public partial class NewLoginPage : ContentPage
         {
             
             accountSettings = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getAccountSettings", parameters);
-            accountSettings.RemoveXmlElements();
+            accountSettings = accountSettings.RemoveXmlElements();
 
             List<wsAccountSettings> wsAccountSettingsObj = null;
             var userJson = FormatResponseContent(accountSettings);
@@ -1237,7 +1252,7 @@ public partial class NewLoginPage : ContentPage
         parameters["uuid"] = _Variables.UUID;
         parameters["userid"] = _Variables.Userid;
         string contributingFactors = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/selectContributingFactors", parameters);
-        contributingFactors.RemoveXmlElements();
+        contributingFactors = contributingFactors.RemoveXmlElements();
 
         List<contributingFactors> contributingFactorsObj = null;
         var userJson = FormatResponseContent(contributingFactors);
@@ -1270,7 +1285,7 @@ public partial class NewLoginPage : ContentPage
         parameters["userid"] = _Variables.Userid;
         parameters["accountID"] = _Variables.AccountID.ToString();
         string responsibleParties = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getrespparty", parameters);
-        responsibleParties.RemoveXmlElements();
+        responsibleParties = responsibleParties.RemoveXmlElements();
 
         List<responsibleParties> responsiblePartiesObj = null;
         var userJson = FormatResponseContent(responsibleParties);
@@ -1381,7 +1396,7 @@ public partial class NewLoginPage : ContentPage
         parameters["accountid"] = _Variables.AccountID.ToString();
 
         string jobBankGroups = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getjobbankgroups", parameters);
-        jobBankGroups.RemoveXmlElements();
+        jobBankGroups = jobBankGroups.RemoveXmlElements();
 
         List<wsJobBankGroups> jobBankGroupsObj = null;
         var userJson = FormatResponseContent(jobBankGroups);
@@ -1420,7 +1435,7 @@ public partial class NewLoginPage : ContentPage
         parameters["jobbankgroupid"] = "0";
 
         string jobBankJobs = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getjobbankjobs", parameters);
-        jobBankJobs.RemoveXmlElements();
+        jobBankJobs = jobBankJobs.RemoveXmlElements();
 
         List<wsJobBankJobs> jobBankJobsObj = null;
         var userJson = FormatResponseContent(jobBankJobs);
@@ -1564,7 +1579,7 @@ public partial class NewLoginPage : ContentPage
                         newST.SyncTable = st.SyncTable;
                         newST.KeyValue = st.KeyValue;
                         newST.SyncId = 0;
-                        incrementalDBDownload.Add(st);
+                        incrementalDBDownload.Add(newST);
                     }
                     else
                     {
@@ -1629,6 +1644,10 @@ public partial class NewLoginPage : ContentPage
             {
                 await LoadCompanyIncremental(syncTableIndex, st.SyncId);
                 await LoadCustomerArchive(st.SyncId);
+            }
+            else
+            {
+                await LoadIncrementalDBDownload(syncTableIndex + 1);
             }
         }
         else

@@ -224,15 +224,18 @@ namespace Quararel.Xamarin.Controls
 			//On Android and iOS an error occurs when saving an image the file is larger than 500 x 500 px so refactored to avoid.
 			string filePath = Path.Combine(FileSystem.CacheDirectory, "temp.jpg");
 
-			using (FileStream fileStream = File.Open(filePath, System.IO.FileMode.Create))
+			try
 			{
-				try
+				using (FileStream fileStream = File.Open(filePath, System.IO.FileMode.Create))
 				{
 					await args.Stream.CopyToAsync(fileStream);
 					fileStream.Flush();
 					fileStream.Close();
 				}
-				catch { }
+			}
+			catch
+			{
+				return;
 			}
 
 			// The flag keeps OnImageBytesChanged from feeding these bytes back into ImageSource,
@@ -332,14 +335,14 @@ namespace Quararel.Xamarin.Controls
 		}
 
 		/// <summary>
-		/// The stream is created once, and the factory returns that same instance on every call.
+		/// The bytes are captured once, and the factory returns a new stream over them on every call.
 		/// </summary>
 		void SetImageSourceFromImageBytes()
 		{
-			var newStream = new MemoryStream(ImageBytes);
+			var imageBytes = ImageBytes;
 			ImageSource = ImageSource.FromStream(() =>
 			{
-				return newStream;
+				return new MemoryStream(imageBytes);
 			});
 		}
 

@@ -100,6 +100,10 @@ public class WebViewCallback : WebViewClient
                 // callback then starts the write.
                 adapter.OnLayout(null, printAttributes, null, layoutResultCallback, null);
             }
+            else
+            {
+                _Options.Status = HtmlToPdfResult.Failed;
+            }
         }
         catch
         {
@@ -159,7 +163,7 @@ public class PdfLayoutResultCallback : PrintDocumentAdapter.LayoutResultCallback
         {
             // Opens the output file at PdfFilePath, creating it if absent, and writes every page
             // into it.
-            var pfd = ParcelFileDescriptor.Open(new Java.IO.File(Options!.PdfFilePath), ParcelFileMode.ReadWrite | ParcelFileMode.Create);
+            var pfd = ParcelFileDescriptor.Open(new Java.IO.File(Options!.PdfFilePath), ParcelFileMode.ReadWrite | ParcelFileMode.Create | ParcelFileMode.Truncate);
             var writeResultCallback = new PdfWriteResultCallback(Options!);
             Adapter!.OnWrite([PageRange.AllPages], pfd, new CancellationSignal(), writeResultCallback);
         }
