@@ -18,7 +18,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
-using XFImageLoading = Xamarin.Forms.ImageSource;
 
 namespace Quararel.Xamarin.Controls
 {
@@ -26,13 +25,13 @@ namespace Quararel.Xamarin.Controls
     public partial class PhotoPicker : PrimaryControlBase
     {
         private readonly ImageEditorPage _EditorPage;
-        private XFImageLoading _CurrentlySelectedImage;
+        private ImageSource _CurrentlySelectedImage;
 
-        public static readonly BindableProperty ImageSourceProperty = BindableProperty.Create(nameof(ImageSource), typeof(XFImageLoading), typeof(PhotoPicker), null);
-        public XFImageLoading ImageSource { get { return (XFImageLoading)GetValue(ImageSourceProperty); } set { SetValue(ImageSourceProperty, value); } }
+        public static readonly BindableProperty ImageSourceProperty = BindableProperty.Create(nameof(ImageSource), typeof(ImageSource), typeof(PhotoPicker), null);
+        public ImageSource ImageSource { get { return (ImageSource)GetValue(ImageSourceProperty); } set { SetValue(ImageSourceProperty, value); } }
 
-        public static readonly BindableProperty ImageSourcesProperty = BindableProperty.Create(nameof(ImageSources), typeof(ObservableCollection<XFImageLoading>), typeof(PhotoPicker), null);
-        public ObservableCollection<XFImageLoading> ImageSources { get { return (ObservableCollection<XFImageLoading>)GetValue(ImageSourcesProperty); } set { SetValue(ImageSourcesProperty, value); } }
+        public static readonly BindableProperty ImageSourcesProperty = BindableProperty.Create(nameof(ImageSources), typeof(ObservableCollection<ImageSource>), typeof(PhotoPicker), null);
+        public ObservableCollection<ImageSource> ImageSources { get { return (ObservableCollection<ImageSource>)GetValue(ImageSourcesProperty); } set { SetValue(ImageSourcesProperty, value); } }
 
         public static readonly BindableProperty LongEdgeSizeProperty = BindableProperty.Create(nameof(LongEdgeSize), typeof(int), typeof(PhotoPicker));
         public int LongEdgeSize { get { return (int)GetValue(LongEdgeSizeProperty); } set { SetValue(LongEdgeSizeProperty, value); } }
@@ -53,7 +52,7 @@ namespace Quararel.Xamarin.Controls
                 var bytes = ((byte[])newValue);
                 // A new MemoryStream is returned on every call of the factory, so each reload
                 // reads the bytes from position zero.
-                obj.ImageSource = XFImageLoading.FromStream(() => new MemoryStream(bytes));
+                obj.ImageSource = ImageSource.FromStream(() => new MemoryStream(bytes));
             }
         }
         public byte[] ImageBytes { get { return (byte[])GetValue(ImageBytesProperty); } set { SetValue(ImageBytesProperty, value); } }
@@ -113,8 +112,8 @@ namespace Quararel.Xamarin.Controls
         public static readonly BindableProperty ShowMultipleImagesProperty = BindableProperty.Create(nameof(ShowMultipleImages), typeof(bool), typeof(PhotoPicker), false);
         public bool ShowMultipleImages { get { return (bool)GetValue(ShowMultipleImagesProperty); } private set { SetValue(ShowMultipleImagesProperty, value); } }
 
-        public IAsyncCommand<XFImageLoading> DeletePhotoCommand { get; }
-        public IAsyncCommand<XFImageLoading> PhotoSelectedCommand { get; }
+        public IAsyncCommand<ImageSource> DeletePhotoCommand { get; }
+        public IAsyncCommand<ImageSource> PhotoSelectedCommand { get; }
         public IAsyncCommand UseCameraCommand { get; }
         public IAsyncCommand UseGalleryCommand { get; }
 
@@ -160,10 +159,10 @@ public static readonly BindableProperty ConfirmDeletePhotoFuncProperty = Bindabl
 
         public PhotoPicker()
         {
-            ImageSources = new ObservableCollection<XFImageLoading>();
+            ImageSources = new ObservableCollection<ImageSource>();
 
-            DeletePhotoCommand = new AsyncCommand<XFImageLoading>(DeletePhoto);
-            PhotoSelectedCommand = new AsyncCommand<XFImageLoading>(PhotoSelected);
+            DeletePhotoCommand = new AsyncCommand<ImageSource>(DeletePhoto);
+            PhotoSelectedCommand = new AsyncCommand<ImageSource>(PhotoSelected);
             UseCameraCommand = new AsyncCommand(UseCamera, allowsMultipleExecutions: false);
             UseGalleryCommand = new AsyncCommand(UseGallery, allowsMultipleExecutions: false);
 
@@ -185,7 +184,7 @@ public static readonly BindableProperty ConfirmDeletePhotoFuncProperty = Bindabl
             return result;
         }
 
-        private async Task DeletePhoto(XFImageLoading imageSource)
+        private async Task DeletePhoto(ImageSource imageSource)
         {
             if (imageSource == null)
             {
@@ -214,7 +213,7 @@ public static readonly BindableProperty ConfirmDeletePhotoFuncProperty = Bindabl
             }
         }
 
-        private async Task PhotoSelected(XFImageLoading imageSource)
+        private async Task PhotoSelected(ImageSource imageSource)
         {
             if (imageSource == null)
             {
@@ -232,7 +231,7 @@ public static readonly BindableProperty ConfirmDeletePhotoFuncProperty = Bindabl
             }
             SelectedPhotoIndex = photoIndex;
             var bytes = ImagesBytes[photoIndex];
-            var imageToEdit = XFImageLoading.FromStream(() => new MemoryStream(bytes));
+            var imageToEdit = ImageSource.FromStream(() => new MemoryStream(bytes));
             try
             {
                 await StartPhotoEditor(imageToEdit);
@@ -612,7 +611,7 @@ public static readonly BindableProperty ConfirmDeletePhotoFuncProperty = Bindabl
                                     // The encoded data is copied before this block ends, so the
                                     // factory can read it whenever the editor loads the image.
                                     var editorBytes = encoded.ToArray();
-                                    var convertToEditorImage = XFImageLoading.FromStream(() => new MemoryStream(editorBytes));
+                                    var convertToEditorImage = ImageSource.FromStream(() => new MemoryStream(editorBytes));
                                     await StartPhotoEditor(convertToEditorImage);
                                     return;
                                 }
@@ -627,7 +626,7 @@ public static readonly BindableProperty ConfirmDeletePhotoFuncProperty = Bindabl
             }
         }
 
-        private Task StartPhotoEditor(XFImageLoading image)
+        private Task StartPhotoEditor(ImageSource image)
         {
             // The returned task finishes once the page is pushed, not when editing ends; editing
             // results come through the save event.
@@ -715,7 +714,7 @@ public static readonly BindableProperty ConfirmDeletePhotoFuncProperty = Bindabl
                 {
                     // Each thumbnail's factory returns a new MemoryStream over its bytes on
                     // every call, as in ImageBytesPropertyChanged.
-                    ImageSources.Add(XFImageLoading.FromStream(() => new MemoryStream(bytes)));
+                    ImageSources.Add(ImageSource.FromStream(() => new MemoryStream(bytes)));
                 }
             });
         }
