@@ -295,10 +295,10 @@ public static readonly BindableProperty ConfirmDeletePhotoFuncProperty = Bindabl
                             {
                                 // This stream is not disposed here; the photo is reopened
                                 // separately for cropping or editing below.
-                                var ss = await photo.OpenReadAsync();
+                                var photoStream = await photo.OpenReadAsync();
                                 // A fresh GUID name keeps every saved capture from overwriting an
                                 // earlier one in the gallery.
-                                await MediaGallery.SaveAsync(MediaFileType.Image, ss, $"{Guid.NewGuid()}.jpg");
+                                await MediaGallery.SaveAsync(MediaFileType.Image, photoStream, $"{Guid.NewGuid()}.jpg");
                             }
                         }
 
@@ -379,7 +379,7 @@ public static readonly BindableProperty ConfirmDeletePhotoFuncProperty = Bindabl
 
                 // multiple photos
                 List<byte[]> bytesList = new List<byte[]>();
-                foreach (var fx in files)
+                foreach (var file in files)
                 {
                     // The check counts photos already queued in this pass, so at most
                     // MaxImageCount photos exist after adding, and extra picks are dropped.
@@ -388,7 +388,7 @@ public static readonly BindableProperty ConfirmDeletePhotoFuncProperty = Bindabl
                         break;
                     }
 
-                    var convert = new OldIosPhoto(fx);
+                    var convert = new OldIosPhoto(file);
                     var cropped = await AutoCropPhoto(convert);
 
                     bytesList.Add(cropped);
@@ -443,14 +443,14 @@ public static readonly BindableProperty ConfirmDeletePhotoFuncProperty = Bindabl
 
             // multiple photos
             List<byte[]> bytesList = new List<byte[]>();
-            foreach (var fx in files)
+            foreach (var file in files)
             {
                 if (ImageSources.Count + bytesList.Count >= MaxImageCount)
                 {
                     break;
                 }
 
-                var cropped = await AutoCropPhoto(fx);
+                var cropped = await AutoCropPhoto(file);
 
                 bytesList.Add(cropped);
             }
@@ -540,37 +540,37 @@ public static readonly BindableProperty ConfirmDeletePhotoFuncProperty = Bindabl
             {
                 using (var codec = SKCodec.Create(input))
                 {
-                    using (var preCroppedForStreamDecodeBitmap = SKBitmap.Decode(codec))
+                    using (var originalBitmap = SKBitmap.Decode(codec))
                     {
                         // An image already stored upright skips the orientation step and is only
                         // cropped and resized.
                         if(codec.EncodedOrigin == SKEncodedOrigin.TopLeft)
                         {
-                            using (var preCroppedForStream = preCroppedForStreamDecodeBitmap.CropAndResize(LongEdgeSize, ShortEdgeSize))
+                            using (var finalBitmap = originalBitmap.CropAndResize(LongEdgeSize, ShortEdgeSize))
                             {
-                                using(var strm = new MemoryStream())
+                                using(var stream = new MemoryStream())
                                 {
                                     // Both branches encode as JPEG at quality 75 so every stored
                                     // photo has the same format.
-                                    preCroppedForStream.Encode(SKEncodedImageFormat.Jpeg, 75).SaveTo(strm);
-                                    strm.Seek(0, SeekOrigin.Begin);
+                                    finalBitmap.Encode(SKEncodedImageFormat.Jpeg, 75).SaveTo(stream);
+                                    stream.Seek(0, SeekOrigin.Begin);
                                     // GetBuffer returns the whole internal buffer, which can be
                                     // longer than the written data, so the array may carry
                                     // trailing zero bytes past the JPEG end.
-                                    return strm.GetBuffer();
+                                    return stream.GetBuffer();
                                 }                                
                             }                            
                         }
 
                         // Any other EXIF origin is rotated or flipped first, so the long and short
                         // edge sizes apply to the image as displayed.
-                        using (var preCroppedForStream = preCroppedForStreamDecodeBitmap.OrientCropAndResize(codec, LongEdgeSize, ShortEdgeSize))
+                        using (var finalBitmap = originalBitmap.OrientCropAndResize(codec, LongEdgeSize, ShortEdgeSize))
                         {
-                            using (var strm = new MemoryStream())
+                            using (var stream = new MemoryStream())
                             {
-                                preCroppedForStream.Encode(SKEncodedImageFormat.Jpeg, 75).SaveTo(strm);
-                                strm.Seek(0, SeekOrigin.Begin);
-                                return strm.GetBuffer();
+                                finalBitmap.Encode(SKEncodedImageFormat.Jpeg, 75).SaveTo(stream);
+                                stream.Seek(0, SeekOrigin.Begin);
+                                return stream.GetBuffer();
                             }
 
                         }

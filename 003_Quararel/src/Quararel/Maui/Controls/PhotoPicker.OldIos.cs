@@ -57,7 +57,7 @@ namespace Quararel.Maui.Controls
 
                 // multiple photos
                 List<byte[]> bytesList = new List<byte[]>();
-                foreach (var fx in files)
+                foreach (var file in files)
                 {
                     // The check counts photos already queued in this pass, so at most
                     // MaxImageCount photos exist after adding, and extra picks are dropped.
@@ -66,7 +66,7 @@ namespace Quararel.Maui.Controls
                         break;
                     }
 
-                    var cropped = await AutoCropPhoto(fx);
+                    var cropped = await AutoCropPhoto(file);
 
                     bytesList.Add(cropped);
                 }
