@@ -25,8 +25,8 @@ namespace Quararel.Xamarin.Services
 		public Task DisplayToast(string message, double displayTimeSeconds = 3.5)
 		{
 			// Seconds become whole milliseconds, truncated: 3.5 gives 3500, 0.0015 gives 1.
-			var millisecons = (int) (displayTimeSeconds * 1000);
-			return Application.Current.MainPage.DisplayToastAsync(message, millisecons);
+			var milliseconds = (int) (displayTimeSeconds * 1000);
+			return Application.Current.MainPage.DisplayToastAsync(message, milliseconds);
 		}
 
 		public Task<bool> DisplaySnackbar(string message, string actionButtonText, Func<Task> executeWhenButtonTapped, double displayTimeSeconds = 3.5)
