@@ -130,24 +130,20 @@ public partial class GeoLocation : PrimaryControlBase
         }
         catch (FeatureNotSupportedException fnsEx)
         {
-            var message = fnsEx.Message;
             // Unlike the other branches, the message is appended here with no " - " separator.
-            AddGeoTagLabel.Text = Quararel.Xamarin.Resources.AppResources.ErrNotSpportAddGeoTag + message;
+            AddGeoTagLabel.Text = Quararel.Xamarin.Resources.AppResources.ErrNotSpportAddGeoTag + fnsEx.Message;
         }
         catch (FeatureNotEnabledException fneEx)
         {
-            var message = fneEx.Message;
-            AddGeoTagLabel.Text = Quararel.Xamarin.Resources.AppResources.ErrNotEnableAddGeoTag + " - " + message;
+            AddGeoTagLabel.Text = Quararel.Xamarin.Resources.AppResources.ErrNotEnableAddGeoTag + " - " + fneEx.Message;
         }
         catch (PermissionException pEx)
         {
-            var message = pEx.Message;
-            AddGeoTagLabel.Text = Quararel.Xamarin.Resources.AppResources.ErrPermissionAddGeoTag + " - " + message;
+            AddGeoTagLabel.Text = Quararel.Xamarin.Resources.AppResources.ErrPermissionAddGeoTag + " - " + pEx.Message;
         }
         catch (Exception ex)
         {
-            var message = ex.Message;
-            AddGeoTagLabel.Text = Quararel.Xamarin.Resources.AppResources.ErrFailedLocationService + " - " + message;
+            AddGeoTagLabel.Text = Quararel.Xamarin.Resources.AppResources.ErrFailedLocationService + " - " + ex.Message;
         }
     }
 

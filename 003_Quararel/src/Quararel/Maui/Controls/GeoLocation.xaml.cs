@@ -137,23 +137,19 @@ namespace Quararel.Maui.Controls
             }
             catch (FeatureNotSupportedException fnsEx)
             {
-                string message = fnsEx.Message;
-                AddGeoTagLabel.Text = AppResources.ErrNotSpportAddGeoTag + " " + message;
+                AddGeoTagLabel.Text = AppResources.ErrNotSpportAddGeoTag + " " + fnsEx.Message;
             }
             catch (FeatureNotEnabledException fneEx)
             {
-                string message2 = fneEx.Message;
-                AddGeoTagLabel.Text = AppResources.ErrNotEnableAddGeoTag + " - " + message2;
+                AddGeoTagLabel.Text = AppResources.ErrNotEnableAddGeoTag + " - " + fneEx.Message;
             }
             catch (PermissionException pEx)
             {
-                string message3 = pEx.Message;
-                AddGeoTagLabel.Text = AppResources.ErrPermissionAddGeoTag + " - " + message3;
+                AddGeoTagLabel.Text = AppResources.ErrPermissionAddGeoTag + " - " + pEx.Message;
             }
             catch (Exception ex)
             {
-                string message4 = ex.Message;
-                AddGeoTagLabel.Text = AppResources.ErrFailedLocationService + " - " + message4;
+                AddGeoTagLabel.Text = AppResources.ErrFailedLocationService + " - " + ex.Message;
             }
         }
 
