@@ -266,8 +266,7 @@ public static readonly BindableProperty ConfirmDeletePhotoFuncProperty = Bindabl
                 {
                     // Capture support is checked before asking for camera permission so that a
                     // device without capture support is never prompted.
-                    bool ret = MediaGallery.CheckCapturePhotoSupport();
-                    if (!ret)
+                    if (!MediaGallery.CheckCapturePhotoSupport())
                     {
                         ErrorMessage = AppResources.ErrCameraPermissionNotGranted;
                         return;
@@ -388,8 +387,7 @@ public static readonly BindableProperty ConfirmDeletePhotoFuncProperty = Bindabl
                         break;
                     }
 
-                    var convert = new OldIosPhoto(file);
-                    var cropped = await AutoCropPhoto(convert);
+                    var cropped = await AutoCropPhoto(new OldIosPhoto(file));
 
                     bytesList.Add(cropped);
                 }
