@@ -156,8 +156,7 @@ namespace Quararel.Xamarin.Controls {
         }
 
         private void UpdateImageShown() {
-            bool showImage = ImageSource != null;
-            ShowImage = showImage;
+            ShowImage = ImageSource != null;
         }
 
         void SFSig_StrokeStarted(object sender, Syncfusion.XForms.Core.CancelEventArgs e) {

@@ -136,8 +136,7 @@ namespace Quararel.Maui.Controls {
         }
 
         private void UpdateImageShown() {
-            bool showImage = ImageSource != null;
-            ShowImage = showImage;
+            ShowImage = ImageSource != null;
         }
 
         void SigView_StartInteraction(object sender, TouchEventArgs e) {

@@ -11,8 +11,7 @@ namespace Quararel.Maui.Extensions
         {
             // Strips every tag with a non-greedy match, then decodes entities, so "<a>1 &amp;
             // 2</a>" becomes "1 & 2".
-            var decodedXml = HttpUtility.HtmlDecode(Regex.Replace(xmlString, "<.*?>", string.Empty));
-            return decodedXml;
+            return HttpUtility.HtmlDecode(Regex.Replace(xmlString, "<.*?>", string.Empty));
         }
 
         public static string CreateAcronym(this string name)
