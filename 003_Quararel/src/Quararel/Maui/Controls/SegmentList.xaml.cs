@@ -150,7 +150,7 @@ public partial class SegmentList : PrimaryControlBase
         {
             // Reference comparison: only the exact instance held in ItemsSource matches. With no
             // match, SelectedIndex stays unchanged.
-            if ((object)(RadioButtonListItem)item == SelectedItem)
+            if ((RadioButtonListItem)item == SelectedItem)
             {
                 // Skips the setter so PropertyChanged is not raised for an unchanged index.
                 if (SelectedIndex == index)
