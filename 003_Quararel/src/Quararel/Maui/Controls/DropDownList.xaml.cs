@@ -82,7 +82,7 @@ namespace Quararel.Maui.Controls
             filterEntry.SetBinding(VisualElement.IsVisibleProperty, new Binding("CanFilter", source: this));
             filterEntry.Style = (Style)FindResource("DropDownListFilterEntryStyle");
             filterEntry.SetBinding(Entry.PlaceholderProperty,
-                ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = "PlaceholderFilter" }).ProvideValue(null));
+                new TranslateExtension { Text = "PlaceholderFilter" }.ProvideValue(null));
             filterEntry.SetBinding(Entry.PlaceholderColorProperty, new Binding("PlaceholderColor", source: this));
             filterEntry.SetBinding(Entry.ReturnCommandProperty, new Binding("FilterCommand", source: this));
             headerRow.Children.Add(filterEntry);
