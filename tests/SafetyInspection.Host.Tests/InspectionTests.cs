@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 
 namespace SafetyInspection.Host.Tests;
 
-/// <summary>The home list, job bank, new and edited inspections (issue 8).</summary>
+/// <summary>The home list, job bank, new and edited inspections.</summary>
 public class InspectionTests : IClassFixture<BackEnd>
 {
     const string Full = "inspector@harbor.example", FullPassword = "Harbor#2024", FullId = "101";
