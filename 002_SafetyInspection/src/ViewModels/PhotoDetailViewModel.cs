@@ -40,7 +40,7 @@ public class PhotoDetailViewModel : BaseViewModel
     private bool _IsNormalInspection = true;
     private bool _IsAdHocInspection;
     private bool _AddInstanceIsVisible;
-    private ImageSource _InspPhotoFile = (ImageSource)"";
+    private ImageSource _InspPhotoFile = "";
     private string _PhotoDesc = "";
     private byte[] _CurrentImage;
     private byte[] _CurrentImage2;
@@ -94,29 +94,29 @@ public class PhotoDetailViewModel : BaseViewModel
         CategoryList = new ObservableCollection<DropDownListItem>();
         SubCategoryList = new ObservableCollection<DropDownListItem>();
         SubCategories = new ObservableCollection<subCatDisplay>();
-        YesCommand = new Command(new Action<object>(this.YesSelected));
-        NoCommand = new Command(new Action<object>(this.NoSelected));
-        UnSafeMinusCommand = new Command(new Action<object>(this.UnSafeMinusSelected));
-        UnSafePlusCommand = new Command(new Action<object>(this.UnSafePlusSelected));
-        SafeMinusCommand = new Command(new Action<object>(this.SafeMinusSelected));
-        SafePlusCommand = new Command(new Action<object>(this.SafePlusSelected));
+        YesCommand = new Command(this.YesSelected);
+        NoCommand = new Command(this.NoSelected);
+        UnSafeMinusCommand = new Command(this.UnSafeMinusSelected);
+        UnSafePlusCommand = new Command(this.UnSafePlusSelected);
+        SafeMinusCommand = new Command(this.SafeMinusSelected);
+        SafePlusCommand = new Command(this.SafePlusSelected);
         ObservationList = new ObservableCollection<DropDownListItem>();
         ObservationType = new ObservableCollection<RadioButtonListItem>();
         SeverityRatingList = new ObservableCollection<DropDownListItem>();
         ContributingFactorList = new ObservableCollection<DropDownListItem>();
-        AddRPCommand = new Command((Action)(async () => await this.ShowSelectedRPs(false)));
-        EditPhotoCommand = new Command((Action)(async () => await this.EditPhoto()));
-        UpdateCommand = new Command((Action)(async () => await this.Update()));
-        DeleteCommand = new Command((Action)(async () => await this.DeleteInspectionPhoto()));
-        CancelInspectionCommand = new Command((Action)(async () => await this.CancelInspection()));
-        AddMoreRPsCommand = new Command((Action)(async () => await this.AddMoreRPs()));
-        SearchRPsCommand = new Command((Action)(async () => await this.SearchRPs()));
+        AddRPCommand = new Command(async () => await this.ShowSelectedRPs(false));
+        EditPhotoCommand = new Command(async () => await this.EditPhoto());
+        UpdateCommand = new Command(async () => await this.Update());
+        DeleteCommand = new Command(async () => await this.DeleteInspectionPhoto());
+        CancelInspectionCommand = new Command(async () => await this.CancelInspection());
+        AddMoreRPsCommand = new Command(async () => await this.AddMoreRPs());
+        SearchRPsCommand = new Command(async () => await this.SearchRPs());
         RPList = new ObservableCollection<CheckboxListItem>();
-        AcceptRPsCommand = new Command((Action)(async () => await this.AcceptRPs()));
-        CancelRPsCommand = new Command((Action)(async () => await this.CancelRPs()));
+        AcceptRPsCommand = new Command(async () => await this.AcceptRPs());
+        CancelRPsCommand = new Command(async () => await this.CancelRPs());
         AddNewRPList = new ObservableCollection<CheckboxListItem>();
-        AddNewRPSearchCommand = new Command((Action)(async () => await this.SearchNewRPs()));
-        AddNewRPsCommand = new Command((Action)(async () => await this.AddNewRPs()));
+        AddNewRPSearchCommand = new Command(async () => await this.SearchNewRPs());
+        AddNewRPsCommand = new Command(async () => await this.AddNewRPs());
         CheckboxColor = _Variables.IsValvoToEHS ? CheckboxColor.Blue : CheckboxColor.Red;
         StartEditingPhotoCommand = new AsyncRelayCommand(StartEditingPhoto);
         _EditorPage = CreateEditorPage();
@@ -196,7 +196,7 @@ public class PhotoDetailViewModel : BaseViewModel
                 }
                 // The factory opens a new stream on each call, so the image can be read more than
                 // once.
-                InspPhotoFile = ImageSource.FromStream((Func<Stream>)(() => (Stream)(MemoryStream)new MemoryStream(this.CurrentImage)));
+                InspPhotoFile = ImageSource.FromStream(() => new MemoryStream(this.CurrentImage));
                 _initialLoad = true;
             }
         }
@@ -279,8 +279,8 @@ public class PhotoDetailViewModel : BaseViewModel
                     this.ImportantCb = false;
                     this.Comments = "";
                     this.ImmediatelyCorrectedCb = false;
-                    this.SelectedSeverityRating = this.SeverityRatingList.FirstOrDefault<DropDownListItem>((Func<DropDownListItem, bool>)(x => x.Value == "-1"));
-                    this.SelectedContributingFactor = this.ContributingFactorList.FirstOrDefault<DropDownListItem>((Func<DropDownListItem, bool>)(x => x.Value == "-1"));
+                    this.SelectedSeverityRating = this.SeverityRatingList.FirstOrDefault<DropDownListItem>(x => x.Value == "-1");
+                    this.SelectedContributingFactor = this.ContributingFactorList.FirstOrDefault<DropDownListItem>(x => x.Value == "-1");
                     this.DetailOneIsVisible = true;
                     this.DetailTwoIsVisible = false;
                 }
@@ -299,7 +299,7 @@ public class PhotoDetailViewModel : BaseViewModel
                 // the same array, and SetProperty raises no event for an unchanged reference.
                 this.ImageEdited = true;
                 this.CurrentImage = this.CurrentImage2;
-                this.InspPhotoFile = ImageSource.FromStream((Func<Stream>)(() => (Stream)(MemoryStream)new MemoryStream(this.CurrentImage2)));
+                this.InspPhotoFile = ImageSource.FromStream(() => new MemoryStream(this.CurrentImage2));
                 this.MainStackIsVisible = true;
                 this.EditPhotoIsVisible = false;
                 this.RPStackOneIsVisible = false;
@@ -749,7 +749,7 @@ public class PhotoDetailViewModel : BaseViewModel
             else
             {
                 this.CategoryList.Clear();
-                List<jobcat> jobcatList1 = await App.Database.QueryJobCatTable("SELECT mj, c, n, r, j, jc, m, i, t FROM jobcat WHERE mj = ? ORDER BY t", (object)this._Variables.CurrentJobId.ToString());
+                List<jobcat> jobcatList1 = await App.Database.QueryJobCatTable("SELECT mj, c, n, r, j, jc, m, i, t FROM jobcat WHERE mj = ? ORDER BY t", this._Variables.CurrentJobId.ToString());
                 if (jobcatList1 == null || !jobcatList1.Any<jobcat>())
                     return;
                 jobcatsList = jobcatList1;
@@ -761,7 +761,7 @@ public class PhotoDetailViewModel : BaseViewModel
                 selectedItem.Text = jobcat.n;
                 this.CategoryList.Add(selectedItem);
             }
-            this.SelectedCategory = this.CategoryList.FirstOrDefault<DropDownListItem>((Func<DropDownListItem, bool>)(x => x.Value == PassedSelectedItem.c));
+            this.SelectedCategory = this.CategoryList.FirstOrDefault<DropDownListItem>(x => x.Value == PassedSelectedItem.c);
         }
         catch
         {
@@ -788,7 +788,7 @@ public class PhotoDetailViewModel : BaseViewModel
             {
                 this.SubCategories.Clear();
                 this.SubCategoryList.Clear();
-                List<subCatDisplay> subCatDisplayList1 = await App.Database.QueryJobSubCatDisplayTable("SELECT jobsubcat.mj, jobsubcat.s, jobsubcat.c, subcat.n, jobsubcat.i, jobsubcat.pi, jobsubcat.yb, jobsubcat.nb, jobsubcat.p, jobsubcat.f, jobsubcat.op, jobsubcat.of, jobsubcat.m, jobsubcat.t, jobsubcat.u, jobsubcat.jc, jobsubcat.ic, jobsubcat.iv, jobsubcat.ip, jobsubcat.scl, jobsubcat.udfOne, jobsubcat.udfTwo, jobsubcat.ii, jobsubcat.im FROM jobsubcat LEFT OUTER JOIN subcat ON jobsubcat.s = subcat.s WHERE jobsubcat.mj = ? and jobsubcat.c = ? ORDER BY jobsubcat.t, jobsubcat.ii", (object)this._Variables.CurrentJobId.ToString(), (object)catId);
+                List<subCatDisplay> subCatDisplayList1 = await App.Database.QueryJobSubCatDisplayTable("SELECT jobsubcat.mj, jobsubcat.s, jobsubcat.c, subcat.n, jobsubcat.i, jobsubcat.pi, jobsubcat.yb, jobsubcat.nb, jobsubcat.p, jobsubcat.f, jobsubcat.op, jobsubcat.of, jobsubcat.m, jobsubcat.t, jobsubcat.u, jobsubcat.jc, jobsubcat.ic, jobsubcat.iv, jobsubcat.ip, jobsubcat.scl, jobsubcat.udfOne, jobsubcat.udfTwo, jobsubcat.ii, jobsubcat.im FROM jobsubcat LEFT OUTER JOIN subcat ON jobsubcat.s = subcat.s WHERE jobsubcat.mj = ? and jobsubcat.c = ? ORDER BY jobsubcat.t, jobsubcat.ii", this._Variables.CurrentJobId.ToString(), catId);
                 if (subCatDisplayList1 == null || !subCatDisplayList1.Any<subCatDisplay>())
                     return;
                 subCatList = subCatDisplayList1;
@@ -809,7 +809,7 @@ public class PhotoDetailViewModel : BaseViewModel
                 }
                 this.SubCategoryList.Add(selectedItem);
             }
-            this.SelectedSubCategory = this.SubCategoryList.FirstOrDefault<DropDownListItem>((Func<DropDownListItem, bool>)(x => x.Value == PassedSelectedItem.s + "~" + PassedSelectedItem.ii));
+            this.SelectedSubCategory = this.SubCategoryList.FirstOrDefault<DropDownListItem>(x => x.Value == PassedSelectedItem.s + "~" + PassedSelectedItem.ii);
         }
         catch
         {
@@ -857,7 +857,7 @@ public class PhotoDetailViewModel : BaseViewModel
             }
             else
             {
-                List<subCatDisplay> subCatDisplayList1 = await App.Database.QueryJobSubCatDisplayTable("SELECT jobsubcat.mj, jobsubcat.s, jobsubcat.c, subcat.n, jobsubcat.i, jobsubcat.pi, jobsubcat.yb, jobsubcat.nb, jobsubcat.p, jobsubcat.f, jobsubcat.op, jobsubcat.of, jobsubcat.m, jobsubcat.t, jobsubcat.u, jobsubcat.jc, jobsubcat.ic, jobsubcat.iv, jobsubcat.ip, jobsubcat.scl, jobsubcat.udfOne, jobsubcat.udfTwo, jobsubcat.ii, jobsubcat.im FROM jobsubcat LEFT OUTER JOIN subcat ON jobsubcat.s = subcat.s WHERE jobsubcat.mj = ? and jobsubcat.c = ? ORDER BY jobsubcat.t, jobsubcat.ii", (object)this._Variables.CurrentJobId.ToString(), (object)catId);
+                List<subCatDisplay> subCatDisplayList1 = await App.Database.QueryJobSubCatDisplayTable("SELECT jobsubcat.mj, jobsubcat.s, jobsubcat.c, subcat.n, jobsubcat.i, jobsubcat.pi, jobsubcat.yb, jobsubcat.nb, jobsubcat.p, jobsubcat.f, jobsubcat.op, jobsubcat.of, jobsubcat.m, jobsubcat.t, jobsubcat.u, jobsubcat.jc, jobsubcat.ic, jobsubcat.iv, jobsubcat.ip, jobsubcat.scl, jobsubcat.udfOne, jobsubcat.udfTwo, jobsubcat.ii, jobsubcat.im FROM jobsubcat LEFT OUTER JOIN subcat ON jobsubcat.s = subcat.s WHERE jobsubcat.mj = ? and jobsubcat.c = ? ORDER BY jobsubcat.t, jobsubcat.ii", this._Variables.CurrentJobId.ToString(), catId);
                 if (subCatDisplayList1 == null || !subCatDisplayList1.Any<subCatDisplay>())
                     return;
                 subCatList = subCatDisplayList1;
@@ -920,8 +920,8 @@ public class PhotoDetailViewModel : BaseViewModel
                         this.ImmediatelyCorrectedCb = true;
                     else
                         this.ImmediatelyCorrectedCb = false;
-                    this.SelectedSeverityRating = this.SeverityRatingList.FirstOrDefault<DropDownListItem>((Func<DropDownListItem, bool>)(x => x.Value == sc.ip));
-                    this.SelectedContributingFactor = this.ContributingFactorList.FirstOrDefault<DropDownListItem>((Func<DropDownListItem, bool>)(x => x.Value == sc.udfOne));
+                    this.SelectedSeverityRating = this.SeverityRatingList.FirstOrDefault<DropDownListItem>(x => x.Value == sc.ip);
+                    this.SelectedContributingFactor = this.ContributingFactorList.FirstOrDefault<DropDownListItem>(x => x.Value == sc.udfOne);
                     // int.Parse throws on empty counts, and the catch then ends the loading
                     // without any message.
                     if (sc.i == "F" || int.Parse(sc.f) > 0)
@@ -1008,7 +1008,7 @@ public class PhotoDetailViewModel : BaseViewModel
         // f.
         if (!(selected is subCatDisplay subCatDisplay) || int.Parse(subCatDisplay.f) <= 0)
             return;
-        subCatDisplay.f = (int.Parse(subCatDisplay.f) + -1).ToString();
+        subCatDisplay.f = (int.Parse(subCatDisplay.f) - 1).ToString();
         subCatDisplay.fc = subCatDisplay.f;
         this.IsNegativeObservation = true;
     }
@@ -1032,7 +1032,7 @@ public class PhotoDetailViewModel : BaseViewModel
     {
         if (!(selected is subCatDisplay subCatDisplay) || int.Parse(subCatDisplay.p) <= 0)
             return;
-        subCatDisplay.p = (int.Parse(subCatDisplay.p) + -1).ToString();
+        subCatDisplay.p = (int.Parse(subCatDisplay.p) - 1).ToString();
         subCatDisplay.pc = subCatDisplay.p;
     }
 
@@ -1192,9 +1192,9 @@ public class PhotoDetailViewModel : BaseViewModel
         // combination means a new row is inserted and any other combination updates the row
         // matched by subcategory and item instance.
         if (jo.cid == "0" && jo.scid == "0" && jo.ii == "-1")
-          queries.Add((object) ("INSERT INTO jobsubcat(mj, s, c, n, i, pi, j, jc, yb, nb, p, f, op, of, m, t, u, ic, iv, ip, scl, udfOne, udfTwo, ii, im) VALUES(" + this._Variables.CurrentJobId.ToString() + "," + SqlNumber(this.SelectedSubCatId) + ", " + SqlNumber(this.SelectedCatId) + ", '', '" + SqlText(this.SelectedObservationType.Value) + "', '" + SqlText(this.SelectedObservationType.Value) + "', " + this._Variables.CurrentJobId.ToString() + ", " + SqlNumber(this.SelectedCatId) + ", '" + yb + "', '" + nb + "', " + pc + ", " + fc + ", " + pc + ", " + fc + ", 1, 0, 'N', '" + this.DescribeObservation?.Replace("'", "''") + "~" + this.EnterRecommendation?.Replace("'", "''") + "', '" + SqlText(jo.ic) + "', '" + SqlText(jo.sr) + "', '" + SqlText(jo.scl) + "', '" + SqlText(jo.cf) + "', '', " + SqlNumber(this.ItemInstance) + ", 0)"));
+          queries.Add("INSERT INTO jobsubcat(mj, s, c, n, i, pi, j, jc, yb, nb, p, f, op, of, m, t, u, ic, iv, ip, scl, udfOne, udfTwo, ii, im) VALUES(" + this._Variables.CurrentJobId.ToString() + "," + SqlNumber(this.SelectedSubCatId) + ", " + SqlNumber(this.SelectedCatId) + ", '', '" + SqlText(this.SelectedObservationType.Value) + "', '" + SqlText(this.SelectedObservationType.Value) + "', " + this._Variables.CurrentJobId.ToString() + ", " + SqlNumber(this.SelectedCatId) + ", '" + yb + "', '" + nb + "', " + pc + ", " + fc + ", " + pc + ", " + fc + ", 1, 0, 'N', '" + this.DescribeObservation?.Replace("'", "''") + "~" + this.EnterRecommendation?.Replace("'", "''") + "', '" + SqlText(jo.ic) + "', '" + SqlText(jo.sr) + "', '" + SqlText(jo.scl) + "', '" + SqlText(jo.cf) + "', '', " + SqlNumber(this.ItemInstance) + ", 0)");
         else
-          queries.Add((object) ("UPDATE jobsubcat SET i = '" + SqlText(jo.pf) + "', yb = '" + yb + "', nb = '" + nb + "', p = " + pc + ", f = " + fc + ", ic = '" + jo.obs?.Replace("'", "''") + "~" + jo.rec?.Replace("'", "''") + "', iv = '" + SqlText(jo.ic) + "', ip = '" + SqlText(jo.sr) + "', scl = '" + SqlText(jo.scl) + "', udfOne = '" + SqlText(jo.cf) + "', udfTwo = '', im = '0' WHERE mj = " + this._Variables.CurrentJobId.ToString() + " and s = " + SqlNumber(jo.scid) + " and ii = " + SqlNumber(jo.ii)));
+          queries.Add("UPDATE jobsubcat SET i = '" + SqlText(jo.pf) + "', yb = '" + yb + "', nb = '" + nb + "', p = " + pc + ", f = " + fc + ", ic = '" + jo.obs?.Replace("'", "''") + "~" + jo.rec?.Replace("'", "''") + "', iv = '" + SqlText(jo.ic) + "', ip = '" + SqlText(jo.sr) + "', scl = '" + SqlText(jo.scl) + "', udfOne = '" + SqlText(jo.cf) + "', udfTwo = '', im = '0' WHERE mj = " + this._Variables.CurrentJobId.ToString() + " and s = " + SqlNumber(jo.scid) + " and ii = " + SqlNumber(jo.ii));
 
         if (queries.Count <= 0)
           return;
@@ -1251,13 +1251,13 @@ public class PhotoDetailViewModel : BaseViewModel
         // instance stays 1.
         foreach (jobsubcat jobsubcat in await App.Database.QueryJobSubCatTable("SELECT ii FROM jobsubcat WHERE mj = " + this._Variables.CurrentJobId.ToString() + " and c = " + catId.ToString() + " ORDER BY rowid DESC LIMIT 1"))
           instance = jobsubcat.ii + 1;
-        queries.Add((object) ("INSERT INTO jobsubcat(mj, s, c, n, i, pi, j, jc, yb, nb, p, f, op, of, m, t, u, ic, iv, ip, scl, udfOne, udfTwo, ii, im) VALUES(" + this._Variables.CurrentJobId.ToString() + "," + subCatId.ToString() + ", " + catId.ToString() + ", '', '" + SqlText(this.SelectedObservationType.Value) + "', '" + SqlText(this.SelectedObservationType.Value) + "', " + this._Variables.CurrentJobId.ToString() + ", " + catId.ToString() + ", '" + yb + "', '" + nb + "', " + pc.ToString() + ", " + fc.ToString() + ", " + pc.ToString() + ", " + fc.ToString() + ", 1, 0, 'N', '" + this.DescribeObservation?.Replace("'", "''") + "~" + this.EnterRecommendation?.Replace("'", "''") + "', '" + SqlText(jo.ic) + "', '" + SqlText(jo.sr) + "', '" + SqlText(jo.scl) + "', '" + SqlText(jo.cf) + "', '', " + instance.ToString() + ", 0)"));
+        queries.Add("INSERT INTO jobsubcat(mj, s, c, n, i, pi, j, jc, yb, nb, p, f, op, of, m, t, u, ic, iv, ip, scl, udfOne, udfTwo, ii, im) VALUES(" + this._Variables.CurrentJobId.ToString() + "," + subCatId.ToString() + ", " + catId.ToString() + ", '', '" + SqlText(this.SelectedObservationType.Value) + "', '" + SqlText(this.SelectedObservationType.Value) + "', " + this._Variables.CurrentJobId.ToString() + ", " + catId.ToString() + ", '" + yb + "', '" + nb + "', " + pc.ToString() + ", " + fc.ToString() + ", " + pc.ToString() + ", " + fc.ToString() + ", 1, 0, 'N', '" + this.DescribeObservation?.Replace("'", "''") + "~" + this.EnterRecommendation?.Replace("'", "''") + "', '" + SqlText(jo.ic) + "', '" + SqlText(jo.sr) + "', '" + SqlText(jo.scl) + "', '" + SqlText(jo.cf) + "', '', " + instance.ToString() + ", 0)");
         // These are written back so that UpdatePhotoDesc links the photo to the row just inserted.
         this.SelectedSubCatId = subCatId.ToString();
         this.ItemInstance = instance.ToString();
       }
       else
-        queries.Add((object) ("UPDATE jobsubcat SET i = '" + SqlText(jo.pf) + "', yb = '" + yb + "', nb = '" + nb + "', p = " + pc.ToString() + ", f = " + fc.ToString() + ", ic = '" + jo.obs?.Replace("'", "''") + "~" + jo.rec?.Replace("'", "''") + "', iv = '" + SqlText(jo.ic) + "', ip = '" + SqlText(jo.sr) + "', scl = '" + SqlText(jo.scl) + "', udfOne = '" + SqlText(jo.cf) + "', udfTwo = '', im = '0' WHERE mj = " + this._Variables.CurrentJobId.ToString() + " and s = " + SqlNumber(jo.scid) + " and ii = " + SqlNumber(jo.ii)));
+        queries.Add("UPDATE jobsubcat SET i = '" + SqlText(jo.pf) + "', yb = '" + yb + "', nb = '" + nb + "', p = " + pc.ToString() + ", f = " + fc.ToString() + ", ic = '" + jo.obs?.Replace("'", "''") + "~" + jo.rec?.Replace("'", "''") + "', iv = '" + SqlText(jo.ic) + "', ip = '" + SqlText(jo.sr) + "', scl = '" + SqlText(jo.scl) + "', udfOne = '" + SqlText(jo.cf) + "', udfTwo = '', im = '0' WHERE mj = " + this._Variables.CurrentJobId.ToString() + " and s = " + SqlNumber(jo.scid) + " and ii = " + SqlNumber(jo.ii));
 
         if (queries.Count > 0)
         {
@@ -1290,7 +1290,7 @@ public class PhotoDetailViewModel : BaseViewModel
                 ArrayList queries = new ArrayList();
                 // The INSERT supplies every column in table order with no column list, so adding
                 // or reordering jobsubcat columns breaks this statement.
-                queries.Add((object) ("INSERT INTO jobsubcat SELECT mj, s, c, '', '', '', j, jc, '', '', 0, 0, 0, 0, m, t, '', '', '', '', 0, '', '', '', " + instance.ToString() + ", 0 FROM jobsubcat WHERE mj = " + this._Variables.CurrentJobId + " and s = " + SqlNumber(this.SelectedSubCatId) + " and c = " + SqlNumber(this.SelectedCategory.Value) + " LIMIT 1"));
+                queries.Add("INSERT INTO jobsubcat SELECT mj, s, c, '', '', '', j, jc, '', '', 0, 0, 0, 0, m, t, '', '', '', '', 0, '', '', '', " + instance.ToString() + ", 0 FROM jobsubcat WHERE mj = " + this._Variables.CurrentJobId + " and s = " + SqlNumber(this.SelectedSubCatId) + " and c = " + SqlNumber(this.SelectedCategory.Value) + " LIMIT 1");
                 if (queries.Count > 0)
                 {
                     await App.Database.ExecuteTrans(queries);
@@ -1304,7 +1304,7 @@ public class PhotoDetailViewModel : BaseViewModel
                 foreach (jobsubcat jobsubcat in await App.Database.QueryJobSubCatTable("SELECT ii FROM jobsubcat WHERE mj = " + this._Variables.CurrentJobId + " and s = " + SqlNumber(this.SelectedSubCatId) + " and c = " + SqlNumber(this.SelectedCategory.Value) + " ORDER BY rowid DESC LIMIT 1"))
                     instance = jobsubcat.ii + 1;
                 ArrayList queries = new ArrayList();
-                queries.Add((object) ("INSERT INTO jobsubcat SELECT mj, s, c, '', '', '', j, jc, '', '', 0, 0, 0, 0, m, t, '', '', '', '', 0, '', '', '', " + instance.ToString() + ", 0 FROM jobsubcat WHERE mj = " + this._Variables.CurrentJobId + " and s = " + SqlNumber(this.SelectedSubCatId) + " and c = " + SqlNumber(this.SelectedCategory.Value) + " LIMIT 1"));
+                queries.Add("INSERT INTO jobsubcat SELECT mj, s, c, '', '', '', j, jc, '', '', 0, 0, 0, 0, m, t, '', '', '', '', 0, '', '', '', " + instance.ToString() + ", 0 FROM jobsubcat WHERE mj = " + this._Variables.CurrentJobId + " and s = " + SqlNumber(this.SelectedSubCatId) + " and c = " + SqlNumber(this.SelectedCategory.Value) + " LIMIT 1");
                 if (queries.Count > 0)
                 {
                     await App.Database.ExecuteTrans(queries);
@@ -1333,8 +1333,8 @@ public class PhotoDetailViewModel : BaseViewModel
             ArrayList queries = new ArrayList();
             // u = 'Y' marks the job as changed offline. The job and photo updates are sent in one
             // transaction, so either both are applied or neither is.
-            queries.Add((object) ("UPDATE jobs SET u = 'Y' WHERE j = " + this._Variables.CurrentJobId.ToString()));
-            queries.Add((object) ("UPDATE jobpics SET d = '" + this.PhotoDesc.Replace("'", "''") + "', p = 'na', f = 'Y', s = " + SqlNumber(this.SelectedSubCatId) + ", ii = " + SqlNumber(this.ItemInstance) + " WHERE r =" + SqlNumber(PassedSelectedItem.jobRecId)));
+            queries.Add("UPDATE jobs SET u = 'Y' WHERE j = " + this._Variables.CurrentJobId.ToString());
+            queries.Add("UPDATE jobpics SET d = '" + this.PhotoDesc.Replace("'", "''") + "', p = 'na', f = 'Y', s = " + SqlNumber(this.SelectedSubCatId) + ", ii = " + SqlNumber(this.ItemInstance) + " WHERE r =" + SqlNumber(PassedSelectedItem.jobRecId));
             if (this.ImageEdited)
             {
                 // The edited image gets a fresh file name instead of overwriting the original. The
@@ -1344,7 +1344,7 @@ public class PhotoDetailViewModel : BaseViewModel
                 for (int index = 0; File.Exists(path); ++index)
                     path = this._Variables.GetFolderPath() + "new_" + index.ToString() + ".jpg";
                 File.WriteAllBytes(path, this.CurrentImage);
-                queries.Add((object) ("UPDATE jobpics SET n = '" + SqlText(path) + "' WHERE r =" + SqlNumber(PassedSelectedItem.jobRecId)));
+                queries.Add("UPDATE jobpics SET n = '" + SqlText(path) + "' WHERE r =" + SqlNumber(PassedSelectedItem.jobRecId));
             }
             if (queries.Count > 0)
             {
@@ -1382,7 +1382,7 @@ public class PhotoDetailViewModel : BaseViewModel
                 int num1 = updateMsg.IndexOf("!");
                 int num2 = updateMsg.IndexOf("*");
                 if (num1 > -1 && num2 > num1 && await Application.Current.MainPage.DisplayAlert(AppResources.UpgradeFullVersionTitle + "?", updateMsg.Substring(num1 + 1, num2 - num1 - 1), AppResources.BtnUpgrade, AppResources.BtnCancel))
-                    await Application.Current.MainPage.Navigation.PushAsync((Page) new InAppUpgradePage());
+                    await Application.Current.MainPage.Navigation.PushAsync(new InAppUpgradePage());
             }
         }
         else if (this.SelectedSubCatId != "0")
@@ -1446,40 +1446,40 @@ public class PhotoDetailViewModel : BaseViewModel
             {
                 safeCnt += double.Parse(subCategory.p);
                 unSafeCnt += double.Parse(subCategory.f);
-                queries.Add((object) ("UPDATE jobsubcat SET i = '', yb = 'off', nb = 'off', p = " + SqlNumber(subCategory.p) + ", f = " + SqlNumber(subCategory.f) + ", ic = '" + SqlText(subCategory.ic) + "', iv = '" + SqlText(subCategory.iv) + "', ip = '" + SqlText(subCategory.ip) + "', scl = '" + SqlText(subCategory.scl) + "', udfOne = '" + SqlText(subCategory.udfOne) + "', udfTwo = '" + SqlText(subCategory.udfTwo) + "', im = '" + SqlText(subCategory.im) + "' WHERE mj = " + this._Variables.CurrentJobId.ToString() + " and s = " + SqlNumber(subCategory.s) + " and ii = " + SqlNumber(subCategory.ii)));
+                queries.Add("UPDATE jobsubcat SET i = '', yb = 'off', nb = 'off', p = " + SqlNumber(subCategory.p) + ", f = " + SqlNumber(subCategory.f) + ", ic = '" + SqlText(subCategory.ic) + "', iv = '" + SqlText(subCategory.iv) + "', ip = '" + SqlText(subCategory.ip) + "', scl = '" + SqlText(subCategory.scl) + "', udfOne = '" + SqlText(subCategory.udfOne) + "', udfTwo = '" + SqlText(subCategory.udfTwo) + "', im = '" + SqlText(subCategory.im) + "' WHERE mj = " + this._Variables.CurrentJobId.ToString() + " and s = " + SqlNumber(subCategory.s) + " and ii = " + SqlNumber(subCategory.ii));
                 if (this._Variables.JobStat == "offline")
-                    queries.Add((object) ("UPDATE jobs SET u = 'Y' WHERE j = " + this._Variables.CurrentJobId.ToString()));
+                    queries.Add("UPDATE jobs SET u = 'Y' WHERE j = " + this._Variables.CurrentJobId.ToString());
                 else
-                    queries.Add((object) ("UPDATE jobsubcat SET op = " + SqlNumber(subCategory.p) + ", of = " + SqlNumber(subCategory.f) + " WHERE mj = " + this._Variables.CurrentJobId.ToString() + " and s = " + SqlNumber(subCategory.s) + " and ii = " + SqlNumber(subCategory.ii)));
+                    queries.Add("UPDATE jobsubcat SET op = " + SqlNumber(subCategory.p) + ", of = " + SqlNumber(subCategory.f) + " WHERE mj = " + this._Variables.CurrentJobId.ToString() + " and s = " + SqlNumber(subCategory.s) + " and ii = " + SqlNumber(subCategory.ii));
             }
             // The yes and no branches run as two separate if/else chains, so a row can receive
             // both a "set" update and a "clear" update in the same transaction. The statements run
             // in the order they were added.
             if (subCategory.yb == "on")
             {
-                queries.Add((object) ("UPDATE jobsubcat SET i = 'P', yb = '" + SqlText(subCategory.yb) + "', nb = '" + SqlText(subCategory.nb) + "', p = 1, f = 0, ic = '" + SqlText(subCategory.ic) + "', iv = '" + SqlText(subCategory.iv) + "', ip = '" + SqlText(subCategory.ip) + "', scl = '" + SqlText(subCategory.scl) + "', udfOne = '" + SqlText(subCategory.udfOne) + "', udfTwo = '" + SqlText(subCategory.udfTwo) + "', im = '" + SqlText(subCategory.im) + "' WHERE mj = " + this._Variables.CurrentJobId.ToString() + " and s = " + SqlNumber(subCategory.s) + " and ii = " + SqlNumber(subCategory.ii)));
+                queries.Add("UPDATE jobsubcat SET i = 'P', yb = '" + SqlText(subCategory.yb) + "', nb = '" + SqlText(subCategory.nb) + "', p = 1, f = 0, ic = '" + SqlText(subCategory.ic) + "', iv = '" + SqlText(subCategory.iv) + "', ip = '" + SqlText(subCategory.ip) + "', scl = '" + SqlText(subCategory.scl) + "', udfOne = '" + SqlText(subCategory.udfOne) + "', udfTwo = '" + SqlText(subCategory.udfTwo) + "', im = '" + SqlText(subCategory.im) + "' WHERE mj = " + this._Variables.CurrentJobId.ToString() + " and s = " + SqlNumber(subCategory.s) + " and ii = " + SqlNumber(subCategory.ii));
                 if (this._Variables.JobStat == "offline")
-                    queries.Add((object) ("UPDATE jobs SET u = 'Y' WHERE j = " + this._Variables.CurrentJobId.ToString()));
+                    queries.Add("UPDATE jobs SET u = 'Y' WHERE j = " + this._Variables.CurrentJobId.ToString());
                 ++safeCnt;
             }
             else if (subCategory.nb == "off" && subCategory.pi == "F")
             {
-                queries.Add((object) ("UPDATE jobsubcat SET i = '', yb = 'off', nb = 'off', p = -1, f = -1, ic = '" + SqlText(subCategory.ic) + "', iv = '" + SqlText(subCategory.iv) + "', ip = '" + SqlText(subCategory.ip) + "', scl = '" + SqlText(subCategory.scl) + "', udfOne = '" + SqlText(subCategory.udfOne) + "', udfTwo = '" + SqlText(subCategory.udfTwo) + "', im = '" + SqlText(subCategory.im) + "' WHERE mj = " + this._Variables.CurrentJobId.ToString() + " and s = " + SqlNumber(subCategory.s) + " and ii = " + SqlNumber(subCategory.ii)));
+                queries.Add("UPDATE jobsubcat SET i = '', yb = 'off', nb = 'off', p = -1, f = -1, ic = '" + SqlText(subCategory.ic) + "', iv = '" + SqlText(subCategory.iv) + "', ip = '" + SqlText(subCategory.ip) + "', scl = '" + SqlText(subCategory.scl) + "', udfOne = '" + SqlText(subCategory.udfOne) + "', udfTwo = '" + SqlText(subCategory.udfTwo) + "', im = '" + SqlText(subCategory.im) + "' WHERE mj = " + this._Variables.CurrentJobId.ToString() + " and s = " + SqlNumber(subCategory.s) + " and ii = " + SqlNumber(subCategory.ii));
                 if (this._Variables.JobStat == "offline")
-                    queries.Add((object) ("UPDATE jobs SET u = 'Y' WHERE j = " + this._Variables.CurrentJobId.ToString()));
+                    queries.Add("UPDATE jobs SET u = 'Y' WHERE j = " + this._Variables.CurrentJobId.ToString());
             }
             if (subCategory.nb == "on")
             {
-                queries.Add((object) ("UPDATE jobsubcat SET i = 'F', yb = '" + SqlText(subCategory.yb) + "', nb = '" + SqlText(subCategory.nb) + "', p = 0, f = 1, ic = '" + SqlText(subCategory.ic) + "', iv = '" + SqlText(subCategory.iv) + "', ip = '" + SqlText(subCategory.ip) + "', scl = '" + SqlText(subCategory.scl) + "', udfOne = '" + SqlText(subCategory.udfOne) + "', udfTwo = '" + SqlText(subCategory.udfTwo) + "', im = '" + SqlText(subCategory.im) + "' WHERE mj = " + this._Variables.CurrentJobId.ToString() + " and s = " + SqlNumber(subCategory.s) + " and ii = " + SqlNumber(subCategory.ii)));
+                queries.Add("UPDATE jobsubcat SET i = 'F', yb = '" + SqlText(subCategory.yb) + "', nb = '" + SqlText(subCategory.nb) + "', p = 0, f = 1, ic = '" + SqlText(subCategory.ic) + "', iv = '" + SqlText(subCategory.iv) + "', ip = '" + SqlText(subCategory.ip) + "', scl = '" + SqlText(subCategory.scl) + "', udfOne = '" + SqlText(subCategory.udfOne) + "', udfTwo = '" + SqlText(subCategory.udfTwo) + "', im = '" + SqlText(subCategory.im) + "' WHERE mj = " + this._Variables.CurrentJobId.ToString() + " and s = " + SqlNumber(subCategory.s) + " and ii = " + SqlNumber(subCategory.ii));
                 if (this._Variables.JobStat == "offline")
-                    queries.Add((object) ("UPDATE jobs SET u = 'Y' WHERE j = " + this._Variables.CurrentJobId.ToString()));
+                    queries.Add("UPDATE jobs SET u = 'Y' WHERE j = " + this._Variables.CurrentJobId.ToString());
                 ++unSafeCnt;
             }
             else if (subCategory.yb == "off" && subCategory.pi == "P")
             {
-                queries.Add((object) ("UPDATE jobsubcat SET i = '', yb = 'off', nb = 'off', p = -1, f = -1, ic = '" + SqlText(subCategory.ic) + "', iv = '" + SqlText(subCategory.iv) + "', ip = '" + SqlText(subCategory.ip) + "', scl = '" + SqlText(subCategory.scl) + "', udfOne = '" + SqlText(subCategory.udfOne) + "', udfTwo = '" + SqlText(subCategory.udfTwo) + "', im = '" + SqlText(subCategory.im) + "' WHERE mj = " + this._Variables.CurrentJobId.ToString() + " and s = " + SqlNumber(subCategory.s) + " and ii = " + SqlNumber(subCategory.ii)));
+                queries.Add("UPDATE jobsubcat SET i = '', yb = 'off', nb = 'off', p = -1, f = -1, ic = '" + SqlText(subCategory.ic) + "', iv = '" + SqlText(subCategory.iv) + "', ip = '" + SqlText(subCategory.ip) + "', scl = '" + SqlText(subCategory.scl) + "', udfOne = '" + SqlText(subCategory.udfOne) + "', udfTwo = '" + SqlText(subCategory.udfTwo) + "', im = '" + SqlText(subCategory.im) + "' WHERE mj = " + this._Variables.CurrentJobId.ToString() + " and s = " + SqlNumber(subCategory.s) + " and ii = " + SqlNumber(subCategory.ii));
                 if (this._Variables.JobStat == "offline")
-                    queries.Add((object) ("UPDATE jobs SET u = 'Y' WHERE j = " + this._Variables.CurrentJobId.ToString()));
+                    queries.Add("UPDATE jobs SET u = 'Y' WHERE j = " + this._Variables.CurrentJobId.ToString());
             }
         }
         if (queries.Count > 0)
@@ -1525,10 +1525,10 @@ public class PhotoDetailViewModel : BaseViewModel
             else
             {
                 ArrayList queries = new ArrayList();
-                queries.Add((object) ("UPDATE jobs SET u = 'Y' WHERE j = " + this._Variables.CurrentJobId.ToString()));
+                queries.Add("UPDATE jobs SET u = 'Y' WHERE j = " + this._Variables.CurrentJobId.ToString());
                 // Offline, the photo row is only flagged with del = 1, not removed, so the change
                 // can be sent later.
-                queries.Add((object) ("UPDATE jobpics SET del = 1 WHERE r = " + SqlNumber(PassedSelectedItem.jobRecId)));
+                queries.Add("UPDATE jobpics SET del = 1 WHERE r = " + SqlNumber(PassedSelectedItem.jobRecId));
                 if (queries.Count > 0)
                 {
                     await App.Database.ExecuteTrans(queries);
@@ -1589,7 +1589,7 @@ public class PhotoDetailViewModel : BaseViewModel
             else
             {
                 this.ObservationList.Clear();
-                Observations = await App.Database.QueryJobObsTable("SELECT '0' AS jcid, jobsubcat.c AS cid, jobsubcat.s AS scid, jobsubcat.ii, jobsubcat.ic AS obs, jobsubcat.i AS pf, jobsubcat.iv AS ic, jobsubcat.ip AS sr, jobsubcat.udfOne AS cf, jobsubcat.scl FROM jobsubcat WHERE jobsubcat.mj = ? ORDER BY jobsubcat.ii DESC", (object)this._Variables.CurrentJobId.ToString());
+                Observations = await App.Database.QueryJobObsTable("SELECT '0' AS jcid, jobsubcat.c AS cid, jobsubcat.s AS scid, jobsubcat.ii, jobsubcat.ic AS obs, jobsubcat.i AS pf, jobsubcat.iv AS ic, jobsubcat.ip AS sr, jobsubcat.udfOne AS cf, jobsubcat.scl FROM jobsubcat WHERE jobsubcat.mj = ? ORDER BY jobsubcat.ii DESC", this._Variables.CurrentJobId.ToString());
             }
             DropDownListItem selectedItem = new DropDownListItem();
             // This fixed value acts as a marker for a new observation. UpdateObservation and
@@ -1611,7 +1611,7 @@ public class PhotoDetailViewModel : BaseViewModel
                 }
                 this.ObservationList.Add(selectedItem);
             }
-            this.SelectedObservation = this.ObservationList.FirstOrDefault<DropDownListItem>((Func<DropDownListItem, bool>)(x => x.Value == PassedSelectedItem.c + "~" + PassedSelectedItem.s + "~" + PassedSelectedItem.ii));
+            this.SelectedObservation = this.ObservationList.FirstOrDefault<DropDownListItem>(x => x.Value == PassedSelectedItem.c + "~" + PassedSelectedItem.s + "~" + PassedSelectedItem.ii);
             if (this.SelectedObservation == null)
                 return;
             await this.LoadObservation();
@@ -1648,7 +1648,7 @@ public class PhotoDetailViewModel : BaseViewModel
         }
         else
         {
-          Observations = await App.Database.QueryJobObsTable("SELECT '0' AS jcid, jobsubcat.c AS cid, jobsubcat.s AS scid, jobsubcat.ii, jobsubcat.ic AS obs, jobsubcat.i AS pf, jobsubcat.iv AS ic, jobsubcat.ip AS sr, jobsubcat.udfOne AS cf, jobsubcat.scl FROM jobsubcat WHERE jobsubcat.mj = ? ORDER BY jobsubcat.ii DESC", (object)this._Variables.CurrentJobId.ToString());
+          Observations = await App.Database.QueryJobObsTable("SELECT '0' AS jcid, jobsubcat.c AS cid, jobsubcat.s AS scid, jobsubcat.ii, jobsubcat.ic AS obs, jobsubcat.i AS pf, jobsubcat.iv AS ic, jobsubcat.ip AS sr, jobsubcat.udfOne AS cf, jobsubcat.scl FROM jobsubcat WHERE jobsubcat.mj = ? ORDER BY jobsubcat.ii DESC", this._Variables.CurrentJobId.ToString());
           if (Observations == null || !Observations.Any<jobobs>())
             return;
         }
@@ -1659,7 +1659,7 @@ public class PhotoDetailViewModel : BaseViewModel
           if (job.scid == selectedObs[1] && job.ii == selectedObs[2])
           {
             this.IsObservationSelected = true;
-            this.SelectedObservationType = this.ObservationType.FirstOrDefault<RadioButtonListItem>((Func<RadioButtonListItem, bool>) (x => x.Value == job.pf));
+            this.SelectedObservationType = this.ObservationType.FirstOrDefault<RadioButtonListItem>(x => x.Value == job.pf);
             this.DescribeObservation = job.obs;
             this.EnterRecommendation = job.rec;
             // When the text has no '~', job.rec is shown as the recommendation. When it has one,
@@ -1674,8 +1674,8 @@ public class PhotoDetailViewModel : BaseViewModel
               this.ImmediatelyCorrectedCb = true;
             else
               this.ImmediatelyCorrectedCb = false;
-            this.SelectedSeverityRating = this.SeverityRatingList.FirstOrDefault<DropDownListItem>((Func<DropDownListItem, bool>) (x => x.Value == job.sr));
-            this.SelectedContributingFactor = this.ContributingFactorList.FirstOrDefault<DropDownListItem>((Func<DropDownListItem, bool>) (x => x.Value == job.cf));
+            this.SelectedSeverityRating = this.SeverityRatingList.FirstOrDefault<DropDownListItem>(x => x.Value == job.sr);
+            this.SelectedContributingFactor = this.ContributingFactorList.FirstOrDefault<DropDownListItem>(x => x.Value == job.cf);
             this.SelectedSubContractorList = job.scl;
             if (this.SelectedObservationType.Value == "P")
             {
@@ -1921,8 +1921,8 @@ public class PhotoDetailViewModel : BaseViewModel
             string str3 = "SELECT * FROM responsibleParties WHERE n LIKE ? AND i NOT IN (" + str2 + ") LIMIT ?";
             object[] objArray = new object[2]
             {
-                (object) ("%" + this.AddNewRPSearch + "%"),
-                (object) num1.ToString()
+                ("%" + this.AddNewRPSearch + "%"),
+                num1.ToString()
             };
             respPartyList = await database.QueryRPTable(str3, objArray);
         }
@@ -1933,8 +1933,8 @@ public class PhotoDetailViewModel : BaseViewModel
             string str5 = "SELECT * FROM responsibleParties WHERE n LIKE ? AND i IN (" + str4 + ") LIMIT ?";
             object[] objArray = new object[2]
             {
-                (object) ("%" + this.AddNewRPSearch + "%"),
-                (object) num1.ToString()
+                ("%" + this.AddNewRPSearch + "%"),
+                num1.ToString()
             };
             respPartyList = await database.QueryRPTable(str5, objArray);
         }
@@ -1997,7 +1997,7 @@ public class PhotoDetailViewModel : BaseViewModel
         else
         {
             ArrayList queries = new ArrayList();
-            queries.Add((object)("UPDATE jobs SET scl = '" + str1.Replace("'", "''") + "' WHERE j = " + this._Variables.CurrentJobId));
+            queries.Add("UPDATE jobs SET scl = '" + str1.Replace("'", "''") + "' WHERE j = " + this._Variables.CurrentJobId);
             if (queries.Count > 0)
             {
                 await App.Database.ExecuteTrans(queries);
@@ -2020,7 +2020,7 @@ public class PhotoDetailViewModel : BaseViewModel
             keyValues["jobid"] = this._Variables.CurrentJobId.ToString();
             keyValues["rpList"] = sclIds;
             using (HttpClient httpClient = new HttpClient())
-                await httpClient.PostAsync(this._Variables.GetServerDomain() + "/loginserv.asmx/updaterespparty", (HttpContent)new FormUrlEncodedContent((IEnumerable<KeyValuePair<string, string>>)keyValues));
+                await httpClient.PostAsync(this._Variables.GetServerDomain() + "/loginserv.asmx/updaterespparty", new FormUrlEncodedContent(keyValues));
         }
         catch
         {
@@ -2038,7 +2038,7 @@ public class PhotoDetailViewModel : BaseViewModel
             keyValues["picRecId"] = PassedSelectedItem.jobRecId;
             keyValues["desc"] = this.PhotoDesc;
             using (HttpClient httpClient = new HttpClient())
-                await httpClient.PostAsync(this._Variables.GetServerDomain() + "/loginserv.asmx/updatePicture", (HttpContent)new FormUrlEncodedContent((IEnumerable<KeyValuePair<string, string>>)keyValues));
+                await httpClient.PostAsync(this._Variables.GetServerDomain() + "/loginserv.asmx/updatePicture", new FormUrlEncodedContent(keyValues));
         }
         catch
         {
@@ -2057,10 +2057,10 @@ public class PhotoDetailViewModel : BaseViewModel
             keyValues["jobid"] = this._Variables.CurrentJobId.ToString();
             keyValues["catid"] = "0";
             keyValues["subcatid"] = this.SelectedSubCatId;
-            string jsonString = (string)null;
+            string jsonString = null;
             using (HttpClient httpClient = new HttpClient())
             {
-                HttpResponseMessage response = await httpClient.PostAsync(this._Variables.GetServerDomain() + "/loginserv.asmx/createsubcatinstance", (HttpContent)new FormUrlEncodedContent((IEnumerable<KeyValuePair<string, string>>)keyValues));
+                HttpResponseMessage response = await httpClient.PostAsync(this._Variables.GetServerDomain() + "/loginserv.asmx/createsubcatinstance", new FormUrlEncodedContent(keyValues));
                 jsonString = await this._Service.GetJsonString(response);
                 // The reply is cleaned of line breaks, quotes and "/g" before use, so the number
                 // is read straight from the raw text.
@@ -2072,7 +2072,7 @@ public class PhotoDetailViewModel : BaseViewModel
         catch
         {
             await this._DialogService.DisplayAlert(AppResources.ErrorAlertTitle, AppResources.PhotoSubCatInstanceErrorMsg, AppResources.BtnOkay);
-            return (string)null;
+            return null;
         }
     }
 
@@ -2087,7 +2087,7 @@ public class PhotoDetailViewModel : BaseViewModel
         catch
         {
             await this._DialogService.DisplayAlert(AppResources.ErrorAlertTitle, AppResources.ByteArrayErrorMsg, AppResources.BtnOkay);
-            return (byte[])null;
+            return null;
         }
     }
 
@@ -2102,7 +2102,7 @@ public class PhotoDetailViewModel : BaseViewModel
         catch
         {
             await this._DialogService.DisplayAlert(AppResources.ErrorAlertTitle, AppResources.CategoriesErrorMsg, AppResources.BtnOkay);
-            return (List<jobcat>)null;
+            return null;
         }
     }
 
@@ -2118,15 +2118,15 @@ public class PhotoDetailViewModel : BaseViewModel
             keyValues["userid"] = this._Variables.Userid;
             keyValues["jobid"] = this._Variables.CurrentJobId;
             keyValues["uuid"] = this._Variables.UUID;
-            keyValues["obj"] = JsonConvert.SerializeObject((object)Observations);
-            HttpResponseMessage response = await this._Service.PostAsync(this._Variables.GetServerDomain() + "/loginserv.asmx/updateobs", (HttpContent)new FormUrlEncodedContent((IEnumerable<KeyValuePair<string, string>>)keyValues));
+            keyValues["obj"] = JsonConvert.SerializeObject(Observations);
+            HttpResponseMessage response = await this._Service.PostAsync(this._Variables.GetServerDomain() + "/loginserv.asmx/updateobs", new FormUrlEncodedContent(keyValues));
             List<jobobs> jobobsList = JsonConvert.DeserializeObject<List<jobobs>>(await this._Service.GetJsonString(response));
             return jobobsList;
         }
         catch
         {
             await this._DialogService.DisplayAlert(AppResources.ErrorAlertTitle, AppResources.PhotoUpdateObsErrorMsg, AppResources.BtnOkay);
-            return (List<jobobs>)null;
+            return null;
         }
     }
 
@@ -2156,7 +2156,7 @@ public class PhotoDetailViewModel : BaseViewModel
             keyValues["picRecId"] = PassedSelectedItem.jobRecId;
             keyValues["subcatid"] = this.SelectedSubCatId;
             keyValues["itemInstance"] = this.ItemInstance;
-            await this._Service.PostAsync(this._Variables.GetServerDomain() + "/loginserv.asmx/updatePictureSubCatIDV2", (HttpContent)new FormUrlEncodedContent((IEnumerable<KeyValuePair<string, string>>)keyValues));
+            await this._Service.PostAsync(this._Variables.GetServerDomain() + "/loginserv.asmx/updatePictureSubCatIDV2", new FormUrlEncodedContent(keyValues));
         }
         catch
         {
@@ -2175,12 +2175,12 @@ public class PhotoDetailViewModel : BaseViewModel
             keyValues["userid"] = this._Variables.Userid;
             keyValues["jobid"] = this._Variables.CurrentJobId;
             keyValues["catid"] = this.SelectedCategory.Value;
-            keyValues["jsonObj"] = JsonConvert.SerializeObject((object)this.SubCategories);
+            keyValues["jsonObj"] = JsonConvert.SerializeObject(this.SubCategories);
             keyValues["comments"] = this.CatComments;
             keyValues["uuid"] = this._Variables.UUID;
             keyValues["jobType"] = this._Variables.CurrentJobType.ToString();
             keyValues["accountID"] = this._Variables.AccountID.ToString();
-            HttpResponseMessage httpResponseMessage = await this._Service.PostAsync(this._Variables.GetServerDomain() + "/loginserv.asmx/updatesubcatsJobType", (HttpContent)new FormUrlEncodedContent((IEnumerable<KeyValuePair<string, string>>)keyValues));
+            HttpResponseMessage httpResponseMessage = await this._Service.PostAsync(this._Variables.GetServerDomain() + "/loginserv.asmx/updatesubcatsJobType", new FormUrlEncodedContent(keyValues));
         }
         catch
         {
@@ -2198,7 +2198,7 @@ public class PhotoDetailViewModel : BaseViewModel
             keyValues["userid"] = this._Variables.Userid;
             keyValues["uuid"] = this._Variables.UUID;
             keyValues["picRecId"] = PassedSelectedItem.jobRecId;
-            HttpResponseMessage response = await this._Service.PostAsync(this._Variables.GetServerDomain() + "/loginserv.asmx/deletePicture", (HttpContent)new FormUrlEncodedContent((IEnumerable<KeyValuePair<string, string>>)keyValues));
+            HttpResponseMessage response = await this._Service.PostAsync(this._Variables.GetServerDomain() + "/loginserv.asmx/deletePicture", new FormUrlEncodedContent(keyValues));
             string deletedPhoto = await this._Service.GetJsonString(response);
             string str = deletedPhoto.Replace("\r\n", "").Replace("\"", "").Replace("/g", "");
             return str;
@@ -2221,14 +2221,14 @@ public class PhotoDetailViewModel : BaseViewModel
         catch
         {
             await this._DialogService.DisplayAlert(AppResources.ErrorAlertTitle, AppResources.ObservationsErrorMsg, AppResources.BtnOkay);
-            return (List<jobobs>)null;
+            return null;
         }
     }
 
     private Quararel.Maui.Pages.ImageEditorPage CreateEditorPage()
     {
         Quararel.Maui.Pages.ImageEditorPage editorPage = new Quararel.Maui.Pages.ImageEditorPage();
-        editorPage.ImageEditorSave += new EventHandler<Quararel.Maui.Pages.ImageEditorSaveEventArgs>(this.EditorPage_ImageEditorSave);
+        editorPage.ImageEditorSave += this.EditorPage_ImageEditorSave;
         return editorPage;
     }
 
@@ -2248,7 +2248,7 @@ public class PhotoDetailViewModel : BaseViewModel
     private void ClosePhotoEditor()
     {
         // Closing the editor is done on the main thread, and any navigation error is ignored.
-        MainThread.BeginInvokeOnMainThread((Action)(async () =>
+        MainThread.BeginInvokeOnMainThread(async () =>
         {
             try
             {
@@ -2257,7 +2257,7 @@ public class PhotoDetailViewModel : BaseViewModel
             catch
             {
             }
-        }));
+        });
     }
 
     private static string SqlText(string value) => (value ?? "").Replace("'", "''");
@@ -2288,7 +2288,7 @@ public class PhotoDetailViewModel : BaseViewModel
     private Task StartEditingPhoto()
     {
         TaskCompletionSource<object> tcs = new TaskCompletionSource<object>();
-        MainThread.BeginInvokeOnMainThread((Action)(async () =>
+        MainThread.BeginInvokeOnMainThread(async () =>
        {
             // Storage write permission is asked for only on iOS. When it is refused, the command's
             // task fails and the editor does not open.
@@ -2305,15 +2305,15 @@ public class PhotoDetailViewModel : BaseViewModel
             {
                 // The stream factory reads CurrentImage each time it runs, so the editor always
                 // shows the latest image.
-                _EditorPage.ImageSource = ImageSource.FromStream((Func<Stream>)(() => (Stream)(MemoryStream)new MemoryStream(this.CurrentImage)));
-                await Shell.Current.Navigation.PushAsync((Page)_EditorPage);
-                tcs.SetResult((object)null);
+                _EditorPage.ImageSource = ImageSource.FromStream(() => new MemoryStream(this.CurrentImage));
+                await Shell.Current.Navigation.PushAsync(_EditorPage);
+                tcs.SetResult(null);
             }
             catch (Exception ex)
             {
                 tcs.SetException(ex);
             }
-        }));
+        });
         // The task finishes after the editor page has been pushed, not after editing is done.
         return tcs.Task;
     }
