@@ -1701,9 +1701,7 @@ public class PhotoDetailViewModel : BaseViewModel
     /// <summary>Get the severity ratings available for a safeguard</summary>
     private async Task LoadSeverityRating()
     {
-        Database database = App.Database;
-        object[] objArray = Array.Empty<object>();
-        List<severityRatings> severityRatingsList = await database.QuerySeverityRatingsTable("SELECT i, dn, n FROM severityRatings", objArray);
+        List<severityRatings> severityRatingsList = await App.Database.QuerySeverityRatingsTable("SELECT i, dn, n FROM severityRatings");
         this.SeverityRatingList.Clear();
         DropDownListItem selectedItem = new DropDownListItem();
         // "-1" marks "None". The AddInstanceCb reset looks for this value to clear the severity
@@ -1733,9 +1731,7 @@ public class PhotoDetailViewModel : BaseViewModel
     /// <summary>Get the contributing factors available for a safeguard</summary>
     private async Task LoadContributingFactors()
     {
-        Database database = App.Database;
-        object[] objArray = Array.Empty<object>();
-        List<contributingFactors> contributingFactorsList = await database.QueryContributingFactorsTable("SELECT i, dn, n FROM contributingFactors", objArray);
+        List<contributingFactors> contributingFactorsList = await App.Database.QueryContributingFactorsTable("SELECT i, dn, n FROM contributingFactors");
         this.ContributingFactorList.Clear();
         DropDownListItem selectedItem = new DropDownListItem();
         // Unlike severity, "None" here has an empty value, so a cleared contributing factor is
@@ -1764,9 +1760,7 @@ public class PhotoDetailViewModel : BaseViewModel
     private async Task ShowSelectedRPs(bool defaultLoad)
     {
         NavigationPage.SetHasBackButton(Application.Current.MainPage, false);
-        ObservableCollection<CheckboxListItem> rPList = this.RPList;
-        if (rPList != null)
-            rPList.Clear();
+        this.RPList?.Clear();
         this.AvailableSubContractorList = this._Variables.CurrentSubContractors;
         // CurrentSubContractors has the form "id~name^id~name". SelectedSubContractorList is a
         // comma-separated list of ids. When nothing is available, the RP section is hidden.
@@ -1917,26 +1911,12 @@ public class PhotoDetailViewModel : BaseViewModel
         if (str1 == "N")
         {
             string str2 = "SELECT i FROM responsiblePartiesCustomerExcludes WHERE c = " + this._Variables.CurrentCustomerId;
-            Database database = App.Database;
-            string str3 = "SELECT * FROM responsibleParties WHERE n LIKE ? AND i NOT IN (" + str2 + ") LIMIT ?";
-            object[] objArray = new object[2]
-            {
-                ("%" + this.AddNewRPSearch + "%"),
-                num1.ToString()
-            };
-            respPartyList = await database.QueryRPTable(str3, objArray);
+            respPartyList = await App.Database.QueryRPTable("SELECT * FROM responsibleParties WHERE n LIKE ? AND i NOT IN (" + str2 + ") LIMIT ?", "%" + this.AddNewRPSearch + "%", num1.ToString());
         }
         else
         {
             string str4 = "SELECT i FROM responsiblePartiesCustomerIncludes WHERE c = " + this._Variables.CurrentCustomerId;
-            Database database = App.Database;
-            string str5 = "SELECT * FROM responsibleParties WHERE n LIKE ? AND i IN (" + str4 + ") LIMIT ?";
-            object[] objArray = new object[2]
-            {
-                ("%" + this.AddNewRPSearch + "%"),
-                num1.ToString()
-            };
-            respPartyList = await database.QueryRPTable(str5, objArray);
+            respPartyList = await App.Database.QueryRPTable("SELECT * FROM responsibleParties WHERE n LIKE ? AND i IN (" + str4 + ") LIMIT ?", "%" + this.AddNewRPSearch + "%", num1.ToString());
         }
         foreach (responsibleParties responsibleParties in respPartyList)
         {
@@ -2120,8 +2100,7 @@ public class PhotoDetailViewModel : BaseViewModel
             keyValues["uuid"] = this._Variables.UUID;
             keyValues["obj"] = JsonConvert.SerializeObject(Observations);
             HttpResponseMessage response = await this._Service.PostAsync(this._Variables.GetServerDomain() + "/loginserv.asmx/updateobs", new FormUrlEncodedContent(keyValues));
-            List<jobobs> jobobsList = JsonConvert.DeserializeObject<List<jobobs>>(await this._Service.GetJsonString(response));
-            return jobobsList;
+            return JsonConvert.DeserializeObject<List<jobobs>>(await this._Service.GetJsonString(response));
         }
         catch
         {
@@ -2180,7 +2159,7 @@ public class PhotoDetailViewModel : BaseViewModel
             keyValues["uuid"] = this._Variables.UUID;
             keyValues["jobType"] = this._Variables.CurrentJobType.ToString();
             keyValues["accountID"] = this._Variables.AccountID.ToString();
-            HttpResponseMessage httpResponseMessage = await this._Service.PostAsync(this._Variables.GetServerDomain() + "/loginserv.asmx/updatesubcatsJobType", new FormUrlEncodedContent(keyValues));
+            await this._Service.PostAsync(this._Variables.GetServerDomain() + "/loginserv.asmx/updatesubcatsJobType", new FormUrlEncodedContent(keyValues));
         }
         catch
         {
@@ -2200,8 +2179,7 @@ public class PhotoDetailViewModel : BaseViewModel
             keyValues["picRecId"] = PassedSelectedItem.jobRecId;
             HttpResponseMessage response = await this._Service.PostAsync(this._Variables.GetServerDomain() + "/loginserv.asmx/deletePicture", new FormUrlEncodedContent(keyValues));
             string deletedPhoto = await this._Service.GetJsonString(response);
-            string str = deletedPhoto.Replace("\r\n", "").Replace("\"", "").Replace("/g", "");
-            return str;
+            return deletedPhoto.Replace("\r\n", "").Replace("\"", "").Replace("/g", "");
         }
         catch
         {
