@@ -741,24 +741,24 @@ public class PhotoDetailViewModel : BaseViewModel
             if (this._Variables.JobStat == "online")
             {
                 this.CategoryList.Clear();
-                List<jobcat> jobcatList = await this.TryToGetCategories();
-                if (jobcatList == null || !jobcatList.Any<jobcat>())
+                List<jobcat> categories = await this.TryToGetCategories();
+                if (categories == null || !categories.Any<jobcat>())
                     return;
-                jobcatsList = jobcatList;
+                jobcatsList = categories;
             }
             else
             {
                 this.CategoryList.Clear();
-                List<jobcat> jobcatList1 = await App.Database.QueryJobCatTable("SELECT mj, c, n, r, j, jc, m, i, t FROM jobcat WHERE mj = ? ORDER BY t", this._Variables.CurrentJobId.ToString());
-                if (jobcatList1 == null || !jobcatList1.Any<jobcat>())
+                List<jobcat> categories = await App.Database.QueryJobCatTable("SELECT mj, c, n, r, j, jc, m, i, t FROM jobcat WHERE mj = ? ORDER BY t", this._Variables.CurrentJobId.ToString());
+                if (categories == null || !categories.Any<jobcat>())
                     return;
-                jobcatsList = jobcatList1;
+                jobcatsList = categories;
             }
-            foreach (jobcat jobcat in jobcatsList)
+            foreach (jobcat category in jobcatsList)
             {
                 DropDownListItem selectedItem = new DropDownListItem();
-                selectedItem.Value = jobcat.c.ToString();
-                selectedItem.Text = jobcat.n;
+                selectedItem.Value = category.c.ToString();
+                selectedItem.Text = category.n;
                 this.CategoryList.Add(selectedItem);
             }
             this.SelectedCategory = this.CategoryList.FirstOrDefault<DropDownListItem>(x => x.Value == PassedSelectedItem.c);
@@ -779,33 +779,33 @@ public class PhotoDetailViewModel : BaseViewModel
             {
                 this.SubCategories.Clear();
                 this.SubCategoryList.Clear();
-                List<subCatDisplay> subCatDisplayList = await this._Service.GetSubCategoriesAsync(catId);
-                if (subCatDisplayList == null || !subCatDisplayList.Any<subCatDisplay>())
+                List<subCatDisplay> subCats = await this._Service.GetSubCategoriesAsync(catId);
+                if (subCats == null || !subCats.Any<subCatDisplay>())
                     return;
-                subCatList = subCatDisplayList;
+                subCatList = subCats;
             }
             else
             {
                 this.SubCategories.Clear();
                 this.SubCategoryList.Clear();
-                List<subCatDisplay> subCatDisplayList1 = await App.Database.QueryJobSubCatDisplayTable("SELECT jobsubcat.mj, jobsubcat.s, jobsubcat.c, subcat.n, jobsubcat.i, jobsubcat.pi, jobsubcat.yb, jobsubcat.nb, jobsubcat.p, jobsubcat.f, jobsubcat.op, jobsubcat.of, jobsubcat.m, jobsubcat.t, jobsubcat.u, jobsubcat.jc, jobsubcat.ic, jobsubcat.iv, jobsubcat.ip, jobsubcat.scl, jobsubcat.udfOne, jobsubcat.udfTwo, jobsubcat.ii, jobsubcat.im FROM jobsubcat LEFT OUTER JOIN subcat ON jobsubcat.s = subcat.s WHERE jobsubcat.mj = ? and jobsubcat.c = ? ORDER BY jobsubcat.t, jobsubcat.ii", this._Variables.CurrentJobId.ToString(), catId);
-                if (subCatDisplayList1 == null || !subCatDisplayList1.Any<subCatDisplay>())
+                List<subCatDisplay> subCats = await App.Database.QueryJobSubCatDisplayTable("SELECT jobsubcat.mj, jobsubcat.s, jobsubcat.c, subcat.n, jobsubcat.i, jobsubcat.pi, jobsubcat.yb, jobsubcat.nb, jobsubcat.p, jobsubcat.f, jobsubcat.op, jobsubcat.of, jobsubcat.m, jobsubcat.t, jobsubcat.u, jobsubcat.jc, jobsubcat.ic, jobsubcat.iv, jobsubcat.ip, jobsubcat.scl, jobsubcat.udfOne, jobsubcat.udfTwo, jobsubcat.ii, jobsubcat.im FROM jobsubcat LEFT OUTER JOIN subcat ON jobsubcat.s = subcat.s WHERE jobsubcat.mj = ? and jobsubcat.c = ? ORDER BY jobsubcat.t, jobsubcat.ii", this._Variables.CurrentJobId.ToString(), catId);
+                if (subCats == null || !subCats.Any<subCatDisplay>())
                     return;
-                subCatList = subCatDisplayList1;
+                subCatList = subCats;
             }
-            foreach (subCatDisplay subCatDisplay in subCatList)
+            foreach (subCatDisplay subCat in subCatList)
             {
                 DropDownListItem selectedItem = new DropDownListItem();
-                selectedItem.Value = subCatDisplay.s + "~" + subCatDisplay.ii;
-                if (subCatDisplay.ii == "0")
+                selectedItem.Value = subCat.s + "~" + subCat.ii;
+                if (subCat.ii == "0")
                 {
-                    selectedItem.Text = subCatDisplay.n;
+                    selectedItem.Text = subCat.n;
                     selectedItem.DescriptionText = "";
                 }
                 else
                 {
-                    selectedItem.Text = "New Instance (" + subCatDisplay.ii + ")";
-                    selectedItem.DescriptionText = subCatDisplay.n;
+                    selectedItem.Text = "New Instance (" + subCat.ii + ")";
+                    selectedItem.DescriptionText = subCat.n;
                 }
                 this.SubCategoryList.Add(selectedItem);
             }
@@ -822,13 +822,13 @@ public class PhotoDetailViewModel : BaseViewModel
     {
         if (this._Variables.JobStat == "online")
         {
-            List<jobcat> jobcatList = await this.TryToGetCategories();
-            if (jobcatList == null || !jobcatList.Any<jobcat>())
+            List<jobcat> categories = await this.TryToGetCategories();
+            if (categories == null || !categories.Any<jobcat>())
                 return;
-            foreach (jobcat jobcat in jobcatList)
+            foreach (jobcat category in categories)
             {
-                if (catId == jobcat.c.ToString())
-                    this.CatComments = jobcat.m;
+                if (catId == category.c.ToString())
+                    this.CatComments = category.m;
             }
         }
     }
@@ -841,26 +841,26 @@ public class PhotoDetailViewModel : BaseViewModel
         string itemInstance = "0";
         // The value must have the form "subcatId~instance". Without a '~' this throws before the
         // try block.
-        string[] strArray = subCatId.Split('~');
-        subCatId = strArray[0];
-        itemInstance = strArray[1];
+        string[] parts = subCatId.Split('~');
+        subCatId = parts[0];
+        itemInstance = parts[1];
         try
         {
             this.SubCategories.Clear();
             List<subCatDisplay> subCatList = new List<subCatDisplay>();
             if (this._Variables.JobStat == "online")
             {
-                List<subCatDisplay> subCatDisplayList = await this._Service.GetSubCategoriesAsync(catId);
-                if (subCatDisplayList == null || !subCatDisplayList.Any<subCatDisplay>())
+                List<subCatDisplay> subCats = await this._Service.GetSubCategoriesAsync(catId);
+                if (subCats == null || !subCats.Any<subCatDisplay>())
                     return;
-                subCatList = subCatDisplayList;
+                subCatList = subCats;
             }
             else
             {
-                List<subCatDisplay> subCatDisplayList1 = await App.Database.QueryJobSubCatDisplayTable("SELECT jobsubcat.mj, jobsubcat.s, jobsubcat.c, subcat.n, jobsubcat.i, jobsubcat.pi, jobsubcat.yb, jobsubcat.nb, jobsubcat.p, jobsubcat.f, jobsubcat.op, jobsubcat.of, jobsubcat.m, jobsubcat.t, jobsubcat.u, jobsubcat.jc, jobsubcat.ic, jobsubcat.iv, jobsubcat.ip, jobsubcat.scl, jobsubcat.udfOne, jobsubcat.udfTwo, jobsubcat.ii, jobsubcat.im FROM jobsubcat LEFT OUTER JOIN subcat ON jobsubcat.s = subcat.s WHERE jobsubcat.mj = ? and jobsubcat.c = ? ORDER BY jobsubcat.t, jobsubcat.ii", this._Variables.CurrentJobId.ToString(), catId);
-                if (subCatDisplayList1 == null || !subCatDisplayList1.Any<subCatDisplay>())
+                List<subCatDisplay> subCats = await App.Database.QueryJobSubCatDisplayTable("SELECT jobsubcat.mj, jobsubcat.s, jobsubcat.c, subcat.n, jobsubcat.i, jobsubcat.pi, jobsubcat.yb, jobsubcat.nb, jobsubcat.p, jobsubcat.f, jobsubcat.op, jobsubcat.of, jobsubcat.m, jobsubcat.t, jobsubcat.u, jobsubcat.jc, jobsubcat.ic, jobsubcat.iv, jobsubcat.ip, jobsubcat.scl, jobsubcat.udfOne, jobsubcat.udfTwo, jobsubcat.ii, jobsubcat.im FROM jobsubcat LEFT OUTER JOIN subcat ON jobsubcat.s = subcat.s WHERE jobsubcat.mj = ? and jobsubcat.c = ? ORDER BY jobsubcat.t, jobsubcat.ii", this._Variables.CurrentJobId.ToString(), catId);
+                if (subCats == null || !subCats.Any<subCatDisplay>())
                     return;
-                subCatList = subCatDisplayList1;
+                subCatList = subCats;
             }
             foreach (subCatDisplay sc in subCatList)
             {
@@ -954,26 +954,26 @@ public class PhotoDetailViewModel : BaseViewModel
     /// <param name="selected">Selected sub category object</param>
     private void YesSelected(object selected)
     {
-        if (!(selected is subCatDisplay subCatDisplay))
+        if (!(selected is subCatDisplay subCat))
             return;
         this.DetailOneIsVisible = true;
         this.IsNegativeObservation = false;
         // Tapping yes on an item already answered yes clears the answer and hides the details.
-        if (subCatDisplay.i == "P")
+        if (subCat.i == "P")
         {
             this.DetailTwoIsVisible = false;
             this.RPsIsVisible = false;
-            subCatDisplay.i = "";
-            subCatDisplay.yb = "off";
-            subCatDisplay.nb = "off";
+            subCat.i = "";
+            subCat.yb = "off";
+            subCat.nb = "off";
         }
         else
         {
             this.DetailTwoIsVisible = true;
             this.RPsIsVisible = true;
-            subCatDisplay.i = "P";
-            subCatDisplay.yb = "on";
-            subCatDisplay.nb = "off";
+            subCat.i = "P";
+            subCat.yb = "on";
+            subCat.nb = "off";
         }
     }
 
@@ -981,19 +981,19 @@ public class PhotoDetailViewModel : BaseViewModel
     /// <param name="selected">Selected sub category object</param>
     private void NoSelected(object selected)
     {
-        if (!(selected is subCatDisplay subCatDisplay))
+        if (!(selected is subCatDisplay subCat))
             return;
-        if (subCatDisplay.i == "F")
+        if (subCat.i == "F")
         {
-            subCatDisplay.i = "";
-            subCatDisplay.yb = "off";
-            subCatDisplay.nb = "off";
+            subCat.i = "";
+            subCat.yb = "off";
+            subCat.nb = "off";
         }
         else
         {
-            subCatDisplay.i = "F";
-            subCatDisplay.yb = "off";
-            subCatDisplay.nb = "on";
+            subCat.i = "F";
+            subCat.yb = "off";
+            subCat.nb = "on";
             this.IsNegativeObservation = true;
         }
         this.DetailOneIsVisible = true;
@@ -1006,10 +1006,10 @@ public class PhotoDetailViewModel : BaseViewModel
     {
         // The count never drops below zero. Both the minus and plus buttons keep fc in step with
         // f.
-        if (!(selected is subCatDisplay subCatDisplay) || int.Parse(subCatDisplay.f) <= 0)
+        if (!(selected is subCatDisplay subCat) || int.Parse(subCat.f) <= 0)
             return;
-        subCatDisplay.f = (int.Parse(subCatDisplay.f) - 1).ToString();
-        subCatDisplay.fc = subCatDisplay.f;
+        subCat.f = (int.Parse(subCat.f) - 1).ToString();
+        subCat.fc = subCat.f;
         this.IsNegativeObservation = true;
     }
 
@@ -1017,10 +1017,10 @@ public class PhotoDetailViewModel : BaseViewModel
     /// <param name="selected">Selected sub category object</param>
     private void UnSafePlusSelected(object selected)
     {
-        if (!(selected is subCatDisplay subCatDisplay))
+        if (!(selected is subCatDisplay subCat))
             return;
-        subCatDisplay.f = (int.Parse(subCatDisplay.f) + 1).ToString();
-        subCatDisplay.fc = subCatDisplay.f;
+        subCat.f = (int.Parse(subCat.f) + 1).ToString();
+        subCat.fc = subCat.f;
         this.IsNegativeObservation = true;
         this.DetailOneIsVisible = true;
         this.DetailTwoIsVisible = true;
@@ -1030,20 +1030,20 @@ public class PhotoDetailViewModel : BaseViewModel
     /// <param name="selected">Selected sub category object</param>
     private void SafeMinusSelected(object selected)
     {
-        if (!(selected is subCatDisplay subCatDisplay) || int.Parse(subCatDisplay.p) <= 0)
+        if (!(selected is subCatDisplay subCat) || int.Parse(subCat.p) <= 0)
             return;
-        subCatDisplay.p = (int.Parse(subCatDisplay.p) - 1).ToString();
-        subCatDisplay.pc = subCatDisplay.p;
+        subCat.p = (int.Parse(subCat.p) - 1).ToString();
+        subCat.pc = subCat.p;
     }
 
     /// <summary>Increase the number of safe observations for an inspection</summary>
     /// <param name="selected">Selected sub category object</param>
     private void SafePlusSelected(object selected)
     {
-        if (!(selected is subCatDisplay subCatDisplay))
+        if (!(selected is subCatDisplay subCat))
             return;
-        subCatDisplay.p = (int.Parse(subCatDisplay.p) + 1).ToString();
-        subCatDisplay.pc = subCatDisplay.p;
+        subCat.p = (int.Parse(subCat.p) + 1).ToString();
+        subCat.pc = subCat.p;
         this.DetailOneIsVisible = true;
         this.DetailTwoIsVisible = true;
         this.IsNegativeObservation = false;
@@ -1068,10 +1068,10 @@ public class PhotoDetailViewModel : BaseViewModel
         {
             if (SelectedSubCategory != null)
             {
-                string[] strArray = SelectedSubCategory.Value.Split('~');
-                SelectedSubCatId = strArray[0];
-                ItemInstance = strArray[1];
-                bool flag = true;
+                string[] parts = SelectedSubCategory.Value.Split('~');
+                SelectedSubCatId = parts[0];
+                ItemInstance = parts[1];
+                bool allAnswered = true;
                 foreach (subCatDisplay subCategory in SubCategories)
                 {
                     if (_Variables.CurrentJobMode == "0")
@@ -1082,23 +1082,23 @@ public class PhotoDetailViewModel : BaseViewModel
                         if (subCategory.yb == "off" && subCategory.nb == "off" || subCategory.yb == null && subCategory.nb == null)
                         {
                             await _DialogService.DisplayAlert(AppResources.NotificationAlertTitle, AppResources.YesNoAssignPhotoMsg, AppResources.BtnOkay);
-                            flag = false;
+                            allAnswered = false;
                         }
                     }
                     else if (subCategory.p == "0" && subCategory.fc == "0")
                     {
                         await _DialogService.DisplayAlert(AppResources.NotificationAlertTitle, AppResources.PassFailAssignPhotoMsg, AppResources.BtnOkay);
-                        flag = false;
+                        allAnswered = false;
                     }
                 }
                 // Moving a photo that is already linked to a different subcategory needs
                 // confirmation first.
-                if (flag && PassedSelectedItem.s != "0" && PassedSelectedItem.s != SelectedSubCatId)
+                if (allAnswered && PassedSelectedItem.s != "0" && PassedSelectedItem.s != SelectedSubCatId)
                 {
                     if (await Application.Current.MainPage.DisplayAlert(AppResources.InspectionAlertTitle, ObdaRix.Resources.AppResources.InspChangeRemovePhotoMsg, AppResources.BtnOkay, AppResources.BtnCancel))
                         await UpdatePhoto();
                 }
-                else if (flag)
+                else if (allAnswered)
                     await UpdatePhoto();
             }
             else
@@ -1113,11 +1113,11 @@ public class PhotoDetailViewModel : BaseViewModel
       {
         // Observation values must have the form "cat~subcat~instance". SelectedObservationType
         // must already be set, or this throws.
-        string[] strArray = this.SelectedObservation.Value.Split('~');
-        this.SelectedCatId = strArray[0];
-        this.SelectedSubCatId = strArray[1];
-        this.ItemInstance = strArray[2];
-        ObservableCollection<jobobs> observableCollection = new ObservableCollection<jobobs>();
+        string[] parts = this.SelectedObservation.Value.Split('~');
+        this.SelectedCatId = parts[0];
+        this.SelectedSubCatId = parts[1];
+        this.ItemInstance = parts[2];
+        ObservableCollection<jobobs> observations = new ObservableCollection<jobobs>();
         jobobs job = new jobobs();
         job.cid = this.SelectedCatId;
         job.scid = this.SelectedSubCatId;
@@ -1146,10 +1146,10 @@ public class PhotoDetailViewModel : BaseViewModel
           job.cf = "";
         }
         job.scl = this.SelectedSubContractorList;
-        observableCollection.Add(job);
+        observations.Add(job);
         if (this._Variables.JobStat == "online")
         {
-          List<jobobs> result = await this.TryToUpdateObs(observableCollection);
+          List<jobobs> result = await this.TryToUpdateObs(observations);
           if (result == null)
             return;
           this.SelectedCatId = result[0].cid;
@@ -1235,22 +1235,22 @@ public class PhotoDetailViewModel : BaseViewModel
       // 0.
       if (jo.cid == "0" && jo.scid == "0" && jo.ii == "-1")
       {
-        foreach (cat cat in await App.Database.QueryCatTable("SELECT c, n, r, i, s FROM cat WHERE r = 'Adhoc' ORDER BY n"))
+        foreach (cat category in await App.Database.QueryCatTable("SELECT c, n, r, i, s FROM cat WHERE r = 'Adhoc' ORDER BY n"))
         {
-          if (this.SelectedObservationType.Value == "P" && cat.s == 1)
-            catId = cat.c;
-          else if (this.SelectedObservationType.Value == "F" && cat.s == 2)
-            catId = cat.c;
+          if (this.SelectedObservationType.Value == "P" && category.s == 1)
+            catId = category.c;
+          else if (this.SelectedObservationType.Value == "F" && category.s == 2)
+            catId = category.c;
         }
         // When the query returns several subcategories, the last one wins. If it returns none,
         // subCatId stays 0.
-        foreach (subcat subcat in await App.Database.QuerySubCatTable("SELECT s FROM subcat WHERE c = " + catId.ToString()))
-          subCatId = subcat.s;
+        foreach (subcat subCategory in await App.Database.QuerySubCatTable("SELECT s FROM subcat WHERE c = " + catId.ToString()))
+          subCatId = subCategory.s;
         // The new instance number is one above the ii of the most recently inserted row in this
         // category, by rowid. Example: a last row with ii 3 gives instance 4. With no rows,
         // instance stays 1.
-        foreach (jobsubcat jobsubcat in await App.Database.QueryJobSubCatTable("SELECT ii FROM jobsubcat WHERE mj = " + this._Variables.CurrentJobId.ToString() + " and c = " + catId.ToString() + " ORDER BY rowid DESC LIMIT 1"))
-          instance = jobsubcat.ii + 1;
+        foreach (jobsubcat row in await App.Database.QueryJobSubCatTable("SELECT ii FROM jobsubcat WHERE mj = " + this._Variables.CurrentJobId.ToString() + " and c = " + catId.ToString() + " ORDER BY rowid DESC LIMIT 1"))
+          instance = row.ii + 1;
         queries.Add("INSERT INTO jobsubcat(mj, s, c, n, i, pi, j, jc, yb, nb, p, f, op, of, m, t, u, ic, iv, ip, scl, udfOne, udfTwo, ii, im) VALUES(" + this._Variables.CurrentJobId.ToString() + "," + subCatId.ToString() + ", " + catId.ToString() + ", '', '" + SqlText(this.SelectedObservationType.Value) + "', '" + SqlText(this.SelectedObservationType.Value) + "', " + this._Variables.CurrentJobId.ToString() + ", " + catId.ToString() + ", '" + yb + "', '" + nb + "', " + pc.ToString() + ", " + fc.ToString() + ", " + pc.ToString() + ", " + fc.ToString() + ", 1, 0, 'N', '" + this.DescribeObservation?.Replace("'", "''") + "~" + this.EnterRecommendation?.Replace("'", "''") + "', '" + SqlText(jo.ic) + "', '" + SqlText(jo.sr) + "', '" + SqlText(jo.scl) + "', '" + SqlText(jo.cf) + "', '', " + instance.ToString() + ", 0)");
         // These are written back so that UpdatePhotoDesc links the photo to the row just inserted.
         this.SelectedSubCatId = subCatId.ToString();
@@ -1278,15 +1278,15 @@ public class PhotoDetailViewModel : BaseViewModel
         {
             if (this._Variables.JobStat == "online")
             {
-                string str = await this.TryToCreateSubCatInstance();
-                if (str == null)
+                string newInstance = await this.TryToCreateSubCatInstance();
+                if (newInstance == null)
                     return;
-                this.ItemInstance = str;
+                this.ItemInstance = newInstance;
                 int instance = 0;
                 // Online, ItemInstance comes from the server, and this local count only numbers
                 // the copied row. The two numbers are not checked against each other.
-                foreach (jobsubcat jobsubcat in await App.Database.QueryJobSubCatTable("SELECT ii FROM jobsubcat WHERE mj = " + this._Variables.CurrentJobId + " and s = " + SqlNumber(this.SelectedSubCatId) + " and c = " + SqlNumber(this.SelectedCategory.Value) + " ORDER BY rowid DESC LIMIT 1"))
-                    instance = jobsubcat.ii + 1;
+                foreach (jobsubcat row in await App.Database.QueryJobSubCatTable("SELECT ii FROM jobsubcat WHERE mj = " + this._Variables.CurrentJobId + " and s = " + SqlNumber(this.SelectedSubCatId) + " and c = " + SqlNumber(this.SelectedCategory.Value) + " ORDER BY rowid DESC LIMIT 1"))
+                    instance = row.ii + 1;
                 ArrayList queries = new ArrayList();
                 // The INSERT supplies every column in table order with no column list, so adding
                 // or reordering jobsubcat columns breaks this statement.
@@ -1301,8 +1301,8 @@ public class PhotoDetailViewModel : BaseViewModel
             else
             {
                 int instance = 0;
-                foreach (jobsubcat jobsubcat in await App.Database.QueryJobSubCatTable("SELECT ii FROM jobsubcat WHERE mj = " + this._Variables.CurrentJobId + " and s = " + SqlNumber(this.SelectedSubCatId) + " and c = " + SqlNumber(this.SelectedCategory.Value) + " ORDER BY rowid DESC LIMIT 1"))
-                    instance = jobsubcat.ii + 1;
+                foreach (jobsubcat row in await App.Database.QueryJobSubCatTable("SELECT ii FROM jobsubcat WHERE mj = " + this._Variables.CurrentJobId + " and s = " + SqlNumber(this.SelectedSubCatId) + " and c = " + SqlNumber(this.SelectedCategory.Value) + " ORDER BY rowid DESC LIMIT 1"))
+                    instance = row.ii + 1;
                 ArrayList queries = new ArrayList();
                 queries.Add("INSERT INTO jobsubcat SELECT mj, s, c, '', '', '', j, jc, '', '', 0, 0, 0, 0, m, t, '', '', '', '', 0, '', '', '', " + instance.ToString() + ", 0 FROM jobsubcat WHERE mj = " + this._Variables.CurrentJobId + " and s = " + SqlNumber(this.SelectedSubCatId) + " and c = " + SqlNumber(this.SelectedCategory.Value) + " LIMIT 1");
                 if (queries.Count > 0)
@@ -1379,9 +1379,9 @@ public class PhotoDetailViewModel : BaseViewModel
                 // The upgrade prompt is shown only when the reply holds text between a '!' and a
                 // later '*'. Example: "x!Limit reached*y" shows "Limit reached". A reply without
                 // these marks produces no message at all.
-                int num1 = updateMsg.IndexOf("!");
-                int num2 = updateMsg.IndexOf("*");
-                if (num1 > -1 && num2 > num1 && await Application.Current.MainPage.DisplayAlert(AppResources.UpgradeFullVersionTitle + "?", updateMsg.Substring(num1 + 1, num2 - num1 - 1), AppResources.BtnUpgrade, AppResources.BtnCancel))
+                int startPos = updateMsg.IndexOf("!");
+                int endPos = updateMsg.IndexOf("*");
+                if (startPos > -1 && endPos > startPos && await Application.Current.MainPage.DisplayAlert(AppResources.UpgradeFullVersionTitle + "?", updateMsg.Substring(startPos + 1, endPos - startPos - 1), AppResources.BtnUpgrade, AppResources.BtnCancel))
                     await Application.Current.MainPage.Navigation.PushAsync(new InAppUpgradePage());
             }
         }
@@ -1606,8 +1606,8 @@ public class PhotoDetailViewModel : BaseViewModel
                 // Other entries keep obsd as their text.
                 if (job.obs.Contains("~"))
                 {
-                    string[] strArray = job.obs.Split('~');
-                    selectedItem.Text = strArray[0];
+                    string[] obsParts = job.obs.Split('~');
+                    selectedItem.Text = obsParts[0];
                 }
                 this.ObservationList.Add(selectedItem);
             }
@@ -1666,9 +1666,9 @@ public class PhotoDetailViewModel : BaseViewModel
             // both parts are taken from obs, and anything after a second '~' is dropped.
             if (job.obs.Contains("~"))
             {
-              string[] strArray = job.obs.Split('~');
-              this.DescribeObservation = strArray[0];
-              this.EnterRecommendation = strArray[1];
+              string[] obsParts = job.obs.Split('~');
+              this.DescribeObservation = obsParts[0];
+              this.EnterRecommendation = obsParts[1];
             }
             if (job.ic == "Y")
               this.ImmediatelyCorrectedCb = true;
@@ -1701,7 +1701,7 @@ public class PhotoDetailViewModel : BaseViewModel
     /// <summary>Get the severity ratings available for a safeguard</summary>
     private async Task LoadSeverityRating()
     {
-        List<severityRatings> severityRatingsList = await App.Database.QuerySeverityRatingsTable("SELECT i, dn, n FROM severityRatings");
+        List<severityRatings> allRatings = await App.Database.QuerySeverityRatingsTable("SELECT i, dn, n FROM severityRatings");
         this.SeverityRatingList.Clear();
         DropDownListItem selectedItem = new DropDownListItem();
         // "-1" marks "None". The AddInstanceCb reset looks for this value to clear the severity
@@ -1713,25 +1713,25 @@ public class PhotoDetailViewModel : BaseViewModel
         if (selectedItem.Text == "None" && !this._Variables.IsEnglish())
             selectedItem.Text = AppResources.DdlItemNone;
         this.SeverityRatingList.Add(selectedItem);
-        int num = 0;
-        foreach (severityRatings severityRatings in severityRatingsList)
+        int idx = 0;
+        foreach (severityRatings sr in allRatings)
         {
             // The header is built from the first row's dn only. If no rows exist, the header keeps
             // its previous value.
-            if (num == 0)
-                this.SevertyRatingHeader = !severityRatings.dn.Contains("Severity Rating") ? severityRatings.dn + " (" + AppResources.LblOptional + ")" : AppResources.DdlSeverityRatingOptional;
+            if (idx == 0)
+                this.SevertyRatingHeader = !sr.dn.Contains("Severity Rating") ? sr.dn + " (" + AppResources.LblOptional + ")" : AppResources.DdlSeverityRatingOptional;
             selectedItem = new DropDownListItem();
-            selectedItem.Value = severityRatings.i;
-            selectedItem.Text = severityRatings.n;
+            selectedItem.Value = sr.i;
+            selectedItem.Text = sr.n;
             this.SeverityRatingList.Add(selectedItem);
-            ++num;
+            ++idx;
         }
     }
 
     /// <summary>Get the contributing factors available for a safeguard</summary>
     private async Task LoadContributingFactors()
     {
-        List<contributingFactors> contributingFactorsList = await App.Database.QueryContributingFactorsTable("SELECT i, dn, n FROM contributingFactors");
+        List<contributingFactors> allFactors = await App.Database.QueryContributingFactorsTable("SELECT i, dn, n FROM contributingFactors");
         this.ContributingFactorList.Clear();
         DropDownListItem selectedItem = new DropDownListItem();
         // Unlike severity, "None" here has an empty value, so a cleared contributing factor is
@@ -1741,16 +1741,16 @@ public class PhotoDetailViewModel : BaseViewModel
         if (selectedItem.Text == "None" && !this._Variables.IsEnglish())
             selectedItem.Text = AppResources.DdlItemNone;
         this.ContributingFactorList.Add(selectedItem);
-        int num = 0;
-        foreach (contributingFactors contributingFactors in contributingFactorsList)
+        int idx = 0;
+        foreach (contributingFactors cf in allFactors)
         {
-            if (num == 0)
-                this.ContributingFactorHeader = !contributingFactors.dn.Contains("Contributing Factor") ? contributingFactors.dn + " (" + AppResources.LblOptional + ")" : AppResources.DdlContributingFactorOptional;
+            if (idx == 0)
+                this.ContributingFactorHeader = !cf.dn.Contains("Contributing Factor") ? cf.dn + " (" + AppResources.LblOptional + ")" : AppResources.DdlContributingFactorOptional;
             selectedItem = new DropDownListItem();
-            selectedItem.Value = contributingFactors.i;
-            selectedItem.Text = contributingFactors.n;
+            selectedItem.Value = cf.i;
+            selectedItem.Text = cf.n;
             this.ContributingFactorList.Add(selectedItem);
-            ++num;
+            ++idx;
         }
     }
 
@@ -1766,33 +1766,33 @@ public class PhotoDetailViewModel : BaseViewModel
         // comma-separated list of ids. When nothing is available, the RP section is hidden.
         if (this.AvailableSubContractorList != "")
         {
-            string[] strArray1 = this.AvailableSubContractorList.Split('^');
-            string[] strArray2 = this.SelectedSubContractorList.Split(',');
-            int num = 0;
-            foreach (string str in strArray1)
+            string[] allScls = this.AvailableSubContractorList.Split('^');
+            string[] selScls = this.SelectedSubContractorList.Split(',');
+            int selectedCount = 0;
+            foreach (string entry in allScls)
             {
-                if (!(str == ""))
+                if (!(entry == ""))
                 {
-                    string[] strArray3 = str.Split('~');
+                    string[] parts = entry.Split('~');
                     // The search compares names without regard to case. An empty search shows
                     // everyone.
-                    if (this.RPSearch == "" || this.RPSearch != "" && strArray3[1].ToLower().Contains(this.RPSearch.ToLower()))
+                    if (this.RPSearch == "" || this.RPSearch != "" && parts[1].ToLower().Contains(this.RPSearch.ToLower()))
                     {
                         if (this.SelectedSubContractorList != "")
                         {
-                            bool flag = false;
-                            foreach (string strB in strArray2)
+                            bool isChecked = false;
+                            foreach (string selectedId in selScls)
                             {
-                                if (strB != "")
+                                if (selectedId != "")
                                 {
-                                    flag = false;
-                                    if (!(strArray3[0] != strB))
+                                    isChecked = false;
+                                    if (!(parts[0] != selectedId))
                                     {
-                                        flag = true;
-                                        // num counts only the checked parties that are visible
-                                        // after the search filter, so the "selected" label can
-                                        // show fewer than are actually saved.
-                                        ++num;
+                                        isChecked = true;
+                                        // selectedCount counts only the checked parties that
+                                        // are visible after the search filter, so the "selected"
+                                        // label can show fewer than are actually saved.
+                                        ++selectedCount;
                                         break;
                                     }
                                 }
@@ -1800,9 +1800,9 @@ public class PhotoDetailViewModel : BaseViewModel
                             this.RPList.Add(new CheckboxListItem()
                             {
                                 Color = CheckboxColor.Green,
-                                Value = strArray3[0],
-                                Label = strArray3[1],
-                                IsChecked = flag
+                                Value = parts[0],
+                                Label = parts[1],
+                                IsChecked = isChecked
                             });
                         }
                         else
@@ -1810,15 +1810,15 @@ public class PhotoDetailViewModel : BaseViewModel
                             this.RPList.Add(new CheckboxListItem()
                             {
                                 Color = CheckboxColor.Green,
-                                Value = strArray3[0],
-                                Label = strArray3[1],
+                                Value = parts[0],
+                                Label = parts[1],
                                 IsChecked = false
                             });
                         }
                     }
                 }
             }
-            this.AddRPText = num.ToString() + " " + AppResources.BtnRPsSelected;
+            this.AddRPText = selectedCount.ToString() + " " + AppResources.BtnRPsSelected;
             if (defaultLoad)
             {
                 // On a default load the list is refreshed in the background without opening the RP
@@ -1856,29 +1856,29 @@ public class PhotoDetailViewModel : BaseViewModel
     {
       this.MainStackIsVisible = true;
       this.RPStackOneIsVisible = false;
-      string str1 = "";
-      int num = 0;
+      string scls = "";
+      int selectedCount = 0;
       foreach (string s in this.SelectedSubContractorList.Split(','))
       {
         if (s != "" && !this.RPList.Any(x => x.Value == s))
         {
-          str1 = str1 == "" ? s : str1 + "," + s;
-          ++num;
+          scls = scls == "" ? s : scls + "," + s;
+          ++selectedCount;
         }
       }
       foreach (CheckboxListItem rp in this.RPList)
       {
         if (rp.IsChecked)
         {
-          if (str1 == "")
-            str1 = rp.Value;
-          else if (!str1.Split(',').Contains(rp.Value))
-            str1 = str1 + "," + rp.Value;
-          ++num;
+          if (scls == "")
+            scls = rp.Value;
+          else if (!scls.Split(',').Contains(rp.Value))
+            scls = scls + "," + rp.Value;
+          ++selectedCount;
         }
       }
-      this.AddRPText = num.ToString() + " " + AppResources.BtnRPsSelected;
-      this.SelectedSubContractorList = str1;
+      this.AddRPText = selectedCount.ToString() + " " + AppResources.BtnRPsSelected;
+      this.SelectedSubContractorList = scls;
     }
 
     /// <summary>
@@ -1897,38 +1897,38 @@ public class PhotoDetailViewModel : BaseViewModel
     private async Task LoadNewRPs()
     {
         // With no search text the list is capped at 50 rows. With search text the cap is 1000.
-        int num1 = 1000;
-        var accountSettingsList = await App.Database.QueryAccountSettingsTable("SELECT * FROM accountSettings");
-        string str1 = "";
-        foreach (accountSettings accountSettings in accountSettingsList)
-            str1 = accountSettings.sci;
+        int maxRows = 1000;
+        var settings = await App.Database.QueryAccountSettingsTable("SELECT * FROM accountSettings");
+        string useSCInclude = "";
+        foreach (accountSettings setting in settings)
+            useSCInclude = setting.sci;
         if (this.AddNewRPSearch == "")
-            num1 = 50;
+            maxRows = 50;
         this.AddNewRPList.Clear();
         List<responsibleParties> respPartyList;
         // The account setting sci decides the filter. "N" shows every party except those excluded
         // for the customer. Any other value shows only the parties included for the customer.
-        if (str1 == "N")
+        if (useSCInclude == "N")
         {
-            string str2 = "SELECT i FROM responsiblePartiesCustomerExcludes WHERE c = " + this._Variables.CurrentCustomerId;
-            respPartyList = await App.Database.QueryRPTable("SELECT * FROM responsibleParties WHERE n LIKE ? AND i NOT IN (" + str2 + ") LIMIT ?", "%" + this.AddNewRPSearch + "%", num1.ToString());
+            string queryString = "SELECT i FROM responsiblePartiesCustomerExcludes WHERE c = " + this._Variables.CurrentCustomerId;
+            respPartyList = await App.Database.QueryRPTable("SELECT * FROM responsibleParties WHERE n LIKE ? AND i NOT IN (" + queryString + ") LIMIT ?", "%" + this.AddNewRPSearch + "%", maxRows.ToString());
         }
         else
         {
-            string str4 = "SELECT i FROM responsiblePartiesCustomerIncludes WHERE c = " + this._Variables.CurrentCustomerId;
-            respPartyList = await App.Database.QueryRPTable("SELECT * FROM responsibleParties WHERE n LIKE ? AND i IN (" + str4 + ") LIMIT ?", "%" + this.AddNewRPSearch + "%", num1.ToString());
+            string queryString = "SELECT i FROM responsiblePartiesCustomerIncludes WHERE c = " + this._Variables.CurrentCustomerId;
+            respPartyList = await App.Database.QueryRPTable("SELECT * FROM responsibleParties WHERE n LIKE ? AND i IN (" + queryString + ") LIMIT ?", "%" + this.AddNewRPSearch + "%", maxRows.ToString());
         }
-        foreach (responsibleParties responsibleParties in respPartyList)
+        foreach (responsibleParties rp in respPartyList)
         {
             // Parties already in the customer's list are left out. Both the "^"-prefixed form and
             // the bare form are checked, so the first entry is also caught.
-            if (this.AvailableSubContractorList.IndexOf("^" + responsibleParties.i + "~" + responsibleParties.n) < 0 && this.AvailableSubContractorList.IndexOf(responsibleParties.i + "~" + responsibleParties.n) < 0)
+            if (this.AvailableSubContractorList.IndexOf("^" + rp.i + "~" + rp.n) < 0 && this.AvailableSubContractorList.IndexOf(rp.i + "~" + rp.n) < 0)
             {
                 this.AddNewRPList.Add(new CheckboxListItem()
                 {
                     Color = CheckboxColor.Green,
-                    Value = responsibleParties.i,
-                    Label = responsibleParties.n,
+                    Value = rp.i,
+                    Label = rp.n,
                     IsChecked = false
                 });
             }
@@ -1938,52 +1938,52 @@ public class PhotoDetailViewModel : BaseViewModel
     /// <summary>Update the responsible parties/contractors available</summary>
     private async Task AddNewRPs()
     {
-        string str1 = "";
-        string str2 = "";
+        string scl = "";
+        string ids = "";
         // The search is cleared first so that RPList holds every party of the customer, and all
         // of them are kept in the rebuilt list.
         this.RPSearch = "";
         await this.ShowSelectedRPs(true);
         foreach (CheckboxListItem rp in this.RPList)
         {
-            if (str1 == "")
-                str1 = rp.Value + "~" + rp.Label;
+            if (scl == "")
+                scl = rp.Value + "~" + rp.Label;
             else
-                str1 = str1 + "^" + rp.Value + "~" + rp.Label;
-            if (str2 == "")
-                str2 = rp.Value;
+                scl = scl + "^" + rp.Value + "~" + rp.Label;
+            if (ids == "")
+                ids = rp.Value;
             else
-                str2 = str2 + "," + rp.Value;
+                ids = ids + "," + rp.Value;
         }
-        foreach (CheckboxListItem checkboxListItem in this.AddNewRPList)
+        foreach (CheckboxListItem rp in this.AddNewRPList)
         {
-            if (checkboxListItem.IsChecked)
+            if (rp.IsChecked)
             {
-                if (str1 == "")
-                    str1 = checkboxListItem.Value + "~" + checkboxListItem.Label;
+                if (scl == "")
+                    scl = rp.Value + "~" + rp.Label;
                 else
-                    str1 = str1 + "^" + checkboxListItem.Value + "~" + checkboxListItem.Label;
-                if (str2 == "")
-                    str2 = checkboxListItem.Value;
+                    scl = scl + "^" + rp.Value + "~" + rp.Label;
+                if (ids == "")
+                    ids = rp.Value;
                 else
-                    str2 = str2 + "," + checkboxListItem.Value;
+                    ids = ids + "," + rp.Value;
             }
         }
         if (this._Variables.JobStat == "online")
         {
-            await this.TryToUpdateRespParty(str2);
-            this._Variables.CurrentSubContractors = str1;
+            await this.TryToUpdateRespParty(ids);
+            this._Variables.CurrentSubContractors = scl;
         }
         else
         {
             ArrayList queries = new ArrayList();
-            queries.Add("UPDATE jobs SET scl = '" + str1.Replace("'", "''") + "' WHERE j = " + this._Variables.CurrentJobId);
+            queries.Add("UPDATE jobs SET scl = '" + scl.Replace("'", "''") + "' WHERE j = " + this._Variables.CurrentJobId);
             if (queries.Count > 0)
             {
                 await App.Database.ExecuteTrans(queries);
                 queries = new ArrayList();
             }
-            this._Variables.CurrentSubContractors = str1;
+            this._Variables.CurrentSubContractors = scl;
         }
         await this.ShowSelectedRPs(false);
     }
