@@ -25,18 +25,18 @@ public partial class LoginPage : ContentPage
             // scl holds entries separated by '^', each shaped "id~rest". Only the part before the
             // first '~' is sent. For example, "12~Acme^34~Bolt^" becomes "12,34". Empty entries
             // and entries without '~' are dropped.
-            string[] array = subContractorList.Split('^');
-            foreach (string val in array)
+            string[] entries = subContractorList.Split('^');
+            foreach (string entry in entries)
             {
-                if (val != "" && val.IndexOf("~") > -1)
+                if (entry != "" && entry.IndexOf("~") > -1)
                 {
                     if (subContractorListEncoded == "")
                     {
-                        subContractorListEncoded = val.Split('~')[0];
+                        subContractorListEncoded = entry.Split('~')[0];
                     }
                     else
                     {
-                        subContractorListEncoded = subContractorListEncoded + "," + val.Split('~')[0];
+                        subContractorListEncoded = subContractorListEncoded + "," + entry.Split('~')[0];
                     }
                 }
             }
@@ -90,50 +90,50 @@ public partial class LoginPage : ContentPage
         List<jobcat> jobCatList = await App.Database.QueryJobCatTable("SELECT mj, c, n, r, i, jc, m, j, t FROM jobcat WHERE mj = ? ORDER BY t", SelectedJobToSync.Value);
         if (jobCatList.Count > 0)
         {
-            foreach (jobcat val in jobCatList)
+            foreach (jobcat jobCat in jobCatList)
             {
-                string catId = val.c.ToString();
-                string catComments = val.m;
+                string catId = jobCat.c.ToString();
+                string catComments = jobCat.m;
                 List<jobsubcat> jobSubCatList = await App.Database.QueryJobSubCatTable("SELECT jobsubcat.mj, jobsubcat.s, jobsubcat.c, subcat.n, jobsubcat.i, jobsubcat.pi, jobsubcat.yb, jobsubcat.nb, jobsubcat.p, jobsubcat.f, jobsubcat.op, jobsubcat.of, jobsubcat.m, jobsubcat.t, jobsubcat.u, jobsubcat.jc, jobsubcat.ic, jobsubcat.iv, jobsubcat.ip, jobsubcat.scl, jobsubcat.udfOne, jobsubcat.udfTwo, jobsubcat.ii, jobsubcat.im FROM jobsubcat LEFT OUTER JOIN subcat ON jobsubcat.s = subcat.s WHERE jobsubcat.mj = ? and jobsubcat.c = ? ORDER BY jobsubcat.t, jobsubcat.ii", SelectedJobToSync.Value, catId);
 
                 List<subCatSync> subCatList = new List<subCatSync>();
-                foreach (jobsubcat val2 in jobSubCatList)
+                foreach (jobsubcat jobSubCat in jobSubCatList)
                 {
                     // Null yes/no values are sent as empty strings rather than JSON nulls.
                     string y = "", n = "";
-                    if (val2.yb != null)
+                    if (jobSubCat.yb != null)
                     {
-                        y = val2.yb;
+                        y = jobSubCat.yb;
                     }
 
-                    if (val2.nb != null)
+                    if (jobSubCat.nb != null)
                     {
-                        n = val2.nb;
+                        n = jobSubCat.nb;
                     }
                     subCatSync subCat = new subCatSync();
-                    subCat.pi = val2.pi;
+                    subCat.pi = jobSubCat.pi;
                     subCat.yb = y;
                     subCat.nb = n;
-                    subCat.s = val2.s.ToString();
-                    subCat.pc = val2.p.ToString();
-                    subCat.fc = val2.f.ToString();
-                    subCat.opc = val2.op.ToString();
-                    subCat.ofc = val2.of.ToString();
-                    subCat.c = val2.c.ToString();
-                    subCat.jc = val2.jc.ToString();
+                    subCat.s = jobSubCat.s.ToString();
+                    subCat.pc = jobSubCat.p.ToString();
+                    subCat.fc = jobSubCat.f.ToString();
+                    subCat.opc = jobSubCat.op.ToString();
+                    subCat.ofc = jobSubCat.of.ToString();
+                    subCat.c = jobSubCat.c.ToString();
+                    subCat.jc = jobSubCat.jc.ToString();
                     // Every sub-category in a category carries that category's comment text.
                     subCat.cm = catComments;
-                    subCat.ic = val2.ic;
-                    subCat.iv = val2.iv;
-                    subCat.ip = val2.ip.ToString();
-                    subCat.scl = val2.scl;
-                    subCat.udfOne = val2.udfOne;
-                    subCat.udfTwo = val2.udfTwo;
-                    subCat.ii = val2.ii.ToString();
+                    subCat.ic = jobSubCat.ic;
+                    subCat.iv = jobSubCat.iv;
+                    subCat.ip = jobSubCat.ip.ToString();
+                    subCat.scl = jobSubCat.scl;
+                    subCat.udfOne = jobSubCat.udfOne;
+                    subCat.udfTwo = jobSubCat.udfTwo;
+                    subCat.ii = jobSubCat.ii.ToString();
                     // The platform name and app version are joined with '*', for example
                     // "Android*" followed by Variables.AppVer.
                     subCat.pf = DeviceInfo.Current.Platform.ToString() + "*" + Variables.AppVer;
-                    subCat.im = val2.im.ToString();
+                    subCat.im = jobSubCat.im.ToString();
                     // A local id (zero or negative) takes newJobId here when the server issued a
                     // positive id. Otherwise the row's own mj is kept.
                     if (int.Parse(SelectedJobToSync.Value) <= 0 && int.Parse(newJobId) > 0)
@@ -142,7 +142,7 @@ public partial class LoginPage : ContentPage
                     }
                     else
                     {
-                        subCat.j = val2.mj.ToString();
+                        subCat.j = jobSubCat.mj.ToString();
                     }
                     subCatList.Add(subCat);
                 }
@@ -199,16 +199,16 @@ public partial class LoginPage : ContentPage
         UpdateJobComments jobComments = new UpdateJobComments();
         // Only the last comment row is kept. With no rows, a default UpdateJobComments with unset
         // fields is still posted as a one-item list.
-        foreach (jobcomments val in jobCommentList)
+        foreach (jobcomments comment in jobCommentList)
         {
-            jobComments.c = val.cc;
-            jobComments.dm = val.dm;
-            jobComments.pm = val.pm;
-            jobComments.cm = val.cm;
-            jobComments.ne = val.ne.ToString();
-            jobComments.nc = val.nc.ToString();
-            jobComments.m = val.mo;
-            jobComments.mm = val.mt;
+            jobComments.c = comment.cc;
+            jobComments.dm = comment.dm;
+            jobComments.pm = comment.pm;
+            jobComments.cm = comment.cm;
+            jobComments.ne = comment.ne.ToString();
+            jobComments.nc = comment.nc.ToString();
+            jobComments.m = comment.mo;
+            jobComments.mm = comment.mt;
         }
 
         SyncInspectionStatusOneLbl = AppResources.LblSavingJobComments;
@@ -250,10 +250,10 @@ public partial class LoginPage : ContentPage
         // not sent again.
         List<jobpics> jobPics = await App.Database.QueryJobPicsTable("SELECT r, j, u, d, p, n, f, s, del, ii, f FROM jobpics WHERE j = ? AND f = 'Y'", SelectedJobToSync.Value);
         _SyncLog = _SyncLog + "<br/>Job Pics: " + JsonConvert.SerializeObject(jobPics);
-        foreach (jobpics val in jobPics)
+        foreach (jobpics jobPic in jobPics)
         {
             SyncInspectionStatusOneLbl = AppResources.LblSavingJobPictures;
-            string pictureUri = val.n;
+            string pictureUri = jobPic.n;
             // Stored paths can go stale when the app folder moves. The file name after the last
             // '/' is reattached to the current folder, so "/old/dir/a.jpg" becomes GetFolderPath()
             // + "/a.jpg". A path with no '/' makes Substring throw.
@@ -277,15 +277,15 @@ public partial class LoginPage : ContentPage
                     jobId = newJobId;
                 }
 
-                _SyncLog = _SyncLog + "<br/>Update Job Pic: " + val.r.ToString();
+                _SyncLog = _SyncLog + "<br/>Update Job Pic: " + jobPic.r.ToString();
                 string picId = "0";
                 // A picture not yet on the server (r <= 0) is posted with id "0".
-                if (val.r > 0)
+                if (jobPic.r > 0)
                 {
-                    picId = val.r.ToString();
+                    picId = jobPic.r.ToString();
                 }
 
-                await _RestService.UpdatePhotoAsync(jobId, val.s.ToString(), picId, val.d, fileAsByte, val.ii.ToString());
+                await _RestService.UpdatePhotoAsync(jobId, jobPic.s.ToString(), picId, jobPic.d, fileAsByte, jobPic.ii.ToString());
             }
         }
         await LoadJobSignaturesToSync(newJobId);
