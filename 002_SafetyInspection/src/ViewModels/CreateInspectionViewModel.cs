@@ -1912,7 +1912,7 @@ namespace SafetyInspection.ViewModels
 			else 
 			{
 				ArrayList queries = new ArrayList();
-				int sortcnt = 0;
+				int newJobId = 0;
 				int repeatJobId = 0;
 				int jobBankJobId = 0;
 				int includeCCs = 0;
@@ -1938,17 +1938,17 @@ namespace SafetyInspection.ViewModels
 				{
 					foreach(jobs job in getCnt)
 					{
-						sortcnt = job.j;
+						newJobId = job.j;
 					}
 				}
 
 				//We must delete the pics if this is a saved inspection and it's being opened.
-				if (sortcnt >= 0) {
+				if (newJobId >= 0) {
 					queries.Add("DELETE FROM jobpics WHERE jobpics.u = " + _Variables.Userid + " and jobpics.j = " + _Variables.CurrentJobId.ToString());
-					sortcnt = -1;
+					newJobId = -1;
 				}
 
-				queries.Add("INSERT INTO jobs(j, n, cn, ci, d, dv, l, t, c, s, p, g, m, r, i, u, o, pe, oj, dd, scl, sinp, siURL, sid, includeCCs, dueDate, sinpt, siURLt, sidt, pgp, jbjid) VALUES(" + sortcnt.ToString() + ",'" + InspectionName.Replace("'", "''") + "', '" + SelectedCompany.Text.Replace("'", "''") + "', " + SelectedCompany.Value + ", '" + DescOfWork.Replace("'", "''") + "', '" + Division.Replace("'", "''") + "', '" + Location.Replace("'", "''") + "', " + "'" + SelectedInspectionType.Value.Replace("'", "''") + "','" + Contact.Replace("'", "''") + "', 'A', '" + PositionTitle.Replace("'", "''") + "', " + "'" + Contractor.Replace("'", "''") + "', 0, '" + SelectedChecklist.Value.Replace("'", "''") + "', " + SelectedInputMode.Value + ", 'Y'," + sortcnt.ToString() + ",'" + usingSubContractors + "'," + repeatJobId.ToString() + ", '" + Date.ToString("MM-dd-yyyy") + "', '" + SelectedSubContractorList.Replace("'", "''") + "', '', '', '', " + includeCCs.ToString() + ", '" + Date.ToString("MM-dd-yyyy") + "', '', '', '', '" + PlanGridProject.Replace("'", "''") + "', " + jobBankJobId.ToString() + ")");
+				queries.Add("INSERT INTO jobs(j, n, cn, ci, d, dv, l, t, c, s, p, g, m, r, i, u, o, pe, oj, dd, scl, sinp, siURL, sid, includeCCs, dueDate, sinpt, siURLt, sidt, pgp, jbjid) VALUES(" + newJobId.ToString() + ",'" + InspectionName.Replace("'", "''") + "', '" + SelectedCompany.Text.Replace("'", "''") + "', " + SelectedCompany.Value + ", '" + DescOfWork.Replace("'", "''") + "', '" + Division.Replace("'", "''") + "', '" + Location.Replace("'", "''") + "', " + "'" + SelectedInspectionType.Value.Replace("'", "''") + "','" + Contact.Replace("'", "''") + "', 'A', '" + PositionTitle.Replace("'", "''") + "', " + "'" + Contractor.Replace("'", "''") + "', 0, '" + SelectedChecklist.Value.Replace("'", "''") + "', " + SelectedInputMode.Value + ", 'Y'," + newJobId.ToString() + ",'" + usingSubContractors + "'," + repeatJobId.ToString() + ", '" + Date.ToString("MM-dd-yyyy") + "', '" + SelectedSubContractorList.Replace("'", "''") + "', '', '', '', " + includeCCs.ToString() + ", '" + Date.ToString("MM-dd-yyyy") + "', '', '', '', '" + PlanGridProject.Replace("'", "''") + "', " + jobBankJobId.ToString() + ")");
 				
 				
 				if (repeatJobId > 0)
@@ -1957,14 +1957,14 @@ namespace SafetyInspection.ViewModels
 
                     foreach (jobcat jc in jobCats)
 					{
-						queries.Add("INSERT INTO jobcat (mj, c, n, r, j, jc, m, i, t) VALUES(" + sortcnt.ToString() + ", " + jc.c + ", '" + jc.n.Replace("'", "''") + "', '" + jc.r.Replace("'", "''") + "', -1," + jc.jc + ", '', 'NA', " + jc.t + ")");
+						queries.Add("INSERT INTO jobcat (mj, c, n, r, j, jc, m, i, t) VALUES(" + newJobId.ToString() + ", " + jc.c + ", '" + jc.n.Replace("'", "''") + "', '" + jc.r.Replace("'", "''") + "', -1," + jc.jc + ", '', 'NA', " + jc.t + ")");
 
                         List<subcat> subCats = await App.Database.QuerySubCatTable("SELECT  s, c, n, i, i, j, jc, yb, nb, p, f, p, f FROM subcat WHERE c = ? ORDER BY c,st", jc.c.ToString());
 
                         int sortcnt2 = 1;
 						foreach(subcat sc in subCats)
 						{
-							queries.Add("INSERT INTO jobsubcat(mj, s, c, n, i, pi, j, jc, yb, nb, p, f, op, of, m, t, u, ic, iv, ip, scl, udfOne, udfTwo, ii, im) VALUES(" + sortcnt.ToString() + ", " + sc.s + ", " + jc.c + ", '" + sc.n.Replace("'", "''") + "', 'N', '', -1, -1, 'off', 'off', 0, 0, 0, 0, " + SelectedInputMode.Value + ", " + sortcnt2.ToString() + ", 'N', '', '', 0, '', '', '', 0, 0)");
+							queries.Add("INSERT INTO jobsubcat(mj, s, c, n, i, pi, j, jc, yb, nb, p, f, op, of, m, t, u, ic, iv, ip, scl, udfOne, udfTwo, ii, im) VALUES(" + newJobId.ToString() + ", " + sc.s + ", " + jc.c + ", '" + sc.n.Replace("'", "''") + "', 'N', '', -1, -1, 'off', 'off', 0, 0, 0, 0, " + SelectedInputMode.Value + ", " + sortcnt2.ToString() + ", 'N', '', '', 0, '', '', '', 0, 0)");
 						
 						sortcnt2 += 1;
 						}
@@ -1977,7 +1977,7 @@ namespace SafetyInspection.ViewModels
                     int sortcnt2 = 1;
                     foreach (cat ct in cats) 
                     {
-                        queries.Add("INSERT INTO jobcat(mj, c, n, r, j, jc, m, i, t) VALUES(" + sortcnt.ToString() + ", " + ct.c + ", '" + ct.n.Replace("'", "''") + "', '" + ct.r.Replace("'", "''") + "', -1,-1, '', '" + ct.i + "', " + sortcnt2.ToString() + ")");
+                        queries.Add("INSERT INTO jobcat(mj, c, n, r, j, jc, m, i, t) VALUES(" + newJobId.ToString() + ", " + ct.c + ", '" + ct.n.Replace("'", "''") + "', '" + ct.r.Replace("'", "''") + "', -1,-1, '', '" + ct.i + "', " + sortcnt2.ToString() + ")");
 
                         sortcnt2 += 1;
 
@@ -1986,7 +1986,7 @@ namespace SafetyInspection.ViewModels
                         int sortcnt3 = 1;
                             foreach (subcat sc in subCats) 
                             {
-                            queries.Add("INSERT INTO jobsubcat(mj, s, c, n, i, pi, j, jc, yb, nb, p, f, op, of, m, t, u, ic, iv, ip, scl, udfOne, udfTwo, ii, im) VALUES(" + sortcnt.ToString() + ", " + sc.s + ", " + ct.c + ", '" + sc.n.Replace("'", "''") + "', 'N', '', -1, -1, 'off', 'off', 0, 0, 0, 0, " + SelectedInputMode.Value + ", " + sortcnt3.ToString() + ", 'N', '', '', 0, '', '', '', 0, 0)");
+                            queries.Add("INSERT INTO jobsubcat(mj, s, c, n, i, pi, j, jc, yb, nb, p, f, op, of, m, t, u, ic, iv, ip, scl, udfOne, udfTwo, ii, im) VALUES(" + newJobId.ToString() + ", " + sc.s + ", " + ct.c + ", '" + sc.n.Replace("'", "''") + "', 'N', '', -1, -1, 'off', 'off', 0, 0, 0, 0, " + SelectedInputMode.Value + ", " + sortcnt3.ToString() + ", 'N', '', '', 0, '', '', '', 0, 0)");
 
                             sortcnt3 += 1;
                             }
@@ -1996,9 +1996,9 @@ namespace SafetyInspection.ViewModels
 				string jobUDDDOne = (SelectedUDDDOne != null) ? SelectedUDDDOne.Value.Replace("'", "''") : "";
 				string jobUDDDTwo = (SelectedUDDDTwo != null) ? SelectedUDDDTwo.Value.Replace("'", "''") : "";
 				
-				if (sortcnt != 0) 
+				if (newJobId != 0) 
 				{
-					queries.Add("INSERT INTO jobcomments(j, cc, pm, dm, cm, mo, mt) VALUES(" + sortcnt.ToString() + ",'','" +  UDFOne.Replace("'", "''") + "','" +  UDFTwo.Replace("'", "''") + "','" + UDFThree.Replace("'", "''") + "','"+ jobUDDDOne.Replace("'", "''") + "','" + jobUDDDTwo.Replace("'", "''") + "')");
+					queries.Add("INSERT INTO jobcomments(j, cc, pm, dm, cm, mo, mt) VALUES(" + newJobId.ToString() + ",'','" +  UDFOne.Replace("'", "''") + "','" +  UDFTwo.Replace("'", "''") + "','" + UDFThree.Replace("'", "''") + "','"+ jobUDDDOne.Replace("'", "''") + "','" + jobUDDDTwo.Replace("'", "''") + "')");
 				}
 
 				if (queries.Count > 0) 
@@ -2007,7 +2007,7 @@ namespace SafetyInspection.ViewModels
 					queries = new ArrayList();
 				}
 				
-				_Variables.CurrentJobId = "-999~" + sortcnt.ToString();
+				_Variables.CurrentJobId = "-999~" + newJobId.ToString();
 				await Microsoft.Maui.Controls.Application.Current.MainPage.Navigation.PopModalAsync();
 				
 			}
