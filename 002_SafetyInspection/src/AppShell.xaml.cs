@@ -136,7 +136,7 @@ public partial class AppShell : Shell
             ((Application.Current.MainPage as AppShell).CurrentPage as BottomTabsPage)?.SwitchToTab1();
             // This second navigation to home only happens for the first app when the new-account
             // creation flow reports true.
-            if (_Variables.SelectedApp == 0 && await _RestService.IsNewInspectionsAccountCreationFlow())
+            if (_Variables.SelectedApp == (int)ObdaRix.Models.Apps.Single && await _RestService.IsNewInspectionsAccountCreationFlow())
             {
                 await GoToAsync("///home");
             }

@@ -376,7 +376,7 @@ namespace SafetyInspection.ViewModels
                 await LoadUserSettings();
                 await LoadCustomerList();
 
-                if (_Variables.SelectedApp != 1)
+                if (_Variables.SelectedApp != (int)ObdaRix.Models.Apps.EHS)
                 {
                     if (_Variables.JobStat == "online")
                     {

@@ -13,6 +13,7 @@ using SafetyInspection.Services.Routing;
 using Newtonsoft.Json;
 using Quararel.Maui.Models;
 using Quararel.Maui.Models.Enums;
+using ObdaRix.Models;
 using ObdaRix.Resources;
 using Splat;
 
@@ -518,7 +519,7 @@ public class EditInspectionViewModel : BaseViewModel
             await LoadAccountSettings();
             await LoadCustomerList();
 
-            if (_Variables.CurrentPlanName != "" && _Variables.SelectedApp == 1)
+            if (_Variables.CurrentPlanName != "" && _Variables.SelectedApp == (int)Apps.EHS)
             {
                 IsSitePlan = true;
             }
@@ -536,7 +537,7 @@ public class EditInspectionViewModel : BaseViewModel
                 IsFullUser = false;
             }
 
-            if (_Variables.SelectedApp != 1)
+            if (_Variables.SelectedApp != (int)Apps.EHS)
             {
                 if (_Variables.JobStat == "online")
                 {

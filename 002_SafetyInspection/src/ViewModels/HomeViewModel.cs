@@ -208,7 +208,7 @@ public partial class HomeViewModel : BaseViewModel
 
                     if(result)
                     {
-                        if(_Variables.SelectedApp == 0)
+                        if(_Variables.SelectedApp == (int)Apps.Single)
                         {
                             await OpenContentPopup();
                         }
@@ -449,7 +449,7 @@ public partial class HomeViewModel : BaseViewModel
                 var jobs = await TryToGetJobs();
                 if (jobs?.Count > 0)
                 {
-                    if (_Variables.SelectedApp != 1) //not site plan
+                    if (_Variables.SelectedApp != (int)Apps.EHS) //not site plan
                     { //we do not want site plans in 
                         jobs = jobs.Where(x => string.IsNullOrEmpty(x.planName)).ToList();
                     }
@@ -461,7 +461,7 @@ public partial class HomeViewModel : BaseViewModel
                     if ((OnlyShowIsChecked && job.StatusImage == "white.png" | job.StatusImage == "yellow.png"
                                 || job.StatusImage == "yellowgreen.png") || !OnlyShowIsChecked)
                     {
-                        if (job.planName != "" && _Variables.SelectedApp == 1) //site plan
+                        if (job.planName != "" && _Variables.SelectedApp == (int)Apps.EHS) //site plan
                         {
                             job.planNameValMsg = "Site Plan Requirement";
                             IsSitePlan = true;

@@ -747,7 +747,7 @@ namespace SafetyInspection.ViewModels
                                 await _NavigationService.NavigateTo("///newLogin");
                             }
                         }
-                        else if (_Variables.SelectedApp == 0 && _Variables.Auth == 0)
+                        else if (_Variables.SelectedApp == (int)ObdaRix.Models.Apps.Single && _Variables.Auth == 0)
                         {
                             if (await _RestService.IsNewInspectionsAccountCreationFlow())
                             {

@@ -208,9 +208,9 @@ class RegistrationViewModel : BaseViewModel
         protected override Task OnPageAppearing()
         {
             IsBusy = true;
-            // The header image is set only when SelectedApp is not 1; otherwise HeaderImg keeps
-            // whatever value it had.
-            if (_Variables.SelectedApp != 1)
+            // The header image is set only when SelectedApp is not Apps.EHS; otherwise HeaderImg
+            // keeps whatever value it had.
+            if (_Variables.SelectedApp != (int)Apps.EHS)
             {
                 if (_Variables.JobStat == "online")
                 {

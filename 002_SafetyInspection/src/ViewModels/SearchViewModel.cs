@@ -51,7 +51,7 @@ namespace SafetyInspection.ViewModels
         }
         protected override async Task OnPageAppearing()
         {
-            if (_Variables.SelectedApp != 1)
+            if (_Variables.SelectedApp != (int)ObdaRix.Models.Apps.EHS)
             {
                 if (_Variables.JobStat == "online")
                 {

@@ -300,9 +300,9 @@ namespace SafetyInspection.ViewModels
             IsShowSigTwoClose = true;
             IsSignTwoPostBack = true;
 
-            // The header image is only set when SelectedApp is not 1; otherwise it keeps whatever
-            // value it already had. The red logo marks a job that is not online.
-            if (_Variables.SelectedApp != 1)
+            // The header image is only set when SelectedApp is not Apps.EHS; otherwise it keeps
+            // whatever value it already had. The red logo marks a job that is not online.
+            if (_Variables.SelectedApp != (int)ObdaRix.Models.Apps.EHS)
             {
                 if (_Variables.JobStat == "online")
                 {

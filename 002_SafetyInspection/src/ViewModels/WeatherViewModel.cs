@@ -189,9 +189,9 @@ namespace SafetyInspection.ViewModels
                 bool HasServerNetwork = await _Variables.HasNetwork(true);
                 if (HasServerNetwork == true)
                 {
-                    // The header image is set only when SelectedApp is not 1; otherwise it keeps
-                    // its earlier value.
-                    if (_Variables.SelectedApp != 1)
+                    // The header image is set only when SelectedApp is not Apps.EHS; otherwise it
+                    // keeps its earlier value.
+                    if (_Variables.SelectedApp != (int)ObdaRix.Models.Apps.EHS)
                     {
                         if (_Variables.JobStat == "online")
                         {

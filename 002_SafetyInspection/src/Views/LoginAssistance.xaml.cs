@@ -79,9 +79,9 @@ namespace SafetyInspection.Views
 
         async void OnDismissButtonClicked(System.Object sender, System.EventArgs args)
         {
-            // With SelectedApp at 0 the screen returns to the previous page; otherwise it routes
-            // to the login page it was opened for.
-            if (vari.SelectedApp == 0)
+            // With SelectedApp at Apps.Single the screen returns to the previous page; otherwise it
+            // routes to the login page it was opened for.
+            if (vari.SelectedApp == (int)ObdaRix.Models.Apps.Single)
             {
                 await _Routing.GoBack();
             }

@@ -10,6 +10,7 @@ using SafetyInspection.Models;
 using SafetyInspection.Models.ApiArchive;
 using SafetyInspection.Services;
 using SafetyInspection.Services.Dialogs;
+using ObdaRix.Models;
 using Sentry;
 using Quararel.Maui.Controls;
 using Quararel.Maui.Logging;
@@ -267,25 +268,25 @@ public partial class LoginPage : ContentPage
                 PasswordEntry.Text = "";
                 AutoCropPhotosStack.IsVisible = false;
                 LoginStackLayout.IsVisible = true;
-                // Reset password is offered only for app 2, and create account for every other
-                // app, so exactly one of the two labels shows after logout.
-                ResetPasswordLabel.IsVisible = _Variables.SelectedApp == 2;
+                // Reset password is offered only for Apps.Unified, and create account for every
+                // other app, so exactly one of the two labels shows after logout.
+                ResetPasswordLabel.IsVisible = _Variables.SelectedApp == (int)Apps.Unified;
                 LoginAssistanceLabel.IsVisible = true;
-                CreateAccountLabel.IsVisible = !(_Variables.SelectedApp == 2);
+                CreateAccountLabel.IsVisible = !(_Variables.SelectedApp == (int)Apps.Unified);
                 // The alert is not awaited, so the language reset and the landing-page navigation
                 // below run while it is still open.
                 _DialogService.DisplayAlert(ObdaRix.Resources.AppResources.NotificationAlertTitle, ObdaRix.Resources.AppResources.LogoutSuccessMsg, ObdaRix.Resources.AppResources.BtnOkay);
 
-                // The language list is filled only for PreQuest (OnAppearing), so app 0 finds it
-                // empty here; Single throws if the list holds no item, or more than one, whose
+                // The language list is filled only for PreQuest (OnAppearing), so Apps.Single finds
+                // it empty here; Single throws if the list holds no item, or more than one, whose
                 // Value equals the current culture's two-letter code.
-                if (_Variables.SelectedApp == 0 && Languages.Count > 0)
+                if (_Variables.SelectedApp == (int)Apps.Single && Languages.Count > 0)
                 {
                     SelectedLanguage = Languages.Single(p => p.Value == System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName);
                 }
 
-                // The account-creation check is only made for app 0.
-                if (_Variables.SelectedApp == 0 &&
+                // The account-creation check is only made for Apps.Single.
+                if (_Variables.SelectedApp == (int)Apps.Single &&
                     await _RestService.IsNewInspectionsAccountCreationFlow()
                 )
                 {
