@@ -33,21 +33,21 @@ public partial class App : Application
         {
             if (_Database == null)
             {
-                var services = Locator.Current.GetService<IVariables>();
+                var variables = Locator.Current.GetService<IVariables>();
 
                 if (DeviceInfo.Platform.ToString() == "iOS")
                 {
-                    if (File.Exists(Path.Combine(services.GetDatabasePath(), services.GetDatabaseFileName())))
+                    if (File.Exists(Path.Combine(variables.GetDatabasePath(), variables.GetDatabaseFileName())))
                     {
-                        _Database = new Database(Path.Combine(services.GetDatabasePath(), services.GetDatabaseFileName()));
+                        _Database = new Database(Path.Combine(variables.GetDatabasePath(), variables.GetDatabaseFileName()));
                     }
                     else
                     {
                         // The folder is created before the Database is constructed so that opening
                         // the file has a directory to go into; CreateDirectory does nothing if it
                         // already exists.
-                        Directory.CreateDirectory(services.GetDatabasePath());
-                        _Database = new Database(Path.Combine(services.GetDatabasePath(), services.GetDatabaseFileName()));
+                        Directory.CreateDirectory(variables.GetDatabasePath());
+                        _Database = new Database(Path.Combine(variables.GetDatabasePath(), variables.GetDatabaseFileName()));
                     }
                 }
                 else
@@ -55,14 +55,14 @@ public partial class App : Application
                     // Off iOS the path and file name are joined by plain concatenation, not
                     // Path.Combine, so GetDatabasePath() must already end with a directory
                     // separator for the file to land inside that folder.
-                    if (File.Exists(services.GetDatabasePath() + services.GetDatabaseFileName()))
+                    if (File.Exists(variables.GetDatabasePath() + variables.GetDatabaseFileName()))
                     {
-                        _Database = new Database(services.GetDatabasePath() + services.GetDatabaseFileName());
+                        _Database = new Database(variables.GetDatabasePath() + variables.GetDatabaseFileName());
                     }
                     else
                     {
-                        Directory.CreateDirectory(services.GetDatabasePath());
-                        _Database = new Database(services.GetDatabasePath() + services.GetDatabaseFileName());
+                        Directory.CreateDirectory(variables.GetDatabasePath());
+                        _Database = new Database(variables.GetDatabasePath() + variables.GetDatabaseFileName());
                     }
                 }
             }

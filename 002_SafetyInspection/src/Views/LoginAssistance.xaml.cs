@@ -24,7 +24,7 @@ namespace SafetyInspection.Views
         /// Resolved at field initialization, before the constructor body runs, so SetElementSize
         /// can use it right after InitializeComponent.
         /// </summary>
-        IVariables vari = Splat.Locator.Current.GetService<IVariables>();
+        IVariables _Variables = Splat.Locator.Current.GetService<IVariables>();
 
         public Command CancelCommand { get; set; }
 
@@ -81,7 +81,7 @@ namespace SafetyInspection.Views
         {
             // With SelectedApp at Apps.Single the screen returns to the previous page; otherwise it
             // routes to the login page it was opened for.
-            if (vari.SelectedApp == (int)ObdaRix.Models.Apps.Single)
+            if (_Variables.SelectedApp == (int)ObdaRix.Models.Apps.Single)
             {
                 await _Routing.GoBack();
             }
@@ -109,11 +109,11 @@ namespace SafetyInspection.Views
             else
             {
                 RestService rest = new RestService(null, null);
-                Dictionary<string, string> CastParams = new Dictionary<string, string>();
-                CastParams["email"] = EmailEntry.Text;
+                Dictionary<string, string> parameters = new Dictionary<string, string>();
+                parameters["email"] = EmailEntry.Text;
                 // The service returns a JSON-encoded string, so the body is deserialized to a
                 // string rather than used raw.
-                var response = JsonConvert.DeserializeObject<string>(await rest.PostWebServiceAsync(vari.GetServerDomain() + "/loginserv.asmx/LoginHelp", CastParams));
+                var response = JsonConvert.DeserializeObject<string>(await rest.PostWebServiceAsync(_Variables.GetServerDomain() + "/loginserv.asmx/LoginHelp", parameters));
 
                 // Every "/g" is removed from the server reply before it is compared with the known
                 // results.
@@ -168,9 +168,9 @@ namespace SafetyInspection.Views
         {
             // Only non-English layouts get fixed button sizes: 550 wide on tablets, 320 by 60 on
             // phones.
-            if(!vari.IsEnglish())
+            if(!_Variables.IsEnglish())
             {
-                if(vari.IsTablet())
+                if(_Variables.IsTablet())
                 {
                     BtnEmailCredentials.WidthRequest = 550;
                     BtnEmailSupport.WidthRequest = 550;
