@@ -435,7 +435,7 @@ public partial class InspectPage : ContentPage, IHasListView
         var extension = new TranslateExtension { Text = key };
         // No service provider is passed, so the extension must produce its binding from the key
         // alone.
-        return ((IMarkupExtension<BindingBase>)extension).ProvideValue(null);
+        return extension.ProvideValue(null);
     }
 
     /// <summary>

@@ -262,7 +262,7 @@ public partial class InspectSubCatPage : ContentPage
 	{
 		// ProvideValue is called with no service provider, so the translated binding must not
 		// depend on one.
-		return ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = key }).ProvideValue(null);
+		return new TranslateExtension { Text = key }.ProvideValue(null);
 	}
 
 	/// <summary>
