@@ -8,7 +8,7 @@ namespace SafetyInspection.Views
 {
     public partial class PhotoDetailPage : ContentPage
     {
-        private sealed partial class ji
+        private sealed partial class ChecklistRowTemplate
         {
             /// <summary>
             /// Builds one checklist row as a two-row grid: row 0 holds the controls, row 1 the

@@ -16,7 +16,7 @@ public partial class PhotoDetailPage : ContentPage
 		_Variables = Splat.Locator.Current.GetService<IVariables>();
 		InitializeComponent();
 		// The row template builds the row's grid; a ListView row is a cell holding it.
-		ChecklistView.ItemTemplate = new DataTemplate(() => new ViewCell { View = (View)new ji().LoadDataTemplate() });
+		ChecklistView.ItemTemplate = new DataTemplate(() => new ViewCell { View = (View)new ChecklistRowTemplate().LoadDataTemplate() });
         SetElementSize();
     }
 
