@@ -23,7 +23,7 @@ static class Programs
     public static string Path(string project, string dll) => System.IO.Path.Combine(Root, project, "bin", Configuration, "net10.0", dll);
 
     /// <summary>One of the app's texts (AppResources), as its resources word it now.</summary>
-    public static string AppText(string key) => XDocument.Load(System.IO.Path.Combine(Root, "002_SafetyInspection/src/ObdaRix/Resources/AppResources.resx"))
+    public static string AppText(string key) => XDocument.Load(System.IO.Path.Combine(Root, "SafetyInspection/src/ObdaRix/Resources/AppResources.resx"))
         .Root!.Elements("data").Single(d => (string)d.Attribute("name") == key).Element("value")!.Value;
 
     public static Process Start(string dll, string arguments)
