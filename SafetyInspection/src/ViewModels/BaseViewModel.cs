@@ -1,6 +1,8 @@
 using System.ComponentModel;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
+using Quararel.Maui.Models;
 using SafetyInspection.Services.Routing;
 
 namespace SafetyInspection.ViewModels
@@ -37,6 +39,41 @@ namespace SafetyInspection.ViewModels
 
         /// <summary>Default back action: leave the page.</summary>
         protected virtual Task OnBackButton(object source) => Routing.GoBack();
+
+        /// <summary>
+        /// A job's due date as the app stores it and the server sends it, month-day-year, read as
+        /// such whatever the device's culture; any other form is parsed in the device's culture.
+        /// </summary>
+        protected static DateTime ParseDueDate(string value) =>
+            DateTime.TryParseExact(value, "MM-dd-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dueDate) ? dueDate : DateTime.Parse(value);
+
+        /// <summary>
+        /// The ids of a comma-separated party selection that the shown list doesn't hold, because
+        /// the search hides them; accepting the picker keeps them.
+        /// </summary>
+        protected static List<string> HiddenSelectedParties(string selectedIds, IEnumerable<CheckboxListItem> shown) =>
+            selectedIds.Split(',').Where(s => s != "" && !shown.Any(x => x.Value == s)).ToList();
+
+        private Task _PhotoSaveTask = Task.CompletedTask;
+
+        /// <summary>Keeps a photo save among the pending ones, and returns it.</summary>
+        protected Task TrackPhotoSave(Task save)
+        {
+            _PhotoSaveTask = Task.WhenAll(_PhotoSaveTask, save);
+            return save;
+        }
+
+        /// <summary>
+        /// Waits until every pending photo save has finished, failed ones included, also those
+        /// started while waiting.
+        /// </summary>
+        protected async Task PhotoSavesFinished()
+        {
+            while (!_PhotoSaveTask.IsCompleted)
+            {
+                await Task.WhenAny(_PhotoSaveTask);
+            }
+        }
 
         protected bool SetProperty<T>(ref T backingStore, T value, [CallerMemberName] string propertyName = "", Action onChanged = null)
         {

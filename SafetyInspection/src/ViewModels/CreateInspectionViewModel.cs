@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
@@ -730,7 +729,7 @@ namespace SafetyInspection.ViewModels
 						if (job.pe == "N") {
 							item = new DropDownListItem();
 							item.Value = job.j + "=" + job.scl;
-							item.Text = (DateTime.TryParseExact(job.d, "MM-dd-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dueDate) ? dueDate : DateTime.Parse(job.d)).ToString("MMM dd") + " - " + job.n;
+							item.Text = ParseDueDate(job.d).ToString("MMM dd") + " - " + job.n;
 							item.DescriptionText = job.c;
 							JobList.Add(item);
 						}
@@ -756,7 +755,7 @@ namespace SafetyInspection.ViewModels
 						string newJobCreated = "";
 						if (job.dd != "")
 						{
-							newJobCreated = (DateTime.TryParseExact(job.dd, "MM-dd-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dueDate) ? dueDate : DateTime.Parse(job.dd)).ToString("MMM dd") + " - " + job.n;
+							newJobCreated = ParseDueDate(job.dd).ToString("MMM dd") + " - " + job.n;
 						}
 						else
 						{
@@ -767,7 +766,7 @@ namespace SafetyInspection.ViewModels
 						{
 							if (job.dd != "")
 							{
-								newJobCreated = (DateTime.TryParseExact(job.dd, "MM-dd-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dueDate) ? dueDate : DateTime.Parse(job.dd)).ToString("MMM dd") + " - " + job.n + " - " + (job.j*-1).ToString();
+								newJobCreated = ParseDueDate(job.dd).ToString("MMM dd") + " - " + job.n + " - " + (job.j*-1).ToString();
 							}
 							else
 							{

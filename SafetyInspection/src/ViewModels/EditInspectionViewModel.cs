@@ -8,7 +8,6 @@ using System.Collections.ObjectModel;
 using System.Net.Http;
 using System.Net;
 using System.Linq;
-using System.Globalization;
 using SafetyInspection.Services.Routing;
 using Newtonsoft.Json;
 using Quararel.Maui.Models;
@@ -827,7 +826,7 @@ public class EditInspectionViewModel : BaseViewModel
                 CustomerId = item.cu;
 				SelectedCompany = CompanyList.FirstOrDefault(x => x.Value == item.cu);
                 InspectionName = item.n;
-                Date = DateTime.TryParseExact(item.dd, "MM-dd-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime storedDate) ? storedDate.Date : DateTime.Parse(item.dd).Date;
+                Date = ParseDueDate(item.dd).Date;
                 Location = item.l;
                 Division = item.dv;
                 Contact = item.c;
@@ -892,7 +891,7 @@ public class EditInspectionViewModel : BaseViewModel
                 CustomerId = item.ci.ToString();
                 SelectedCompany = CompanyList.FirstOrDefault(x => x.Value == item.ci.ToString());
                 InspectionName = item.n;
-                Date = DateTime.TryParseExact(item.dd, "MM-dd-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime storedDate) ? storedDate.Date : DateTime.Parse(item.dd).Date;
+                Date = ParseDueDate(item.dd).Date;
                 Location = item.l;
                 Division = item.dv;
                 Contact = item.c;

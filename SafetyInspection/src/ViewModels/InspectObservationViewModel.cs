@@ -162,7 +162,6 @@ namespace SafetyInspection.ViewModels
         bool _IsLoadingPhotos = false;
         bool _IsSavingPhotos = false;
         bool _IsCreatingObs = false;
-        Task _PhotoSaveTask = Task.CompletedTask;
 
         ObservableCollection<byte[]> _Photos;
         public ObservableCollection<byte[]> Photos
@@ -447,9 +446,7 @@ namespace SafetyInspection.ViewModels
             {
                 IsBusy = true;
                 _IsSavingPhotos = true;
-                var save = AddPhotosAsync(e.NewItems.Cast<byte[]>());
-                _PhotoSaveTask = Task.WhenAll(_PhotoSaveTask, save);
-                await save;
+                await TrackPhotoSave(AddPhotosAsync(e.NewItems.Cast<byte[]>()));
             }
         }
 
@@ -463,10 +460,7 @@ namespace SafetyInspection.ViewModels
             if (_initialLoad && !_IsLoadingPhotos && _IsSavingPhotos)
             {
                 IsBusy = true;
-                while (!_PhotoSaveTask.IsCompleted)
-                {
-                    await Task.WhenAny(_PhotoSaveTask);
-                }
+                await PhotoSavesFinished();
                 _IsSavingPhotos = false;
                 await LoadPhotos();
                 IsBusy = false;
@@ -1074,16 +1068,9 @@ namespace SafetyInspection.ViewModels
         {
             MainStackIsVisible = true;
             RPStackOneIsVisible = false;
-            string rpList = "";
-            int counter = 0;
-            foreach (string s in PassedSelectedItem.scl.Split(','))
-            {
-                if (s != "" && !RPList.Any(x => x.Value == s))
-                {
-                    rpList = rpList == "" ? s : rpList + "," + s;
-                    counter++;
-                }
-            }
+            var hidden = HiddenSelectedParties(PassedSelectedItem.scl, RPList);
+            string rpList = string.Join(",", hidden);
+            int counter = hidden.Count;
             foreach (var item in RPList)
             {
                 if (item.IsChecked)

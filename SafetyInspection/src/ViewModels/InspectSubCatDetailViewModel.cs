@@ -101,7 +101,6 @@ public class InspectSubCatDetailViewModel : BaseViewModel
 
     private bool _IsLoadingPhotos;
     private bool _IsSavingPhotos;
-    private Task _PhotoSaveTask = Task.CompletedTask;
 
     private ObservableCollection<byte[]> _Photos;
     public ObservableCollection<byte[]> Photos
@@ -598,9 +597,7 @@ public class InspectSubCatDetailViewModel : BaseViewModel
 
             picId--;
             _IsSavingPhotos = true;
-            var save = AddPhotosAsync(e.NewItems.Cast<byte[]>());
-            _PhotoSaveTask = Task.WhenAll(_PhotoSaveTask, save);
-            await save;
+            await TrackPhotoSave(AddPhotosAsync(e.NewItems.Cast<byte[]>()));
         }
     }
 
@@ -611,10 +608,7 @@ public class InspectSubCatDetailViewModel : BaseViewModel
         if (_initialLoad && _IsLoadingPhotos == false && _IsSavingPhotos == true)
         {
             IsBusy = true;
-            while (!_PhotoSaveTask.IsCompleted)
-            {
-                await Task.WhenAny(_PhotoSaveTask);
-            }
+            await PhotoSavesFinished();
             _IsSavingPhotos = false;
             await LoadPhotos();
 
@@ -1088,16 +1082,9 @@ public class InspectSubCatDetailViewModel : BaseViewModel
         MainStackIsVisible = true;
         RPStackOneIsVisible = false;
 
-        string scls = "";
-        int q = 0;
-        foreach (string s in PassedSelectedItem.scl.Split(','))
-        {
-            if (s != "" && !RPList.Any(x => x.Value == s))
-            {
-                scls = scls == "" ? s : scls + "," + s;
-                q++;
-            }
-        }
+        var hidden = HiddenSelectedParties(PassedSelectedItem.scl, RPList);
+        string scls = string.Join(",", hidden);
+        int q = hidden.Count;
         foreach (CheckboxListItem RP in RPList)
         {
             if (RP.IsChecked)

@@ -1856,16 +1856,9 @@ public class PhotoDetailViewModel : BaseViewModel
     {
       this.MainStackIsVisible = true;
       this.RPStackOneIsVisible = false;
-      string scls = "";
-      int selectedCount = 0;
-      foreach (string s in this.SelectedSubContractorList.Split(','))
-      {
-        if (s != "" && !this.RPList.Any(x => x.Value == s))
-        {
-          scls = scls == "" ? s : scls + "," + s;
-          ++selectedCount;
-        }
-      }
+      var hidden = HiddenSelectedParties(this.SelectedSubContractorList, this.RPList);
+      string scls = string.Join(",", hidden);
+      int selectedCount = hidden.Count;
       foreach (CheckboxListItem rp in this.RPList)
       {
         if (rp.IsChecked)

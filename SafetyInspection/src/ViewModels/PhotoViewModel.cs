@@ -219,7 +219,6 @@ public class PhotoViewModel : BaseViewModel
     /// Gets or sets a value indicating whether the photos are being saved.
     /// </summary>
     private bool _IsSavingPhotos { get; set; } = false;
-    private Task _PhotoSaveTask = Task.CompletedTask;
 
     public ObservableCollection<byte[]> Photos
     {
@@ -437,9 +436,7 @@ public class PhotoViewModel : BaseViewModel
             // images added in one event share one picId.
             picId--;
             _IsSavingPhotos = true;
-            var save = AddPhotosAsync(e.NewItems.Cast<byte[]>());
-            _PhotoSaveTask = Task.WhenAll(_PhotoSaveTask, save);
-            await save;
+            await TrackPhotoSave(AddPhotosAsync(e.NewItems.Cast<byte[]>()));
         }
 
     }
@@ -456,10 +453,7 @@ public class PhotoViewModel : BaseViewModel
         {
             IsBusy = true;
             // Pending saves finish before what was just written is read back.
-            while (!_PhotoSaveTask.IsCompleted)
-            {
-                await Task.WhenAny(_PhotoSaveTask);
-            }
+            await PhotoSavesFinished();
             _IsSavingPhotos = false;
 
             await LoadPhotos();
