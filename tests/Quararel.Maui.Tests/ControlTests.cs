@@ -40,7 +40,7 @@ public class ControlTests
         return session;
     }
 
-    /// <summary>A server of the test's own on a free loopback port: its first request at the given path gets the answer to its body.</summary>
+    /// <summary>A server of the test's own on a free loopback port: each request at the given path gets the answer to its body.</summary>
     static HttpListener Serve(string path, Func<string, string> answer, out string url)
     {
         for (var port = 18800; ; port++)
@@ -52,10 +52,13 @@ public class ControlTests
             catch (HttpListenerException) { continue; }
             _ = Task.Run(async () =>
             {
-                var context = await listener.GetContextAsync();
-                var body = answer(await new StreamReader(context.Request.InputStream).ReadToEndAsync());
-                await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(body));
-                context.Response.Close();
+                while (listener.IsListening)
+                {
+                    var context = await listener.GetContextAsync();
+                    var body = answer(await new StreamReader(context.Request.InputStream).ReadToEndAsync());
+                    await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(body));
+                    context.Response.Close();
+                }
             });
             return listener;
         }
@@ -189,6 +192,10 @@ public class ControlTests
         Assert.Equal("accountId=1&searchText=", posted);
         Assert.Equal("Safety Programs/Fall Protection Plan.pdf", (await OnUi(() => picker.SelectedDocument))?.FullName);
         Assert.Contains("imagedocspickerremove", await session.Settle(200));
+
+        // Going back from the list without a pick keeps the document.
+        await Input(session, "tap imagedocspickeradd", "back");
+        Assert.Equal("Safety Programs/Fall Protection Plan.pdf", (await OnUi(() => picker.SelectedDocument))?.FullName);
     }
 
     [Fact]

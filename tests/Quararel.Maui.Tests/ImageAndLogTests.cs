@@ -26,11 +26,13 @@ public class ImageAndLogTests
         Assert.Equal((600, 540), (result.Width, result.Height));
     }
 
-    // A photo too narrow (or too short) for the target's aspect is still cropped to that aspect and resized.
+    // A photo too narrow (or too short) for the target's aspect is still cropped to that aspect and resized;
+    // one of the target's aspect but larger is resized.
     [Theory]
     [InlineData(1000, 950, 600, 540)]
     [InlineData(950, 1000, 540, 600)]
-    public void CropAndResizeKeepsTheTargetAspectWhenThePhotoIsTooNarrowOrTooShortForIt(int width, int height, int targetWidth, int targetHeight)
+    [InlineData(1200, 1080, 600, 540)]
+    public void CropAndResizeGivesTheTargetSizeWhenThePhotoIsTooNarrowTooShortOrLarger(int width, int height, int targetWidth, int targetHeight)
     {
         using var bitmap = SKBitmap.Decode(Jpeg(width, height));
 

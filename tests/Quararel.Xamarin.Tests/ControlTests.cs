@@ -143,10 +143,11 @@ public class ControlTests
         Assert.True(pad.ShowImage);
     }
 
-    // The landscape photo is too narrow for the 3:2 target, so its crop window is cut in height.
+    // The landscape photo is too narrow for the 3:2 target, so its crop window is cut in height; a larger 3:2 photo is only resized.
     [Theory]
     [InlineData(400, 800)]
     [InlineData(800, 600)]
+    [InlineData(600, 400)]
     public async Task PhotoPickerCropsAGalleryPhotoToItsEdgeSizes(int width, int height)
     {
         Environment.SetEnvironmentVariable("QUARAREL_MEDIA_FILE", Jpeg(width, height));

@@ -91,10 +91,9 @@ namespace Quararel.Xamarin.Controls
                     // Unhooked first because the page may appear and disappear again; a second
                     // SetResult on the same source would throw.
                     safetyDocs.Disappearing -= disappearingHandler;
-                    // The page's SelectedItem is read when it disappears, whether the user picked
-                    // a document or just went back, so backing out without a pick can clear the
-                    // current selection.
-                    tcs.SetResult(safetyDocs.SelectedItem);
+                    // The page's SelectedItem is read when it disappears; going back without a
+                    // pick keeps the current selection.
+                    tcs.SetResult(safetyDocs.SelectedItem ?? SelectedDocument);
                 };
                 safetyDocs.Disappearing += disappearingHandler;
                 await Navigation.PushAsync(safetyDocs);

@@ -114,9 +114,9 @@ public partial class SafetyDocsPicker: PrimaryControlBase
             disappearingHandler = (sender, e) =>
             {
                 safetyDocs.Disappearing -= disappearingHandler;
-                // SelectedItem is read at the moment the page leaves, and whatever it holds then,
-                // null included, replaces SelectedDocument in AddButton_Clicked.
-                tcs.SetResult(safetyDocs.SelectedItem);
+                // SelectedItem is read at the moment the page leaves; going back without a pick
+                // keeps the current SelectedDocument.
+                tcs.SetResult(safetyDocs.SelectedItem ?? SelectedDocument);
             };
 
             safetyDocs.Disappearing += disappearingHandler;

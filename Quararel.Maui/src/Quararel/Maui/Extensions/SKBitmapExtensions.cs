@@ -23,7 +23,7 @@ namespace Quararel.Maui.Extensions
 
         /// <summary>
         /// Crops the largest centered window with the target aspect ratio, then scales it to width
-        /// by height. When the window covers the whole bitmap, the input itself is returned, so
+        /// by height. When the bitmap already has that size, the input itself is returned, so
         /// callers must compare references before disposing.
         /// </summary>
         public static SKBitmap CropAndResize(this SKBitmap bitmap, int width, int height)
@@ -31,10 +31,10 @@ namespace Quararel.Maui.Extensions
             // maintain aspect ratio of cropped image
             var (x, y, cropWidth, cropHeight) = CalculateMaxCropWindow(width, height, bitmap.Width, bitmap.Height);
 
-            // no scaling required
+            // no cropping required
             if (x == 0 && y == 0 && cropWidth == bitmap.Width && cropHeight == bitmap.Height)
             {
-                return bitmap;
+                return width == bitmap.Width && height == bitmap.Height ? bitmap : bitmap.Resize(new SKImageInfo(width, height), SKFilterQuality.Medium);
             }
 
             // we need to start a new cropped pic and scale it
