@@ -15,7 +15,7 @@ static class Api
 
     // Operations answering with a seed list (shared rows and the caller's account's rows).
     static readonly Dictionary<string, string> Lists = new() { ["getcategorytypes"] = "catTypes", ["getjobtypesbyuser"] = "jobTypes", ["selectseverityratings"] = "severity",
-        ["selectcontributingfactors"] = "factors", ["getrespparty"] = "parties", ["getresppartycompanyexcludes"] = "partyExcludes", ["getjobbankgroups"] = "bankGroups",
+        ["selectcontributingfactors"] = "factors", ["getrespparty"] = "parties", ["getresppartycompanyexcludes"] = "partyExcludes", ["getresppartycompanyincludes"] = "partyIncludes", ["getjobbankgroups"] = "bankGroups",
         ["getjobsjobbankgroupxref"] = "bankXref", ["getservicegroups"] = "serviceGroups", ["getreportforms"] = "reportForms" };
 
     public static IResult Run(string name, Form form, HttpContext ctx)
@@ -384,8 +384,10 @@ static class Api
         if (o.I("wxwindgust") == 0) o["wxwindgust"] = "";
         for (int k = 0; k < 3; k++) o[new[] { "sone", "stwo", "sthree" }[k]] = st.ElementAtOrDefault(k).S("id");
         var w = Parse(job?.S("wx") ?? "");
-        foreach (var k in "city state time:timestamp desc icon temp windspeed:wind windgust winddir:- barometer:- pressure:- humidity dewpoint:- heatindex windchill".Split(' '))
+        foreach (var k in "city state time:timestamp desc icon temp windgust barometer:- pressure:- humidity dewpoint:- heatindex windchill".Split(' '))
             o["savedwx" + k.Split(':')[0]] = w.S(k.Split(':')[^1]);
+        // The app saves the wind as one "direction speed mph" string.
+        var wind = w.S("wind").Split(' '); o["savedwxwinddir"] = wind[0]; o["savedwxwindspeed"] = wind.ElementAtOrDefault(1) ?? "";
         return J(new[] { o });
     }
 

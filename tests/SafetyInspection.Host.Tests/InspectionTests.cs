@@ -77,6 +77,19 @@ public class InspectionTests : IClassFixture<BackEnd>
         Assert.Contains($"- {DateTime.Today:MM-dd-yyyy} - Dock 4 Walk Northgate Mall & Plaza", screens.Last);
     }
 
+    // The free account has no inspection types, so the type field is hidden and none is chosen.
+    [Fact]
+    public void AnAccountWithoutInspectionTypesCreatesAnInspection()
+    {
+        using var backEnd = new BackEnd();
+
+        var screens = new Phone(backEnd).LogIn("owner@sparrow.example", "Sparrow#2024", "tap Start new", "type Inspection name = Porch Walk",
+            "tap Checklist downbutton", "tap General Construction", "tap Company downbutton", "tap Sparrow Renovations", "tap Start new", "tap OK", "tap Home");
+
+        Assert.DoesNotContain("Inspection type", screens.All.First(s => s.StartsWith("> tap Start new")));
+        Assert.Contains($"- {DateTime.Today:MM-dd-yyyy} - Porch Walk Sparrow Renovations", screens.Last);
+    }
+
     [Fact]
     public void AnInspectionWithoutANameShowsTheAppsMessage()
     {

@@ -52,8 +52,12 @@ public class LocationTests : IClassFixture<BackEnd>
         Assert.Contains("\"wx\":\"New York Light Rain 55 F\"", GetJob());
         Assert.Contains("[image wxgreen]", saved.Last);
 
+        // Away from the saved station, the saved panel still shows the saved wind.
+        phone.Location = "41.98,-87.9";
         var removed = phone.Run(OpenJob.Concat(new[] { "tap wxgreen", "tap Remove", "tap OK", "tap OK", "tap Close" }).ToArray());
 
+        Assert.Contains("Wind: NW 15 mph", removed.All[^5]);
+        Assert.Contains("Wind: E 10 mph", removed.All[^5]);
         Assert.Contains("The weather has been removed from the inspection.", removed.All[^3]);
         Assert.Contains("\"wx\":\"\"", GetJob());
         Assert.Contains("[image wxred]", removed.Last);

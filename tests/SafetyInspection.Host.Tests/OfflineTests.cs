@@ -63,6 +63,7 @@ public class OfflineTests : IClassFixture<BackEnd>
         phone.LogIn(Email, Password, "tap OK", "tap Config", "tap Download", "tap Download#2", "tap OK");
         Assert.Equal(new[] { "Harbor Construction Co.", "Bayview Medical Center", "Northgate Mall & Plaza" }, Device(phone, "SELECT n FROM company ORDER BY i"));
         Assert.Equal(10, Device(phone, "SELECT n FROM subcat").Count);
+        Assert.Equal(new[] { "1~3" }, Device(phone, "SELECT i || '~' || c FROM responsiblePartiesCustomerIncludes"));
 
         // The back office adds a customer, archives one and renames a checklist item.
         backEnd.Post("/admin/customers", ("i", "6"), ("acct", "1"), ("n", "Dockside Storage"), ("u", "0"));

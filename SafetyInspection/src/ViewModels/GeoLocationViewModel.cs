@@ -129,14 +129,13 @@ public partial class GeoLocationViewModel : BaseViewModel
                 if (job.lat != "0" && job.lon != "0" && job.lat != null && job.lon != null)
                 {
                     _Variables.CurrentGeoSet = "1";
-                    await Application.Current.MainPage.Navigation.PopModalAsync();
                 }
                 else
                 {
                     _Variables.CurrentGeoSet = "0";
-                    await Application.Current.MainPage.Navigation.PopModalAsync();
                 }
             }
+            await Application.Current.MainPage.Navigation.PopModalAsync();
         }
     }
 }

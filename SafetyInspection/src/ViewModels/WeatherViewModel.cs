@@ -331,9 +331,7 @@ namespace SafetyInspection.ViewModels
                             }
 
                             SavedHumidity = ObdaRix.Resources.AppResources.LblHumidity + ": " + jobwx.savedwxhumidity;
-                            // The saved wind line is built from the current wxwinddir and
-                            // wxwindspeed values.
-                            SavedWind = ObdaRix.Resources.AppResources.LblWind + ": " + jobwx.wxwinddir + " " + jobwx.wxwindspeed + " mph";
+                            SavedWind = ObdaRix.Resources.AppResources.LblWind + ": " + jobwx.savedwxwinddir + " " + jobwx.savedwxwindspeed + " mph";
                             if (jobwx.savedwxwindgust != "" && jobwx.savedwxwindgust != " mph")
                             {
                                 SavedWindGust = " " + ObdaRix.Resources.AppResources.LblGust + ": " + jobwx.savedwxwindgust;

@@ -177,7 +177,7 @@ namespace SafetyInspection.Views
             pairs.Add("userid", _Variables.Userid);
             pairs.Add("accountID", _Variables.AccountID.ToString());
 
-            string contents = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getresppartycompanyexcludes", pairs);
+            string contents = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getresppartycompanyincludes", pairs);
 
             List<responsiblePartiesCustomerIncludes> parties_list = null;
 

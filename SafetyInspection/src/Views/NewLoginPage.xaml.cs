@@ -1348,7 +1348,7 @@ public partial class NewLoginPage : ContentPage
         parameters["uuid"] = _Variables.UUID;
         parameters["userid"] = _Variables.Userid;
         parameters["accountID"] = _Variables.AccountID.ToString();
-        string responsiblePartiesCustomerIncludes = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getresppartycompanyexcludes", parameters);
+        string responsiblePartiesCustomerIncludes = await _RestService.PostWebServiceAsync(_Variables.GetSyncDomain() + "/loginserv.asmx/getresppartycompanyincludes", parameters);
         
         List<responsiblePartiesCustomerIncludes> responsiblePartiesCustomerIncludesObj = null;
         var userJson = FormatResponseContent(responsiblePartiesCustomerIncludes);
