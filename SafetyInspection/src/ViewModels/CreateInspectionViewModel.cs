@@ -1781,6 +1781,8 @@ namespace SafetyInspection.ViewModels
         private async Task SaveInspection() 
 		{
 			Location = Location.Replace(";amp", "");
+			// An account without inspection types has none selected.
+			string inspectionType = (SelectedInspectionType != null) ? SelectedInspectionType.Value : "0";
 
             if (_Variables.JobStat == "online")
             {
@@ -1801,7 +1803,7 @@ namespace SafetyInspection.ViewModels
                 updateJob.n = InspectionName;
                 updateJob.d = DescOfWork;
                 updateJob.l = Location;
-                updateJob.jt = (SelectedInspectionType != null) ? SelectedInspectionType.Value : "0";
+                updateJob.jt = inspectionType;
                 updateJob.c = Contact;
                 updateJob.cu = SelectedCompany.Value;
                 updateJob.s = "A";
@@ -1864,7 +1866,7 @@ namespace SafetyInspection.ViewModels
 					int caa = 0;
 					string usingSubContractors = "N";
 						
-					queries.Add("INSERT INTO jobs(j, n, cn, ci, d, dv, l, t, c, s, p, g, m, r, i, u, o, pe, oj, dd, scl, sinp, siURL, sid, includeCCs, dueDate, sinpt, siURLt, sidt, pgp, jbjid) VALUES(" + jsonString + ",'" + InspectionName.Replace("'", "''") + "', '" + SelectedCompany.Text.Replace("'", "''") + "', " + SelectedCompany.Value + ", '" + DescOfWork.Replace("'", "''") + "', '" + Division.Replace("'", "''") + "', '" + Location.Replace("'", "''") + "', " + "'" + ((SelectedInspectionType != null) ? SelectedInspectionType.Value : "0").Replace("'", "''") + "','" + Contact.Replace("'", "''") + "', 'A', '" + PositionTitle.Replace("'", "''") + "', " + "'" + Contractor.Replace("'", "''") + "', 0, '" + SelectedChecklist.Value.Replace("'", "''") + "', " + SelectedInputMode.Value + ", '" + usingSubContractors + "'," + jsonString + ",'N'," + sortcnt.ToString() + ", '" + Date.ToString("MM-dd-yyyy") + "', '" + SelectedSubContractorList.Replace("'", "''") + "', '', '', '', " + caa.ToString() + ", '" + Date.ToString("MM-dd-yyyy") + "', '', '', '', '" + PlanGridProject.Replace("'", "''") + "', " + sortcnt.ToString() + ")");
+					queries.Add("INSERT INTO jobs(j, n, cn, ci, d, dv, l, t, c, s, p, g, m, r, i, u, o, pe, oj, dd, scl, sinp, siURL, sid, includeCCs, dueDate, sinpt, siURLt, sidt, pgp, jbjid) VALUES(" + jsonString + ",'" + InspectionName.Replace("'", "''") + "', '" + SelectedCompany.Text.Replace("'", "''") + "', " + SelectedCompany.Value + ", '" + DescOfWork.Replace("'", "''") + "', '" + Division.Replace("'", "''") + "', '" + Location.Replace("'", "''") + "', " + "'" + inspectionType.Replace("'", "''") + "','" + Contact.Replace("'", "''") + "', 'A', '" + PositionTitle.Replace("'", "''") + "', " + "'" + Contractor.Replace("'", "''") + "', 0, '" + SelectedChecklist.Value.Replace("'", "''") + "', " + SelectedInputMode.Value + ", '" + usingSubContractors + "'," + jsonString + ",'N'," + sortcnt.ToString() + ", '" + Date.ToString("MM-dd-yyyy") + "', '" + SelectedSubContractorList.Replace("'", "''") + "', '', '', '', " + caa.ToString() + ", '" + Date.ToString("MM-dd-yyyy") + "', '', '', '', '" + PlanGridProject.Replace("'", "''") + "', " + sortcnt.ToString() + ")");
 										
 					List<cat> cats = await App.Database.QueryCatTable("SELECT c, n, r, i, s FROM cat WHERE r = ? ORDER BY r,s", SelectedChecklist.Value);
 					sortcnt = 1;
@@ -1947,7 +1949,7 @@ namespace SafetyInspection.ViewModels
 					newJobId = -1;
 				}
 
-				queries.Add("INSERT INTO jobs(j, n, cn, ci, d, dv, l, t, c, s, p, g, m, r, i, u, o, pe, oj, dd, scl, sinp, siURL, sid, includeCCs, dueDate, sinpt, siURLt, sidt, pgp, jbjid) VALUES(" + newJobId.ToString() + ",'" + InspectionName.Replace("'", "''") + "', '" + SelectedCompany.Text.Replace("'", "''") + "', " + SelectedCompany.Value + ", '" + DescOfWork.Replace("'", "''") + "', '" + Division.Replace("'", "''") + "', '" + Location.Replace("'", "''") + "', " + "'" + ((SelectedInspectionType != null) ? SelectedInspectionType.Value : "0").Replace("'", "''") + "','" + Contact.Replace("'", "''") + "', 'A', '" + PositionTitle.Replace("'", "''") + "', " + "'" + Contractor.Replace("'", "''") + "', 0, '" + SelectedChecklist.Value.Replace("'", "''") + "', " + SelectedInputMode.Value + ", 'Y'," + newJobId.ToString() + ",'" + usingSubContractors + "'," + repeatJobId.ToString() + ", '" + Date.ToString("MM-dd-yyyy") + "', '" + SelectedSubContractorList.Replace("'", "''") + "', '', '', '', " + includeCCs.ToString() + ", '" + Date.ToString("MM-dd-yyyy") + "', '', '', '', '" + PlanGridProject.Replace("'", "''") + "', " + jobBankJobId.ToString() + ")");
+				queries.Add("INSERT INTO jobs(j, n, cn, ci, d, dv, l, t, c, s, p, g, m, r, i, u, o, pe, oj, dd, scl, sinp, siURL, sid, includeCCs, dueDate, sinpt, siURLt, sidt, pgp, jbjid) VALUES(" + newJobId.ToString() + ",'" + InspectionName.Replace("'", "''") + "', '" + SelectedCompany.Text.Replace("'", "''") + "', " + SelectedCompany.Value + ", '" + DescOfWork.Replace("'", "''") + "', '" + Division.Replace("'", "''") + "', '" + Location.Replace("'", "''") + "', " + "'" + inspectionType.Replace("'", "''") + "','" + Contact.Replace("'", "''") + "', 'A', '" + PositionTitle.Replace("'", "''") + "', " + "'" + Contractor.Replace("'", "''") + "', 0, '" + SelectedChecklist.Value.Replace("'", "''") + "', " + SelectedInputMode.Value + ", 'Y'," + newJobId.ToString() + ",'" + usingSubContractors + "'," + repeatJobId.ToString() + ", '" + Date.ToString("MM-dd-yyyy") + "', '" + SelectedSubContractorList.Replace("'", "''") + "', '', '', '', " + includeCCs.ToString() + ", '" + Date.ToString("MM-dd-yyyy") + "', '', '', '', '" + PlanGridProject.Replace("'", "''") + "', " + jobBankJobId.ToString() + ")");
 				
 				
 				if (repeatJobId > 0)
